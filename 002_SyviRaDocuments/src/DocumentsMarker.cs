@@ -1,0 +1,5 @@
+namespace SyviRa.Documents;
+
+public class DocumentsMarker
+{
+}

@@ -1,0 +1,25 @@
+namespace SyviRa.Admin.Services;
+
+/// <summary>
+/// Tipo de recurso de setup.
+/// </summary>
+public enum SetupSyncKind
+{
+    Table,
+    Template
+}
+
+/// <summary>
+/// Resultado de aplicar una acción.
+/// </summary>
+public enum SetupSyncOutcome
+{
+    /// <summary>
+    /// Implicit values from zero; inserting a member shifts later ones.
+    /// </summary>
+    Created,
+    Updated,
+    UpToDate,
+    Skipped,
+    Failed
+}

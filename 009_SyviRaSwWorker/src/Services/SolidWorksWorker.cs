@@ -1,0 +1,24 @@
+using System.Text.Json;
+using Microsoft.Extensions.Hosting;
+using Microsoft.Extensions.Options;
+using Serilog;
+using SolidWorks.Interop.sldworks;
+using SolidWorks.Interop.swconst;
+using SyviRa.SwWorker.Api;
+using SyviRa.Core.Metrics;
+using System.IO.Compression;
+
+namespace SyviRa.SwWorker.Services;
+
+/// <summary>
+/// Start and End hold the end points' coordinates beside their vertex objects; IsLine marks a
+/// straight segment, otherwise the edge is curved.
+/// </summary>
+internal sealed record ViewSegment(object Edge, object StartVertex, double[] Start, object EndVertex, double[] End, bool IsLine);
+
+/// <summary>
+/// Only End is required; Start, Edge and Tip may be null, and Edge alone also carries a length.
+/// </summary>
+internal sealed record HoleChain((object Axis, double Offset)? Start, (object Axis, double Offset) End,
+                                 (object Axis, double Offset, double Len)? Edge,
+                                 (object Axis, double Offset)? Tip);

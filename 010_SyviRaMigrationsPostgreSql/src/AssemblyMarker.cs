@@ -1,0 +1,8 @@
+namespace SyviRa.Migrations.PostgreSql;
+
+/// <summary>
+/// Маркер сборки миграций PostgreSQL.
+/// </summary>
+public sealed class AssemblyMarker
+{
+}
