@@ -92,7 +92,7 @@ public static class CadConfigurationValidator
                 // SingleOrDefault throws if two variables share the binding's name, rather than
                 // picking one.
                 var variable = variables.SingleOrDefault(v => v.Name == binding.Variable);
-                if (variable == null || variable.Type is not (VariableType.Integer or VariableType.RealNumber))
+                if (variable == null || variable.Type is not (VariableType.Int or VariableType.Decimal))
                     throw new CadConfigurationException("CAD binding '" + binding.Variable + "' must reference an existing numeric project variable.");
             }
     }
@@ -151,7 +151,7 @@ public static class CadConfigurationValidator
             foreach (var binding in bindings)
             {
                 var variable = variables.SingleOrDefault(v => v.Name == binding.Variable);
-                if (variable == null || variable.Type is not (VariableType.Integer or VariableType.RealNumber)) throw new CadConfigurationException("CAD binding '" + binding.Variable + "' must reference an existing numeric project variable.");
+                if (variable == null || variable.Type is not (VariableType.Int or VariableType.Decimal)) throw new CadConfigurationException("CAD binding '" + binding.Variable + "' must reference an existing numeric project variable.");
                 // Calculated values win over user inputs of the same name. The value must be a
                 // JSON number that fits a finite double, so numeric strings are rejected.
                 if ((!calculated.TryGetValue(binding.Variable, out var value) && !raw.TryGetValue(binding.Variable, out value)) || value.ValueKind != JsonValueKind.Number || !value.TryGetDouble(out var number) || !double.IsFinite(number)) throw new CadConfigurationException("CAD variable '" + binding.Variable + "' must have a finite numeric value before generation.");

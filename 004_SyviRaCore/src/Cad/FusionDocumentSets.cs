@@ -57,7 +57,7 @@ public static class FusionDocumentSets
     /// Round-trips through JSON so the result shares no lists or records with the input, and both
     /// passes validate.
     /// </summary>
-    public static List<FusionDocumentSet> Copy(IReadOnlyCollection<FusionDocumentSet> sets) =>
+    public static List<FusionDocumentSet> Copy(this IReadOnlyCollection<FusionDocumentSet> sets) =>
         Deserialize(Serialize(sets));
 
     public static void Validate(IReadOnlyCollection<FusionDocumentSet>? sets)

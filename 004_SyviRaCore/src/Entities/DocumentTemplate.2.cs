@@ -15,6 +15,11 @@ public enum DocumentType
     Manual = 5,
     Drawing = 6,
     /// <summary>
+    /// Cost templates serve only the BoM quoter: they have no PDF generator and are left out of a
+    /// project's default template set.
+    /// </summary>
+    Cost = 7,
+    /// <summary>
     /// Custom sits at 99 to leave room for further built-in types below it.
     /// </summary>
     Custom = 99

@@ -7,5 +7,10 @@ public enum ProjectStatus
     /// </summary>
     Draft = 0,
     Published = 1,
-    Archived = 2
+    Archived = 2,
+    /// <summary>
+    /// A published project whose configurator grant could not be renewed; it returns to Published
+    /// once the grant is valid again.
+    /// </summary>
+    Grace = 3
 }

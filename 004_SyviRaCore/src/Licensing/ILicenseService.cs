@@ -22,8 +22,8 @@ public interface ILicenseService
     /// <summary>Validates the blob and returns its information.</summary>
     LicenseValidationResult Validate(string licenseBlob);
 
-    /// <summary>Generates the server key pair (private, public) in base64.</summary>
-    (string PrivateKeyBase64, string PublicKeyBase64) GenerateKeyPair();
+    /// <summary>Generates the server key pair (public, private) in base64.</summary>
+    (string PublicKeyBase64, string PrivateKeyBase64) GenerateKeyPair();
 
     /// <summary>Signs an arbitrary payload with the server private key and returns base64.</summary>
     string SignPayload(string payload);

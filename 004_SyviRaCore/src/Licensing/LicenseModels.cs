@@ -9,6 +9,19 @@ public static class EntitlementTokenPayload
     public static string Build(string status, string serverTimeUtcIso, string graceUntilUtcIso, string fingerprint)
         => $"{status}|{serverTimeUtcIso}|{graceUntilUtcIso}|{fingerprint}";
 }
+
+public static class ConfiguratorGrantPayload
+{
+    /// <summary>
+    /// The payload a configurator grant signature covers, joined with '|' like
+    /// EntitlementTokenPayload. ValidUntil is written in UTC to the second, so a value read back
+    /// from storage with a different kind or sub-second precision builds the same text.
+    /// </summary>
+    public static string Build(Guid accountId, Guid installationId, string fingerprint, Guid projectId,
+        Guid reservationId, DateTime validUntil)
+        => $"{accountId}|{installationId}|{fingerprint}|{projectId}|{reservationId}|" +
+           validUntil.ToUniversalTime().ToString("yyyy-MM-dd'T'HH:mm:ss'Z'", System.Globalization.CultureInfo.InvariantCulture);
+}
 /// <summary>
 /// Reason is set for every state except Valid. Info is present only for Valid and Expired.
 /// </summary>

@@ -20,7 +20,7 @@ public class LicenseService : ILicenseService
     /// <summary>
     /// Blank keys become null. Non-blank text that isn't valid base64 throws FormatException here.
     /// </summary>
-    public LicenseService(string? publicKeyBase64, string? privateKeyBase64)
+    public LicenseService(string? publicKeyBase64, string? privateKeyBase64 = null)
     {
         _publicKey = Decode(publicKeyBase64);
         _privateKey = Decode(privateKeyBase64);

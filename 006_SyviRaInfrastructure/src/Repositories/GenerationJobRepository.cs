@@ -41,7 +41,7 @@ public sealed class GenerationJobRepository : GenericRepository<GenerationJob>, 
             // Atualiza ModelInstance.Status com compare-and-swap
             var rowsAffected = await _context.ModelInstances
                 .Where(m => m.Id == job.ModelInstanceId && m.Status == expectedStatus)
-                .ExecuteUpdateAsync(m => m.SetProperty(x => x.Status, ModelInstanceStatus.Queued)
+                .ExecuteUpdateAsync(m => m.SetProperty(x => x.Status, ModelInstanceStatus.Submitted)
                     .SetProperty(x => x.UpdatedAt, now));
 
             // Zero rows means the instance does not exist or its Status is no longer
@@ -143,7 +143,7 @@ public sealed class GenerationJobRepository : GenericRepository<GenerationJob>, 
             // Atualiza ModelInstance para Running
             await _context.ModelInstances
                 .Where(m => m.Id == job.ModelInstanceId)
-                .ExecuteUpdateAsync(m => m.SetProperty(x => x.Status, ModelInstanceStatus.Running)
+                .ExecuteUpdateAsync(m => m.SetProperty(x => x.Status, ModelInstanceStatus.Generating)
                     .SetProperty(x => x.UpdatedAt, now));
 
             // Invalida cache do ModelInstance para forçar releitura com novos Status
@@ -204,7 +204,7 @@ public sealed class GenerationJobRepository : GenericRepository<GenerationJob>, 
         try
         {
             var now = DateTime.UtcNow;
-            var targetStatus = success ? JobStatus.Succeeded : JobStatus.Failed;
+            var targetStatus = success ? JobStatus.Completed : JobStatus.Failed;
 
             // Guarda de ExecutionId: apenas o job do ExecutionId atual pode finalizar
             // Lê o job e monta o job atualizado
@@ -248,7 +248,7 @@ public sealed class GenerationJobRepository : GenericRepository<GenerationJob>, 
                     .SetProperty(x => x.StackTrace, stackTrace));
 
             // Atualiza ModelInstance com o resultado final
-            var finalInstanceStatus = success ? ModelInstanceStatus.Succeeded : ModelInstanceStatus.Failed;
+            var finalInstanceStatus = success ? ModelInstanceStatus.Completed : ModelInstanceStatus.Failed;
             // This instance update has no status guard. Whenever the job guard above passed, the
             // job result is copied onto the instance.
             await _context.ModelInstances
@@ -371,7 +371,7 @@ public sealed class GenerationJobRepository : GenericRepository<GenerationJob>, 
         // Each instance is counted once, even when it has several Pending jobs. Only instances
         // that are still Queued are included.
         var uniqueQueuedInstances = await _dbSet
-            .Where(j => j.Status == JobStatus.Pending && j.ModelInstance.Status == ModelInstanceStatus.Queued)
+            .Where(j => j.Status == JobStatus.Pending && j.ModelInstance.Status == ModelInstanceStatus.Submitted)
             .Select(j => j.ModelInstanceId)
             .Distinct()
             .CountAsync(cancellationToken);
@@ -452,7 +452,7 @@ public sealed class GenerationJobRepository : GenericRepository<GenerationJob>, 
                 // Atualiza ModelInstance correspondente se ainda está Running
                 await _context.ModelInstances
                     .Where(m => m.Id == instanceId &&
-                               m.Status == ModelInstanceStatus.Running)
+                               m.Status == ModelInstanceStatus.Generating)
                     .ExecuteUpdateAsync(
                         m => m.SetProperty(x => x.Status, ModelInstanceStatus.Failed)
                             .SetProperty(x => x.UpdatedAt, now),

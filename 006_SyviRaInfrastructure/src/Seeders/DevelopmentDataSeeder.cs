@@ -60,7 +60,7 @@ public static class DevelopmentDataSeeder
             Code = ProjectCode,
             Name = "Subcuchillas",
             Description = "",
-            Status = ProjectStatus.Active,
+            Status = ProjectStatus.Published,
             CreatedBy = createdBy
         };
         context.Projects.Add(project);

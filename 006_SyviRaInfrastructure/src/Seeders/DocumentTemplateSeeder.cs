@@ -54,7 +54,7 @@ public static class DocumentTemplateSeeder
                 Id = Guid.NewGuid(),
                 Name = "Lista de Materiales (BOM)",
                 Description = "Plantilla por defecto para listas de materiales",
-                Type = DocumentType.BillOfMaterials,
+                Type = DocumentType.BOM,
                 Format = DocumentFormat.PDF,
                 TemplateContent = "builtin:bom",
                 Category = "Producción",

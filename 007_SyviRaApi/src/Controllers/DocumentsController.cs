@@ -136,7 +136,7 @@ public class DocumentsController : LocalizedControllerBase
         if (request.Type == DocumentType.Drawing)
         {
             // Las plantillas de plano deben ser PDF y se validan y normalizan antes de guardar.
-            if (request.Format != DocumentFormat.Pdf)
+            if (request.Format != DocumentFormat.PDF)
             {
                 return BadRequest(ApiResponse<DocumentTemplateDto>.ErrorResult(
                     Text(ApiTexts.DrawingTemplateMustBePdf)));
@@ -276,7 +276,7 @@ public class DocumentsController : LocalizedControllerBase
         }
 
         // Only Pdf gets the PDF content type. Every other format is served as a Word document.
-        var contentType = document.Format == DocumentFormat.Pdf
+        var contentType = document.Format == DocumentFormat.PDF
             ? "application/pdf"
             : "application/vnd.openxmlformats-officedocument.wordprocessingml.document";
 
@@ -354,13 +354,13 @@ public class DocumentsController : LocalizedControllerBase
         // PDF output is chosen by template Type, and only Drawing and the default branch read
         // TemplateContent. Any non-PDF format goes through the Word service and needs DocxFilePath
         // instead.
-        if (template.Format == DocumentFormat.Pdf)
+        if (template.Format == DocumentFormat.PDF)
         {
             result = template.Type switch
             {
                 DocumentType.Quote => await _pdfService.GenerateQuoteAsync(context),
                 DocumentType.TechnicalSheet => await _pdfService.GenerateTechnicalSheetAsync(context),
-                DocumentType.BillOfMaterials => await _pdfService.GenerateBomAsync(context),
+                DocumentType.BOM => await _pdfService.GenerateBomAsync(context),
                 DocumentType.Drawing => await _drawingService.GenerateAsync(
                     template.TemplateContent, context, HttpContext.RequestAborted),
                 _ => await _pdfService.GenerateFromTemplateAsync(template.TemplateContent, context)
@@ -433,13 +433,13 @@ public class DocumentsController : LocalizedControllerBase
         }
 
         DocumentResult result;
-        if (template.Format == DocumentFormat.Pdf)
+        if (template.Format == DocumentFormat.PDF)
         {
             result = template.Type switch
             {
                 DocumentType.Quote => await _pdfService.GenerateQuoteAsync(context),
                 DocumentType.TechnicalSheet => await _pdfService.GenerateTechnicalSheetAsync(context),
-                DocumentType.BillOfMaterials => await _pdfService.GenerateBomAsync(context),
+                DocumentType.BOM => await _pdfService.GenerateBomAsync(context),
                 DocumentType.Drawing => await _drawingService.GenerateAsync(
                     template.TemplateContent, context, HttpContext.RequestAborted),
                 _ => await _pdfService.GenerateFromTemplateAsync(template.TemplateContent, context)

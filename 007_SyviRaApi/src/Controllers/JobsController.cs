@@ -165,8 +165,8 @@ public class JobsController : LocalizedControllerBase
             };
 
             // Relationship ↔ Job: one Pending/Running job at a time, checked atomically.
-            if (instance.Status != ModelInstanceStatus.Validated
-                && instance.Status != ModelInstanceStatus.Error)
+            if (instance.Status != ModelInstanceStatus.Draft
+                && instance.Status != ModelInstanceStatus.Failed)
             {
                 return Conflict(ApiResponse<GenerationJobDto>.ErrorResult(
                     Text(ApiTexts.InstanceCannotBeQueued)));

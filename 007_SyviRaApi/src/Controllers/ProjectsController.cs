@@ -104,7 +104,7 @@ public class ProjectsController : LocalizedControllerBase
                 Name = p.Name,
                 Description = p.Description,
                 Status = p.Status,
-                PublicationActive = p.Status == ProjectStatus.Active &&
+                PublicationActive = p.Status == ProjectStatus.Published &&
                     _publishedLicenses.HasValidGrant(p),
                 IconUrl = p.IconUrl,
                 Version = p.Version,
@@ -159,7 +159,7 @@ public class ProjectsController : LocalizedControllerBase
                 Name = project.Name,
                 Description = project.Description,
                 Status = project.Status,
-                PublicationActive = project.Status == ProjectStatus.Active &&
+                PublicationActive = project.Status == ProjectStatus.Published &&
                     _publishedLicenses.HasValidGrant(project),
                 IconUrl = project.IconUrl,
                 BundleUrl = project.BundleUrl,
@@ -219,7 +219,7 @@ public class ProjectsController : LocalizedControllerBase
             // Traer todos los proyectos activos con paginacion amplia (publico)
             var (projects, _) = await _projectRepository.GetPagedAsync(
                 pageNumber: 1, pageSize: 100,
-                status: ProjectStatus.Active, search: search);
+                status: ProjectStatus.Published, search: search);
 
             var publishedProjects = projects
                 .Where(_publishedLicenses.HasValidGrant)
@@ -266,7 +266,7 @@ public class ProjectsController : LocalizedControllerBase
         {
             var project = await _projectRepository.GetByIdAsync(id);
 
-            if (project == null || project.Status != ProjectStatus.Active ||
+            if (project == null || project.Status != ProjectStatus.Published ||
                 !_publishedLicenses.HasValidGrant(project))
             {
                 return NotFound(ApiResponse<PublishedProjectDetailDto>.ErrorResult(
@@ -418,7 +418,7 @@ public class ProjectsController : LocalizedControllerBase
                 Name = project.Name,
                 Description = project.Description,
                 Status = project.Status,
-                PublicationActive = project.Status == ProjectStatus.Active &&
+                PublicationActive = project.Status == ProjectStatus.Published &&
                     _publishedLicenses.HasValidGrant(project),
                 IconUrl = project.IconUrl,
                 BundleUrl = project.BundleUrl,
@@ -713,7 +713,7 @@ public class ProjectsController : LocalizedControllerBase
                 Name = project.Name,
                 Description = project.Description,
                 Status = project.Status,
-                PublicationActive = project.Status == ProjectStatus.Active &&
+                PublicationActive = project.Status == ProjectStatus.Published &&
                     _publishedLicenses.HasValidGrant(project),
                 IconUrl = project.IconUrl,
                 BundleUrl = project.BundleUrl,
@@ -802,7 +802,7 @@ public class ProjectsController : LocalizedControllerBase
                     ApiResponse<ProjectDto>.ErrorResult(reason));
             }
             reservedProject = project;
-            releaseReservationOnFailure = project.Status != ProjectStatus.Active;
+            releaseReservationOnFailure = project.Status != ProjectStatus.Published;
 
             if (reservation.Grant is not null &&
                 !_publishedLicenses.TryApplyGrant(project, reservation.Grant))
@@ -823,7 +823,7 @@ public class ProjectsController : LocalizedControllerBase
                     ApiResponse<ProjectDto>.ErrorResult(Text(ApiTexts.PublicationActivationFailed)));
             }
 
-            project.Status = ProjectStatus.Active;
+            project.Status = ProjectStatus.Published;
             project.PublishedAt = DateTime.UtcNow;
             project.UpdatedAt = DateTime.UtcNow;
             project.Version++;
@@ -840,7 +840,7 @@ public class ProjectsController : LocalizedControllerBase
                 Name = project.Name,
                 Description = project.Description,
                 Status = project.Status,
-                PublicationActive = project.Status == ProjectStatus.Active &&
+                PublicationActive = project.Status == ProjectStatus.Published &&
                     _publishedLicenses.HasValidGrant(project),
                 IconUrl = project.IconUrl,
                 BundleUrl = project.BundleUrl,
@@ -930,7 +930,7 @@ public class ProjectsController : LocalizedControllerBase
                 Name = project.Name,
                 Description = project.Description,
                 Status = project.Status,
-                PublicationActive = project.Status == ProjectStatus.Active &&
+                PublicationActive = project.Status == ProjectStatus.Published &&
                     _publishedLicenses.HasValidGrant(project),
                 IconUrl = project.IconUrl,
                 BundleUrl = project.BundleUrl,
@@ -1351,7 +1351,7 @@ public class ProjectsController : LocalizedControllerBase
             t.IsActive,
             // Sin asignaciones explícitas, las plantillas de código grupal no se
             // aplican; el resto es válido por defecto.
-            isRestricted ? selectedIds.Contains(t.Id) : t.Type != DocumentType.CodigoGrupal
+            isRestricted ? selectedIds.Contains(t.Id) : t.Type != DocumentType.Cost
         )).ToList();
 
         return Ok(ApiResponse<ProjectDocumentTemplatesResponse>.SuccessResult(

@@ -122,7 +122,7 @@ public sealed class DocumentGenerationService : IDocumentGenerationService
             string? path = null;
             try
             {
-                var extension = template.Format == DocumentFormat.Pdf ? ".pdf" : ".docx";
+                var extension = template.Format == DocumentFormat.PDF ? ".pdf" : ".docx";
                 // The drawing is named after the instance code, falling back to "drawing" when the
                 // code has no valid file-name characters left; other documents are named after
                 // their template.
@@ -243,13 +243,13 @@ public sealed class DocumentGenerationService : IDocumentGenerationService
     private Task<DocumentResult> RenderAsync(
         DocumentTemplate template, DocumentContext context, CancellationToken cancellationToken)
     {
-        if (template.Format == DocumentFormat.Pdf)
+        if (template.Format == DocumentFormat.PDF)
         {
             return template.Type switch
             {
                 DocumentType.Quote => _pdfService.GenerateQuoteAsync(context),
                 DocumentType.TechnicalSheet => _pdfService.GenerateTechnicalSheetAsync(context),
-                DocumentType.BillOfMaterials => _pdfService.GenerateBomAsync(context),
+                DocumentType.BOM => _pdfService.GenerateBomAsync(context),
                 DocumentType.Drawing => _drawingService.GenerateAsync(template.TemplateContent, context, cancellationToken),
                 _ => _pdfService.GenerateFromTemplateAsync(template.TemplateContent, context)
             };
