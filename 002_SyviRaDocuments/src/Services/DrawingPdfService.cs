@@ -209,14 +209,14 @@ public sealed class DrawingPdfService : IDrawingPdfService
             HoleY = ReadRequiredNumber("holeY"),
             HoleSpacing = ReadRequiredNumber("holeSpacing"),
 
-            // Optional roles stay empty when unbound or without a value.
             HoleCount = count >= 1 && count <= 200
                 ? (int)Math.Round(count)
                 : 0,
-            CounterboreDiameter = ReadOptionalNumber("counterboreDiameter", required: false),
-            CounterboreDepth = ReadOptionalNumber("counterboreDepth", required: false),
-            BevelHeight = ReadOptionalNumber("bevelHeight", required: false),
-            BevelAngle = ReadOptionalNumber("bevelAngle", required: false),
+            CounterboreDiameter = ReadRequiredNumber("counterboreDiameter"),
+            CounterboreDepth = ReadRequiredNumber("counterboreDepth"),
+            BevelHeight = ReadRequiredNumber("bevelHeight"),
+            BevelAngle = ReadRequiredNumber("bevelAngle"),
+            // Optional roles stay empty when unbound or without a value.
             SquareSide = ReadOptionalNumber("squareSide", required: false),
             HoleDiameter = ReadOptionalNumber("holeDiameter", required: false),
             TransitionDiameter = ReadOptionalNumber("transitionDiameter", required: false),
@@ -236,9 +236,9 @@ public sealed class DrawingPdfService : IDrawingPdfService
             throw new DrawingTemplateException(string.Join(
                 " ",
                 invalid.Select(p =>
-                    roles.TryGetValue(p.Role, out var variable)
-                        ? $"Variable '{variable}' (role {p.Role}): {p.Issue}."
-                        : $"Role {p.Role}: {p.Issue}.")));
+                    roles.TryGetValue(p.Key, out var variable)
+                        ? $"Variable '{variable}' (role {p.Key}): {p.Message}."
+                        : $"Role {p.Key}: {p.Message}.")));
         }
 
         return geometry;

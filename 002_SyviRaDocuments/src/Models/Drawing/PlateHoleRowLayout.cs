@@ -58,7 +58,7 @@ public static class PlateHoleRowLayout
         var problems = g.Validate();
         if (problems.Count > 0)
         {
-            throw new DrawingTemplateException(string.Join(" ", problems.Select(p => $"Role {p.Role}: {p.Problem}.")));
+            throw new DrawingTemplateException(string.Join(" ", problems.Select(p => $"Role {p.Key}: {p.Message}.")));
         }
 
         // A null fit means no standard scale fits the plan with a section under it; the message
@@ -205,7 +205,7 @@ public static class PlateHoleRowLayout
             _elements.Add(new DrawingPolyline(
                 new[] { P(0, 0), P(_g.Length, 0), P(_g.Length, _g.Width), P(0, _g.Width) },
                 DrawingStroke.Visible,
-                isClosed: true));
+                Closed: true));
 
             // Hidden lines where the bevels end, one run in from each long edge.
             if (_g.HasBevel)
@@ -235,7 +235,7 @@ public static class PlateHoleRowLayout
                     _elements.Add(new DrawingPolyline(
                         new[] { new DrawingPoint(center.X - seating, center.Y - seating), new DrawingPoint(center.X + seating, center.Y - seating), new DrawingPoint(center.X + seating, center.Y + seating), new DrawingPoint(center.X - seating, center.Y + seating) },
                         DrawingStroke.Visible,
-                        isClosed: true));
+                        Closed: true));
                 }
                 else
                 {
@@ -340,7 +340,7 @@ public static class PlateHoleRowLayout
             // is hatched separately so the hole stays blank.
             foreach (var profile in new[] { Profile(0, -1), Profile(_g.Width, 1) })
             {
-                _elements.Add(new DrawingPolyline(profile, DrawingStroke.Visible, isClosed: true));
+                _elements.Add(new DrawingPolyline(profile, DrawingStroke.Visible, Closed: true));
                 Hatch(profile);
             }
 
@@ -424,7 +424,7 @@ public static class PlateHoleRowLayout
             _elements.Add(new DrawingPolyline(
                 Enumerable.Range(0, steps + 1).Select(i => At(from + ((to - from) * i / steps), AngleRadius)).ToList(),
                 DrawingStroke.Thin,
-                isClosed: false));
+                Closed: false));
 
             // Arrowheads inside the arc when it is long enough, outside pointing in otherwise.
             if (loose)

@@ -3,7 +3,6 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.Xml;
 using System.Xml.Linq;
-using SyviRa.Common.Exceptions;
 
 namespace SyviRa.Documents.Services.Drawing;
 
@@ -16,6 +15,7 @@ public static partial class TitleBlockSvg
 {
     private const double MinCompression = 0.75;
     private const double CellPadding = 1.0;
+    private const double AverageAdvance = 0.6;
     public const int MaxCharacters = 1_000_000;
     public const int MaxElements = 10_000;
     public const int MaxDepth = 32;
@@ -229,6 +229,46 @@ public static partial class TitleBlockSvg
         }
 
         return sb.ToString();
+    }
+
+    /// <summary>
+    /// Fits each filled text into its cell: a value wider than the room between the walls around
+    /// it is condensed down to <see cref="MinCompression"/>, and past that its font shrinks too.
+    /// </summary>
+    /// <remarks>
+    /// The width is estimated at <see cref="AverageAdvance"/> of the font size a character. Texts
+    /// under a transform, without a wall on the side they grow to, or with less than
+    /// <see cref="CellPadding"/> of room are left as they are.
+    /// </remarks>
+    public static void NormalizeText(XElement root, IReadOnlyList<XElement> filled)
+    {
+        var walls = VerticalSegments(root);
+        foreach (var text in filled)
+        {
+            if (text.Value.Length == 0 || Transformed(text, root))
+            {
+                continue;
+            }
+
+            var size = Number(Inherited(text, "font-size")) ?? 16;
+            var x = Number(Inherited(text, "x")) ?? 0;
+            var baseline = (Number(Inherited(text, "y")) ?? 0) + (BaselineShift(Inherited(text, "dominant-baseline")) * size);
+            var needed = text.Value.Length * AverageAdvance * size;
+            if (AvailableWidth(walls, x, baseline, Inherited(text, "text-anchor")) is not { } room
+                || room < CellPadding || needed <= room)
+            {
+                continue;
+            }
+
+            var ratio = room / needed;
+            if (ratio < MinCompression)
+            {
+                text.SetAttributeValue("font-size", Format(size * ratio / MinCompression));
+            }
+
+            text.SetAttributeValue("textLength", Format(room));
+            text.SetAttributeValue("lengthAdjust", "spacingAndGlyphs");
+        }
     }
 
     private static IEnumerable<XElement> TextLeaves(XElement root) => root
