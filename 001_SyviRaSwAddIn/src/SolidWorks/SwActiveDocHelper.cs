@@ -2,8 +2,8 @@ namespace SyviRa.SwAddIn.SolidWorks;
 
 using System.Runtime.InteropServices;
 using System.Security.Cryptography;
-using SolidWorks.Interop.sldworks;
-using SolidWorks.Interop.swconst;
+using global::SolidWorks.Interop.sldworks;
+using global::SolidWorks.Interop.swconst;
 
 internal static class SwActiveDocHelper
 {

@@ -1,6 +1,6 @@
 namespace SyviRa.SwAddIn.SolidWorks;
 
-using SolidWorks.Interop.sldworks;
+using global::SolidWorks.Interop.sldworks;
 
 /// <summary>Una propiedad personalizada de SolidWorks, con el ámbito del que procede.</summary>
 /// <param name="SwName">Nombre exacto en SolidWorks; tal cual se escribe de vuelta.</param>

@@ -1,7 +1,7 @@
 namespace SyviRa.SwAddIn.SolidWorks;
 
-using SolidWorks.Interop.sldworks;
-using SolidWorks.Interop.swconst;
+using global::SolidWorks.Interop.sldworks;
+using global::SolidWorks.Interop.swconst;
 
 internal static class SwFeatureHelper
 {

@@ -1053,10 +1053,10 @@ internal sealed partial class CapturePanelViewModel : INotifyPropertyChanged, ID
         {
             AddInLog.Info($"AddActiveAsMaster: registrando en API path='{registeredPath}'");
             var dto = new CreateCapturedModelDto(
-                Path: registeredPath,
-                Alias: registeredFileName,
+                RelativePath: registeredPath,
+                DisplayName: registeredFileName,
                 Configuration: info.Configuration,
-                Type: info.DocumentType,
+                DocumentType: info.DocumentType,
                 IsMaster: true);
 
             var resp = await _apis.Captures().CreateModelAsync(SelectedProject.Id, dto);

@@ -1,15 +1,6 @@
 namespace SyviRa.Admin.Services;
 
 /// <summary>
-/// Tipo de recurso de setup.
-/// </summary>
-public enum SetupSyncKind
-{
-    Table,
-    Template
-}
-
-/// <summary>
 /// Resultado de aplicar una acción.
 /// </summary>
 public enum SetupSyncOutcome

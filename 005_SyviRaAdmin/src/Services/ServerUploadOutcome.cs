@@ -18,5 +18,8 @@ public enum ServerUploadOutcome
     NotPublished,
     UpToDate,
     TablesUpdated,
-    TablesNotAssigned
+    TablesNotAssigned,
+    UploadedAndPublished,
+    PublishFailed,
+    UploadedPublishFailed
 }

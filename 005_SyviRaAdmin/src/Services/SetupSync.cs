@@ -367,7 +367,7 @@ public sealed partial class SetupSync(RemoteServerClient remote, ISyviRaApi loca
                 {
                     await ApplyTemplateAsync(item, backupFolder, () => done++, ct);
                 }
-                results.Add(new SetupSyncResult(item.Kind, item.Name, item.Action == SetupSyncAction.Create ? SetupSyncOutcome.Done : SetupSyncOutcome.Updated, Detail(item)));
+                results.Add(new SetupSyncResult(item.Kind, item.Name, item.Action == SetupSyncAction.Create ? SetupSyncOutcome.Created : SetupSyncOutcome.Updated, Detail(item)));
             }
             catch (Exception ex) when (ex is not OperationCanceledException)
             {
@@ -445,7 +445,7 @@ public sealed partial class SetupSync(RemoteServerClient remote, ISyviRaApi loca
     {
         // For templates only project copies are counted; the same-named template is not mentioned
         // as a copy.
-        var copies = item.Kind == SetupSyncKind.Template ? item.Templates.Count(t => t.newer) : item.Tables.Count;
+        var copies = item.Kind == SetupSyncKind.Template ? item.Templates.Count(t => t.ExpiresInAMonth) : item.Tables.Count;
         List<string> parts = [];
         if (item.Kind == SetupSyncKind.Table && copies > 1)
         {

@@ -61,7 +61,7 @@ public class GroupEditDialogViewModel : INotifyPropertyChanged
     }
 
     public ObservableCollection<GroupUserItem> UserItems { get; } = [];
-    public ObservableCollection<GroupProjectItem> ProjectItems { get; } = [];
+    public ObservableCollection<WorkspaceProjectAccessItem> ProjectItems { get; } = [];
 
     public bool IsValid()
     {

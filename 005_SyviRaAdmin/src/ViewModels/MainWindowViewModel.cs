@@ -293,8 +293,8 @@ public partial class MainWindowViewModel : ObservableObject
     {
         try
         {
-            // Demo workspaces are left out of the browser.
-            var response = await _api.GetWorkspacesAsync(includeDemos: false);
+            // recent: false lists every workspace, not only the most recently updated ones.
+            var response = await _api.GetWorkspacesAsync(recent: false);
             if (!response.Success || response.Data == null) return;
 
             // The list is cleared only after a successful response, so an offline or failed call
@@ -342,7 +342,7 @@ public partial class MainWindowViewModel : ObservableObject
         {
             // Only the first page, at most 200 projects, is read. Tiles are ordered with the most
             // recent UpdatedAt first.
-            var response = await _api.GetProjectsAsync(groupId: groupId.Value, page: 1, pageSize: 200);
+            var response = await _api.GetProjectsAsync(groupId: groupId.Value, pageNumber: 1, pageSize: 200);
             if (response.Success && response.Data?.Items != null)
             {
                 foreach (var project in response.Data.Items.OrderByDescending(p => p.UpdatedAt))
@@ -839,7 +839,7 @@ public partial class MainWindowViewModel : ObservableObject
                 Path.GetFileName(dialog.FileName),
                 "application/zip");
             var packages = _serviceProvider.GetRequiredService<IProjectPackagesApi>();
-            var response = await packages.ImportProjectPackageAsync(part, workspaceId.ToString());
+            var response = await packages.ImportProjectPackageAsync(part, workspaceId.ToString(), string.Empty);
             if (!response.Success)
                 throw new InvalidOperationException(response.Message);
 
@@ -1198,7 +1198,7 @@ public partial class MainWindowViewModel : ObservableObject
         {
             // Read from the API rather than from Projects, because the target may not be the
             // current workspace. Only the first page of up to 200 projects is considered.
-            var response = await _api.GetProjectsAsync(groupId: workspace.Id, page: 1, pageSize: 200);
+            var response = await _api.GetProjectsAsync(groupId: workspace.Id, pageNumber: 1, pageSize: 200);
             if (!response.Success)
                 throw new InvalidOperationException(response.Message);
             // A successful response without data is treated as a workspace with no projects.
@@ -1420,7 +1420,7 @@ public partial class MainWindowViewModel : ObservableObject
         List<ProjectListItemDto> projects;
         try
         {
-            var response = await _api.GetProjectsAsync(groupId: workspace.Id, page: 1, pageSize: 200);
+            var response = await _api.GetProjectsAsync(groupId: workspace.Id, pageNumber: 1, pageSize: 200);
             if (!response.Success)
                 throw new InvalidOperationException(response.Message);
             projects = response.Data?.Items ?? new List<ProjectListItemDto>();

@@ -77,7 +77,7 @@ public partial class ModelInstanceExplorerViewModel : ObservableObject
             // A negative SelectedStatusFilter means "all statuses" and sends no status code; zero
             // and above are passed through as the code.
             int? statusCode = SelectedStatusFilter < 0 ? null : (int?)SelectedStatusFilter;
-            var response = await _api.GetModelInstancesAsync(PageNumber, PageSize, statusCode: statusCode);
+            var response = await _api.GetModelInstancesAsync(PageNumber, PageSize, status: statusCode);
 
             if (response.Success && response.Data != null)
             {

@@ -153,7 +153,7 @@ public partial class OpenProjectDialogViewModel : ObservableObject
             {
                 // Tries a non-cascading delete first. A 409 Conflict is taken to mean the project
                 // has instances, and the user is asked again before cascading.
-                await _api.DeleteProjectAsync(project.Id, cascade: false);
+                await _api.DeleteProjectAsync(project.Id, force: false);
                 // The local list is updated only after the server call returns without throwing.
                 Projects.Remove(project);
                 // Selection is cleared so OpenCommand cannot target a row that has been removed.
@@ -194,7 +194,7 @@ public partial class OpenProjectDialogViewModel : ObservableObject
                 {
                     // The cascading delete also removes the project's models, jobs and documents,
                     // as the prompt states.
-                    await _api.DeleteProjectAsync(project.Id, cascade: true);
+                    await _api.DeleteProjectAsync(project.Id, force: true);
                     Projects.Remove(project);
                     if (SelectedProject?.Id == project.Id)
                     {

@@ -305,7 +305,7 @@ public class PublishedAppsViewModel : ObservableObject
 				return;
 			}
 
-			var response = await _api.GetProjectsAsync(workspace.Id, page: 1, pageSize: 200);
+			var response = await _api.GetProjectsAsync(workspace.Id, pageNumber: 1, pageSize: 200);
 			if (!response.Success || response.Data == null)
 			{
 				ErrorMessage = response.Message ?? "Error al cargar los proyectos";
@@ -381,7 +381,7 @@ public class PublishedAppsViewModel : ObservableObject
 			ErrorMessage = null;
 			SuccessMessage = null;
 
-			var response = await _api.GetProjectsAsync(workspace.Id, page: 1, pageSize: 200);
+			var response = await _api.GetProjectsAsync(workspace.Id, pageNumber: 1, pageSize: 200);
 			if (!response.Success || response.Data == null)
 			{
 				ErrorMessage = response.Message ?? "Error al cargar los proyectos";

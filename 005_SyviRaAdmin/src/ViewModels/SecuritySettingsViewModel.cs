@@ -1150,7 +1150,7 @@ public partial class SecuritySettingsViewModel : ObservableObject
             {
                 foreach (var p in projectsResp.Data.Items.OrderBy(p => p.Name))
                 {
-                    dialogVm.ProjectItems.Add(new GroupProjectItem
+                    dialogVm.ProjectItems.Add(new WorkspaceProjectAccessItem
                     {
                         ProjectId    = p.Id,
                         ProjectCode  = p.Code,

@@ -44,12 +44,12 @@ namespace SyviRa.Admin.ViewModels
 
         public ObservableCollection<StageNode> Children { get; }
 
-        public StageNode(string name, string iconName, bool isStageHeader = false)
-            : this(name, iconName, new List<StageNode>(), isStageHeader)
+        public StageNode(string name, string iconName, bool isFolder = false)
+            : this(name, iconName, new List<StageNode>(), isFolder)
         {
         }
 
-        public StageNode(string name, string iconName, IEnumerable<StageNode> children, bool isStageHeader = false)
+        public StageNode(string name, string iconName, IEnumerable<StageNode> children, bool isFolder = false)
         {
             // Assigning the field skips OnNameChanged, so no change notification fires during
             // construction.
@@ -62,7 +62,7 @@ namespace SyviRa.Admin.ViewModels
                 LanguageService.LanguageChanged += (_, _) => OnPropertyChanged(nameof(DisplayName));
 
             this.iconName = iconName;
-            this.isStageHeader = isStageHeader;
+            this.isStageHeader = isFolder;
             Children = new ObservableCollection<StageNode>(children);
         }
     }

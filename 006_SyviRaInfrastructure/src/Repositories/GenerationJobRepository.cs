@@ -322,7 +322,7 @@ public sealed class GenerationJobRepository : GenericRepository<GenerationJob>, 
     /// <param name="status">Filtro opcional por status do job</param>
     /// <param name="projectId">Filtro opcional por projeto (via ModelInstance)</param>
     /// <param name="cancellationToken">Token de cancelamento</param>
-    public async Task<(List<GenerationJob> Jobs, int TotalCount)> GetPagedAsync(
+    public async Task<(List<GenerationJob> Items, int TotalCount)> GetPagedAsync(
         int pageNumber,
         int pageSize,
         JobStatus? status = null,
@@ -358,7 +358,7 @@ public sealed class GenerationJobRepository : GenericRepository<GenerationJob>, 
     /// <summary>
     /// Obtém um resumo do pipeline de jobs.
     /// </summary>
-    public async Task<(int pending, int running, int succeeded, int failed, int total)> GetSummaryAsync(
+    public async Task<(int Pending, int Running, int Completed, int Failed, int Cancelled)> GetSummaryAsync(
         CancellationToken cancellationToken = default)
     {
         // Each status present produces one group. A status with no jobs has no group, and the
