@@ -19,6 +19,7 @@ using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.SignalR;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.Extensions.Options;
+using System.IO.Compression;
 using System.Security.Claims;
 
 /// <summary>
@@ -219,7 +220,7 @@ public class ProjectsController : LocalizedControllerBase
             // Traer todos los proyectos activos con paginacion amplia (publico)
             var (projects, _) = await _projectRepository.GetPagedAsync(
                 pageNumber: 1, pageSize: 100,
-                status: ProjectStatus.Published, search: search);
+                status: ProjectStatus.Published, searchTerm: search);
 
             var publishedProjects = projects
                 .Where(_publishedLicenses.HasValidGrant)
@@ -1132,7 +1133,7 @@ public class ProjectsController : LocalizedControllerBase
                 if (archive.Entries.Any(e => BundleSource.IsSourceEntry(e.FullName)))
                 {
                     return BadRequest(ApiResponse<object>.ErrorResult(
-                        Text(ApiTexts.ZipContainsSources, BundleSource.SrcDirectory)));
+                        Text(ApiTexts.ZipContainsSources, BundleSource.FolderName)));
                 }
                 if (archive.GetEntry("index.html") == null)
                 {

@@ -1,4 +1,3 @@
-using SyviRa.Infrastructure.Localization;
 using Microsoft.AspNetCore.Mvc;
 using ControllerBase = Microsoft.AspNetCore.Mvc.ControllerBase;
 
