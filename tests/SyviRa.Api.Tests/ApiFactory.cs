@@ -1,0 +1,95 @@
+using System.Net.Http.Headers;
+using System.Net.Http.Json;
+using System.Text.Json;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.Mvc.Testing;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
+using Npgsql;
+using SyviRa.Infrastructure.Data;
+
+namespace SyviRa.Api.Tests;
+
+/// <summary>
+/// The real API (Program) on the test PostgreSQL: a fresh, uniquely named database and a temporary
+/// storage folder per factory, both removed on dispose. Shared by the API test classes
+/// (IClassFixture&lt;ApiFactory&gt;).
+/// </summary>
+public sealed class ApiFactory : WebApplicationFactory<Program>, IAsyncLifetime
+{
+    public const string AdminEmail = "admin@syvira.local";
+    public const string AdminPassword = "Test-Admin-1!";
+
+    public static readonly JsonSerializerOptions Json = new(JsonSerializerDefaults.Web);
+
+    private readonly string _server =
+        Environment.GetEnvironmentVariable("SYVIRA_TEST_POSTGRES") is { Length: > 0 } value
+            ? value
+            : "Host=127.0.0.1;Port=55432;Username=syvira;Password=syvira";
+    private readonly string _database = "syvira_api_test_" + Guid.NewGuid().ToString("N");
+
+    public string StoragePath { get; } = Path.Combine(Path.GetTempPath(), "syvira-api-test-" + Guid.NewGuid().ToString("N"));
+
+    public string ConnectionString => new NpgsqlConnectionStringBuilder(_server) { Database = _database }.ConnectionString;
+
+    protected override void ConfigureWebHost(IWebHostBuilder builder)
+    {
+        builder.ConfigureAppConfiguration((_, config) => config.AddInMemoryCollection(new Dictionary<string, string?>
+        {
+            ["ConnectionStrings:DefaultConnection"] = ConnectionString,
+            ["Storage:RootPath"] = StoragePath,
+            ["Seed:AdminPassword"] = AdminPassword
+        }));
+    }
+
+    /// <summary>Runs code against the API's own database context (arranging state, reading ids).</summary>
+    public async Task<T> WithDbAsync<T>(Func<AppDbContext, Task<T>> action)
+    {
+        using var scope = Services.CreateScope();
+        return await action(scope.ServiceProvider.GetRequiredService<AppDbContext>());
+    }
+
+    /// <summary>A client signed in as the given user (the admin by default).</summary>
+    public async Task<HttpClient> LoginAsync(string email = AdminEmail, string password = AdminPassword)
+    {
+        var client = CreateClient();
+        var response = await client.PostAsJsonAsync("/api/auth/login", new { email, password });
+        response.EnsureSuccessStatusCode();
+        var body = await response.Content.ReadFromJsonAsync<JsonElement>();
+        client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue(
+            "Bearer", body.GetProperty("data").GetProperty("accessToken").GetString());
+        return client;
+    }
+
+    Task IAsyncLifetime.InitializeAsync() => Task.CompletedTask;
+
+    Task IAsyncLifetime.DisposeAsync() => DisposeAsync().AsTask();
+
+    private bool _dropped;
+
+    public override async ValueTask DisposeAsync()
+    {
+        await base.DisposeAsync();
+        if (_dropped) return;
+        _dropped = true;
+        NpgsqlConnection.ClearAllPools();
+        await using (var connection = new NpgsqlConnection(new NpgsqlConnectionStringBuilder(_server) { Database = "postgres" }.ConnectionString))
+        {
+            await connection.OpenAsync();
+            await using var drop = new NpgsqlCommand($"DROP DATABASE IF EXISTS \"{_database}\" WITH (FORCE)", connection);
+            await drop.ExecuteNonQueryAsync();
+        }
+        if (Directory.Exists(StoragePath)) Directory.Delete(StoragePath, recursive: true);
+    }
+}
+
+public static class HttpJson
+{
+    /// <summary>The "data" of an ApiResponse envelope, after checking the status code.</summary>
+    public static async Task<JsonElement> DataAsync(this HttpResponseMessage response)
+    {
+        var text = await response.Content.ReadAsStringAsync();
+        Assert.True(response.IsSuccessStatusCode, $"{(int)response.StatusCode}: {text}");
+        return JsonDocument.Parse(text).RootElement.GetProperty("data");
+    }
+}
