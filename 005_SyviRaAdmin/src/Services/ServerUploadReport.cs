@@ -42,6 +42,8 @@ public static class ServerUploadReport
     /// </summary>
     public static bool HasProblems(IEnumerable<ServerUploadResult> results) =>
         results.Any(r => r.Outcome is ServerUploadOutcome.UploadedNotPublished
+            or ServerUploadOutcome.UploadedPublishFailed
+            or ServerUploadOutcome.PublishFailed
             or ServerUploadOutcome.Failed
             or ServerUploadOutcome.NotPublished
             or ServerUploadOutcome.TablesNotAssigned);
@@ -196,8 +198,11 @@ public static class ServerUploadReport
 
         text.Append(spanish ? "Servidor: " : "Server: ").AppendLine(server.ToString());
         Section(ServerUploadOutcome.Published, spanish ? "Subidos y publicados" : "Uploaded and published");
+        Section(ServerUploadOutcome.UploadedAndPublished, spanish ? "Subidos enteros y publicados" : "Uploaded whole and published");
         Section(ServerUploadOutcome.UploadedDraft, spanish ? "Subidos como borrador" : "Uploaded as drafts");
         Section(ServerUploadOutcome.UploadedNotPublished, spanish ? "Subidos, pero sin publicar" : "Uploaded but not published");
+        Section(ServerUploadOutcome.UploadedPublishFailed, spanish ? "Subidos enteros, pero no se han podido publicar" : "Uploaded whole, but could not be published");
+        Section(ServerUploadOutcome.PublishFailed, spanish ? "No se han podido publicar" : "Could not be published");
         Section(ServerUploadOutcome.ConfiguratorUpdated, spanish ? "Configurador actualizado" : "Configurator updated");
         Section(ServerUploadOutcome.TablesUpdated, spanish ? "Tablas asignadas actualizadas" : "Assigned tables updated");
         Section(ServerUploadOutcome.TablesNotAssigned, spanish ? "Sin cambiar sus tablas asignadas" : "Assigned tables not changed");
