@@ -14,6 +14,11 @@ public partial class DrawingDoc : ModelDoc2, IDrawingDoc
     internal DrawingDoc(SldWorks app, string path, DocumentFile data)
         : base(app, path, data)
     {
+        // A drawing always has a sheet.
+        if (data.Sheets.Count == 0)
+        {
+            data.Sheets.Add(new SheetData());
+        }
     }
 
     public object GetCurrentSheet() => Data.Sheets.Count == 0 ? null : SheetOf(Data.Sheets[_current]);

@@ -37,6 +37,9 @@ public partial class ModelDoc2 : IModelDoc2
 
     internal Sketch EditedSketch { get; set; }
 
+    /// <summary>Loaded only because an open document uses it; closing its last user unloads it.</summary>
+    internal bool Hidden { get; set; }
+
     public ConfigurationManager ConfigurationManager => Wrap(Data.Configurations, () => new ConfigurationManager(this));
 
     public object SelectionManager => Wrap(Selection, () => new SelectionMgr(this));
@@ -328,6 +331,7 @@ public partial class ModelDocExtension : IModelDocExtension
             {
                 SketchPoint point => point.Sketch.Data.Points.Remove(point.Data),
                 SketchSegment segment => segment.Sketch.Data.Segments.Remove(segment.Data),
+                Annotation annotation => annotation.Delete(),
                 _ => false,
             };
         }

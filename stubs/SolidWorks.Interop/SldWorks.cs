@@ -43,6 +43,8 @@ public partial class SldWorks : ISldWorks
             return null;
         }
 
+        doc.Hidden = false;
+
         FileOpenNotify?.Invoke(doc.GetPathName());
         SetActive(doc);
         return doc;
@@ -57,6 +59,7 @@ public partial class SldWorks : ISldWorks
         }
 
         _documents.Remove(doc);
+        ReleaseHidden();
         if (ReferenceEquals(_active, doc))
         {
             SetActive(_documents.LastOrDefault());
@@ -191,6 +194,8 @@ public partial class SldWorks : ISldWorks
             (int)swDocumentTypes_e.swDocASSEMBLY => new AssemblyDoc(this, path, data),
             _ => new DrawingDoc(this, path, data),
         };
+        // A document loaded for another one (no type asked) stays hidden until it is opened itself.
+        doc.Hidden = type is null;
         _documents.Add(doc);
 
         // The documents it uses are loaded with it, as SolidWorks loads an assembly's components and a
@@ -209,6 +214,22 @@ public partial class SldWorks : ISldWorks
         }
 
         return doc;
+    }
+
+    /// <summary>Unloads the documents that were loaded only for others and that no open document uses now.</summary>
+    private void ReleaseHidden()
+    {
+        var used = new HashSet<ModelDoc2>(ReferenceEqualityComparer.Instance);
+        void Use(ModelDoc2 doc)
+        {
+            if (used.Add(doc))
+            {
+                doc.Referenced.Values.ToList().ForEach(Use);
+            }
+        }
+
+        _documents.Where(d => !d.Hidden).ToList().ForEach(Use);
+        _documents.RemoveAll(d => d.Hidden && !used.Contains(d));
     }
 
     private DocumentFile ReadFile(string path)

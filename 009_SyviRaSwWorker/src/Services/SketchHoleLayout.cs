@@ -601,7 +601,7 @@ internal sealed partial class SketchHoleLayout
             // replaced the plan's dimensions.
             var profile = found.Where(p => Near(p.Model[0], center.X) && Near(p.Model[1], center.Y)).ToArray();
             if (!_nativeProfile)
-                _plan.ValidatePhysicalHole(profile.Select(p => (p.Diameter, p.Depth)));
+                _plan.ValidatePhysicalHole(profile.Select(p => (p.Diameter / 2, p.Depth)));
         }
 
         // Each extra row owns its own hole feature; every row must have left

@@ -4,8 +4,6 @@ using Microsoft.Extensions.Options;
 using Serilog;
 using SolidWorks.Interop.sldworks;
 using SolidWorks.Interop.swconst;
-using SyviRa.SwWorker.Api;
-using SyviRa.Core.Metrics;
 using System.IO.Compression;
 
 namespace SyviRa.SwWorker.Services;
