@@ -45,7 +45,7 @@ public sealed class SqlConnectionProfilesController(IOptions<StorageOptions> sto
         var path = PathFor(user);
         // A missing file means the user has no profiles yet and yields an empty list rather than
         // an error.
-        return File.Exists(path) ? JsonSerializer.Deserialize<List<SqlConnectionProfile>>(Protector(user).Unprotect(File.ReadAllText(path))) ?? [] : [];
+        return System.IO.File.Exists(path) ? JsonSerializer.Deserialize<List<SqlConnectionProfile>>(Protector(user).Unprotect(System.IO.File.ReadAllText(path))) ?? [] : [];
     }
 
     internal IReadOnlyList<SqlConnectionProfile> ReadStoredProfiles(string user)
@@ -62,10 +62,10 @@ public sealed class SqlConnectionProfilesController(IOptions<StorageOptions> sto
         var temporary = path + "." + Guid.NewGuid().ToString("N") + ".tmp";
         try
         {
-            File.WriteAllText(temporary, Protector(user).Protect(JsonSerializer.Serialize(values)));
-            File.Move(temporary, path, true);
+            System.IO.File.WriteAllText(temporary, Protector(user).Protect(JsonSerializer.Serialize(values)));
+            System.IO.File.Move(temporary, path, true);
         }
-        finally { if (File.Exists(temporary)) File.Delete(temporary); }
+        finally { if (System.IO.File.Exists(temporary)) System.IO.File.Delete(temporary); }
     }
 
     [HttpGet]

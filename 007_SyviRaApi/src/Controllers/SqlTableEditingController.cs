@@ -230,7 +230,7 @@ public sealed class SqlTableEditingController : LocalizedControllerBase
         if (table is null) return NotFound();
         try
         {
-            await using var connection = new SqlConnection(SqlTableImportController.BuildConnectionString(source));
+            await using var connection = new SqlConnection(SqlTableImportController.BuildConnectionString(source, false));
             await connection.OpenAsync(ct);
             // insertOnly is false, so a table without a primary key comes back with every column
             // marked read-only.
@@ -246,7 +246,7 @@ public sealed class SqlTableEditingController : LocalizedControllerBase
     }
     public static async Task<SqlTableSourceBinding> ValidateSourceAsync(SqlTableImportRequest source, string json, CancellationToken ct)
     {
-        await using var connection = new SqlConnection(SqlTableImportController.BuildConnectionString(source));
+        await using var connection = new SqlConnection(SqlTableImportController.BuildConnectionString(source, false));
         await connection.OpenAsync(ct);
         var columns = await Columns(connection, null, source, ct, false);
         ValidateImportedRows(json, columns);
@@ -291,7 +291,7 @@ public sealed class SqlTableEditingController : LocalizedControllerBase
         var link = new SqlTableLinkStore(storage, protection).Load(id);
         if (link is not null)
         {
-            await using var connection = new SqlConnection(SqlTableImportController.BuildConnectionString(link.Connection));
+            await using var connection = new SqlConnection(SqlTableImportController.BuildConnectionString(link.Connection, false));
             await connection.OpenAsync(ct);
             var columns = await Columns(connection, null, link.Connection, ct, false);
             var json = await Snapshot(connection, link.Connection, columns, ct);
@@ -373,7 +373,7 @@ public sealed class SqlTableEditingController : LocalizedControllerBase
                     DataJson = table.DataJson, CreatedAt = table.CreatedAt, UpdatedAt = table.UpdatedAt }, Text(ApiTexts.SavedToSyviRaJson)));
             }
             await context.Entry(table).ReloadAsync(ct);
-            await using var connection = new SqlConnection(SqlTableImportController.BuildConnectionString(source));
+            await using var connection = new SqlConnection(SqlTableImportController.BuildConnectionString(source, false));
             await connection.OpenAsync(ct);
             // Serializable keeps every row read or locked in this batch stable until commit.
             await using var transaction = (SqlTransaction)await connection.BeginTransactionAsync(IsolationLevel.Serializable, ct);
@@ -590,7 +590,7 @@ public sealed class SqlTableEditingController : LocalizedControllerBase
             var table = await context.LookupTables.FindAsync([id], ct) ?? throw new InvalidOperationException(ApiTexts.TableNoLongerExists.Original());
             var source = new SqlTableLinkStore(storage, protection).Load(id)?.Connection
                 ?? throw new InvalidOperationException(ApiTexts.TableHasNoSqlSource.Original());
-            await using var connection = new SqlConnection(SqlTableImportController.BuildConnectionString(source));
+            await using var connection = new SqlConnection(SqlTableImportController.BuildConnectionString(source, false));
             await connection.OpenAsync(ct);
             await using var transaction = (SqlTransaction)await connection.BeginTransactionAsync(IsolationLevel.ReadCommitted, ct);
             var columns = await Columns(connection, transaction, source, ct, insertOnly: true);
@@ -639,7 +639,7 @@ public sealed class SqlTableEditingController : LocalizedControllerBase
             if (table is null) return NotFound();
             var source = new SqlTableLinkStore(storage, protection).Load(id)?.Connection;
             if (source is null) return BadRequest(new { error = Text(ApiTexts.TableHasNoSqlSource) });
-            await using var connection = new SqlConnection(SqlTableImportController.BuildConnectionString(source));
+            await using var connection = new SqlConnection(SqlTableImportController.BuildConnectionString(source, false));
             await connection.OpenAsync(ct);
             await using var transaction = (SqlTransaction)await connection.BeginTransactionAsync(IsolationLevel.Serializable, ct);
             var columns = await Columns(connection, transaction, source, ct);

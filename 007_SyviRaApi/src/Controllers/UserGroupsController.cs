@@ -21,7 +21,7 @@ namespace SyviRa.Api.Controllers;
 [ApiController]
 [Route("api/usergroups")]
 [Produces("application/json")]
-[Authorize(Roles = MsRoles.Admin)]
+[Authorize(Roles = Roles.Admin)]
 public class UserGroupsController : LocalizedControllerBase
 {
     private readonly IUserGroupRepository _repo;

@@ -19,4 +19,15 @@ public abstract class LocalizedControllerBase : ControllerBase
     /// </summary>
     protected string Translate(string message)
         => ApiTexts.Translate(message, Language) ?? message;
+
+    /// <summary>
+    /// The message of a validation key the controllers name; an unknown key is returned as it is.
+    /// </summary>
+    protected string Validation(string key) => key switch
+    {
+        "SelectTable" => Text(ApiTexts.SqlTableRequired),
+        "SqlImportLimitRows" => Text(ApiTexts.SqlImportTooManyRows),
+        "SqlImportLimitBytes" => Text(ApiTexts.SqlImportTooLarge),
+        _ => key
+    };
 }
