@@ -1,6 +1,7 @@
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using SyviRa.Api.Licensing;
+using SyviRa.Core.Entitlement;
 
 namespace SyviRa.Api.Controllers;
 

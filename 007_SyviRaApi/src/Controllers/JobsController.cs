@@ -54,13 +54,11 @@ public class JobsController : LocalizedControllerBase
     public async Task<ActionResult<ApiResponse<PagedResult<GenerationJobDto>>>> GetJobs(
         [FromQuery] int pageNumber = 1,
         [FromQuery] int pageSize = 20,
-        [FromQuery] SyviRa.Api.DTOs.Jobs.JobStatus? status = null,
+        [FromQuery] SyviRa.Core.Entities.JobStatus? status = null,
         [FromQuery] Guid? projectId = null)
     {
         try
         {
-            // The API status enum is cast to the entity enum by numeric value. Both enums must
-            // keep the same underlying numbers, or the filter will pick the wrong status.
             var (jobs, totalCount) = await _jobRepository.GetPagedAsync(
                 pageNumber,
                 pageSize,
@@ -270,7 +268,7 @@ public class JobsController : LocalizedControllerBase
                 id,
                 User.FindFirstValue(ClaimTypes.NameIdentifier),
                 executionId,
-                succeeded: true,
+                success: true,
                 calculatedVariablesJson: System.Text.Json.JsonSerializer.Serialize(request.CalculatedVariables),
                 generatedFilesJson: System.Text.Json.JsonSerializer.Serialize(request.GeneratedFiles));
 
@@ -351,7 +349,7 @@ public class JobsController : LocalizedControllerBase
                 id,
                 User.FindFirstValue(ClaimTypes.NameIdentifier),
                 executionId,
-                succeeded: false,
+                success: false,
                 calculatedVariablesJson: "{}",
                 generatedFilesJson: "[]",
                 errorMessage: request.ErrorMessage,

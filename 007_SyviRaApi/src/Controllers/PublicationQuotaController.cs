@@ -7,6 +7,7 @@ using SyviRa.Api.DTOs.Common;
 using SyviRa.Api.Licensing;
 using SyviRa.Api.Localization;
 using SyviRa.Core.Entities;
+using SyviRa.Core.Enums;
 using SyviRa.Infrastructure.Data;
 
 namespace SyviRa.Api.Controllers;

@@ -1,3 +1,5 @@
+using SyviRa.Core.Entitlement;
+
 namespace SyviRa.Api.Licensing;
 
 /// <summary>

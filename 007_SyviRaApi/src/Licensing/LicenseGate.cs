@@ -5,6 +5,7 @@ using SyviRa.Api.Configuration;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
 using SyviRa.Core.Licensing;
+using SyviRa.Core.Entitlement;
 using Org.BouncyCastle.Crypto.Parameters;
 using Org.BouncyCastle.Crypto.Signers;
 

@@ -1,4 +1,5 @@
 using SyviRa.Core.Cad;
+using SyviRa.Core.Entities;
 
 namespace SyviRa.Api.DTOs.Jobs;
 
