@@ -2,9 +2,15 @@ using System.Net.Http.Headers;
 using System.Net.Http.Json;
 using System.Text.Json;
 using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Mvc.Testing;
+using Microsoft.AspNetCore.TestHost;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Logging;
+using Microsoft.Extensions.Options;
+using SyviRa.Api.Configuration;
+using SyviRa.Api.Licensing;
 using Npgsql;
 using SyviRa.Infrastructure.Data;
 
@@ -13,7 +19,8 @@ namespace SyviRa.Api.Tests;
 /// <summary>
 /// The real API (Program) on the test PostgreSQL: a fresh, uniquely named database and a temporary
 /// storage folder per factory, both removed on dispose. Shared by the API test classes
-/// (IClassFixture&lt;ApiFactory&gt;).
+/// (IClassFixture&lt;ApiFactory&gt;). The licence server is the stand-in (stubs/LicenseServer), started on a free
+/// port of 127.0.0.1; the licence gate keeps its state files (license-state.json, trial.json) in the storage folder.
 /// </summary>
 public sealed class ApiFactory : WebApplicationFactory<Program>, IAsyncLifetime
 {
@@ -30,6 +37,11 @@ public sealed class ApiFactory : WebApplicationFactory<Program>, IAsyncLifetime
 
     public string StoragePath { get; } = Path.Combine(Path.GetTempPath(), "syvira-api-test-" + Guid.NewGuid().ToString("N"));
 
+    /// <summary>The folder of the licence gate's own state and trial files.</summary>
+    public string LicenceStatePath => Path.Combine(StoragePath, "licence");
+
+    private WebApplication? _licenceServer;
+
     public string ConnectionString => new NpgsqlConnectionStringBuilder(_server) { Database = _database }.ConnectionString;
 
     protected override void ConfigureWebHost(IWebHostBuilder builder)
@@ -38,8 +50,12 @@ public sealed class ApiFactory : WebApplicationFactory<Program>, IAsyncLifetime
         {
             ["ConnectionStrings:DefaultConnection"] = ConnectionString,
             ["Storage:RootPath"] = StoragePath,
-            ["Seed:AdminPassword"] = AdminPassword
+            ["Seed:AdminPassword"] = AdminPassword,
+            ["Activation:ControlPlaneUrl"] = _licenceServer?.Urls.First()
         }));
+        builder.ConfigureTestServices(services => services.AddSingleton<ILicenseGate>(sp => new LicenseGate(
+            sp.GetRequiredService<IOptions<ActivationOptions>>().Value, sp.GetRequiredService<IMachineFingerprintProvider>(),
+            sp.GetRequiredService<ILogger<LicenseGate>>(), LicenceStatePath, LicenceStatePath, () => DateTime.UtcNow)));
     }
 
     /// <summary>Runs code against the API's own database context (arranging state, reading ids).</summary>
@@ -61,7 +77,11 @@ public sealed class ApiFactory : WebApplicationFactory<Program>, IAsyncLifetime
         return client;
     }
 
-    Task IAsyncLifetime.InitializeAsync() => Task.CompletedTask;
+    async Task IAsyncLifetime.InitializeAsync()
+    {
+        _licenceServer = SyviRa.Stubs.LicenseServer.LicenseServerStandIn.Create("http://127.0.0.1:0");
+        await _licenceServer.StartAsync();
+    }
 
     Task IAsyncLifetime.DisposeAsync() => DisposeAsync().AsTask();
 
@@ -72,6 +92,7 @@ public sealed class ApiFactory : WebApplicationFactory<Program>, IAsyncLifetime
         await base.DisposeAsync();
         if (_dropped) return;
         _dropped = true;
+        if (_licenceServer is not null) await _licenceServer.DisposeAsync();
         NpgsqlConnection.ClearAllPools();
         await using (var connection = new NpgsqlConnection(new NpgsqlConnectionStringBuilder(_server) { Database = "postgres" }.ConnectionString))
         {
