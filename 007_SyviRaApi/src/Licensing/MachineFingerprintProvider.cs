@@ -27,6 +27,6 @@ public sealed class MachineFingerprintProvider : IMachineFingerprintProvider
             Environment.OSVersion.VersionString);
         // The hex SHA-256 is always 64 characters, whatever the length of the joined input.
         var digest = SHA256.HashData(Encoding.UTF8.GetBytes(material));
-        return Convert.ToHexString(digest);
+        return Convert.ToHexStringLower(digest);
     }
 }
