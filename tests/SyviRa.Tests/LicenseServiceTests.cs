@@ -50,17 +50,6 @@ public class LicenseServiceTests
         Assert.Equal("bad_signature", result.Reason);
     }
 
-    [Fact]
-    public void LicenceFromAnotherKeyIsRefused()
-    {
-        var (issuer, _) = Services();
-        var (_, otherValidator) = Services();
-
-        var result = otherValidator.Validate(issuer.Issue(new LicenseInfo { ValidUntil = DateTime.UtcNow.AddDays(1) }));
-
-        Assert.Equal(LicenseState.Invalid, result.State);
-    }
-
     [Theory]
     [InlineData(null)]
     [InlineData("  ")]

@@ -13,10 +13,7 @@ public interface IApiStatusService
     bool IsApiOnline { get; }
     bool IsWebOnline { get; }
     bool IsWorkerOnline { get; }
-    bool IsOnline { get; }
     string Status { get; }
 
-    Task CheckAllAsync();
     void StartMonitoring();
-    void StopMonitoring();
 }

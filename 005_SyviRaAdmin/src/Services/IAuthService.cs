@@ -5,15 +5,10 @@ namespace SyviRa.Admin.Services;
 /// </summary>
 public interface IAuthService
 {
-    string? Token { get; }
     string? Username { get; }
-    string[]? Roles { get; }
-    bool IsAuthenticated { get; }
 
     /// <summary>
     /// False for bad credentials and for network or server errors alike.
     /// </summary>
     Task<bool> LoginAsync(string username, string password);
-
-    void Logout();
 }

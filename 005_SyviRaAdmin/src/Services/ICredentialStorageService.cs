@@ -7,5 +7,4 @@ public interface ICredentialStorageService
 {
     Task SaveCredentialsAsync(string username, string password, bool rememberMe);
     Task<(string? username, string? password, bool rememberMe)> LoadCredentialsAsync();
-    Task ClearCredentialsAsync();
 }

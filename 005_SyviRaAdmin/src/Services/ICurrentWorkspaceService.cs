@@ -11,7 +11,6 @@ public interface ICurrentWorkspaceService
     event EventHandler? WorkspacesListChanged;
 
     WorkspaceDto? Current { get; }
-    bool HasActiveWorkspace { get; }
 
     Task SetCurrentAsync(WorkspaceDto? workspace);
     void NotifyWorkspacesListChanged();

@@ -19,7 +19,7 @@ public sealed class GenerationJobRepository : GenericRepository<GenerationJob>, 
 
     /// <summary>
     /// Enfileira um Job em transação única:
-    /// 1. Atualiza ModelInstance.Status para Queued com compare-and-swap
+    /// 1. Atualiza ModelInstance.Status para Submitted com compare-and-swap
     /// 2. Insere GenerationJob com status Pending
     /// 
     /// Se o compare-and-swap falhar (status mudou), retorna false e nenhum Job é criado.
@@ -30,7 +30,7 @@ public sealed class GenerationJobRepository : GenericRepository<GenerationJob>, 
         ModelInstanceStatus expectedStatus)
     {
         // The compare-and-swap on ModelInstance and the job insert share this transaction, so an
-        // instance is never left Queued without a job, and a job never exists for an instance
+        // instance is never left Submitted without a job, and a job never exists for an instance
         // whose swap failed.
         await using var transaction = await _context.Database.BeginTransactionAsync();
 
@@ -62,7 +62,7 @@ public sealed class GenerationJobRepository : GenericRepository<GenerationJob>, 
                 // ExecuteUpdateAsync writes straight to the database and leaves tracked entities
                 // alone. A tracked ModelInstance would still hold the old Status, and
                 // SaveChangesAsync below could write it back if it were modified. Detaching it
-                // also makes later reads load the Queued status.
+                // also makes later reads load the Submitted status.
                 entry.State = EntityState.Detached;
             }
 
@@ -90,7 +90,7 @@ public sealed class GenerationJobRepository : GenericRepository<GenerationJob>, 
     /// <summary>
     /// Inicia um Job em transação única:
     /// 1. Atualiza GenerationJob: Status=Running, StartedAt, LockedAt, WorkerId, ExecutionId
-    /// 2. Atualiza ModelInstance: Status=Running
+    /// 2. Atualiza ModelInstance: Status=Generating
     /// 
     /// Usa compare-and-swap no GenerationJob: Status = Pending
     /// Retorna o job atualizado.
@@ -140,7 +140,7 @@ public sealed class GenerationJobRepository : GenericRepository<GenerationJob>, 
                     .SetProperty(x => x.WorkerId, workerId)
                     .SetProperty(x => x.ExecutionId, executionId));
 
-            // Atualiza ModelInstance para Running
+            // Atualiza ModelInstance para Generating
             await _context.ModelInstances
                 .Where(m => m.Id == job.ModelInstanceId)
                 .ExecuteUpdateAsync(m => m.SetProperty(x => x.Status, ModelInstanceStatus.Generating)
@@ -184,7 +184,7 @@ public sealed class GenerationJobRepository : GenericRepository<GenerationJob>, 
 
     /// <summary>
     /// Finaliza um Job em transação única:
-    /// 1. Atualiza GenerationJob: Status(Succeeded/Failed), FinishedAt, CalculatedVariablesJson, GeneratedFilesJson, ErrorMessage, StackTrace
+    /// 1. Atualiza GenerationJob: Status(Completed/Failed), FinishedAt, CalculatedVariablesJson, GeneratedFilesJson, ErrorMessage, StackTrace
     /// 2. Atualiza ModelInstance: Status, CalculatedVariablesJson, GeneratedFilesJson
     /// 
     /// Guarda: WHERE Id = @id AND WorkerId = @workerId AND ExecutionId = @executionId AND Status = Running
@@ -369,7 +369,7 @@ public sealed class GenerationJobRepository : GenericRepository<GenerationJob>, 
             .ToListAsync(cancellationToken);
 
         // Each instance is counted once, even when it has several Pending jobs. Only instances
-        // that are still Queued are included.
+        // that are still Submitted are included.
         var uniqueQueuedInstances = await _dbSet
             .Where(j => j.Status == JobStatus.Pending && j.ModelInstance.Status == ModelInstanceStatus.Submitted)
             .Select(j => j.ModelInstanceId)
@@ -449,7 +449,7 @@ public sealed class GenerationJobRepository : GenericRepository<GenerationJob>, 
                 if (rowsAffected == 0)
                     continue; // Job já foi finalizado ou teve o heartbeat renovado
 
-                // Atualiza ModelInstance correspondente se ainda está Running
+                // Atualiza ModelInstance correspondente se ainda está Generating
                 await _context.ModelInstances
                     .Where(m => m.Id == instanceId &&
                                m.Status == ModelInstanceStatus.Generating)
