@@ -75,7 +75,7 @@ public sealed class ProjectPackagesController(
     [RequestSizeLimit(MaxPackageBytes)]
     [RequestFormLimits(MultipartBodyLengthLimit = MaxPackageBytes)]
     public async Task<IActionResult> Import(IFormFile file, [FromForm] Guid groupId,
-        [FromForm] string code, CancellationToken ct)
+        [FromForm] string? code, CancellationToken ct)
     {
         // Empty uploads are rejected before waiting on the import lock.
         if (file.Length == 0)

@@ -11,7 +11,7 @@ public sealed partial class ProjectPackageService
     {
         var state = new ExportState { service = this, id = id };
         state.project = await db.Projects.AsNoTracking().SingleOrDefaultAsync(p => p.Id == id, ct)
-            ?? throw new KeyNotFoundException(ApiTexts.ProjectNotFound);
+            ?? throw new KeyNotFoundException(ApiTexts.ProjectNotFound.Original());
         ValidateCadProject(state.project);
         var configurations = CadEngineConfigurations.Read(state.project);
 
@@ -86,7 +86,7 @@ public sealed partial class ProjectPackageService
         {
             if (!File.Exists(path))
             {
-                throw new InvalidDataException(ApiTexts.PackageProjectFileNotFound(path));
+                throw new InvalidDataException(ApiTexts.PackageProjectFileNotFound.Original(path));
             }
         }
 
@@ -97,9 +97,9 @@ public sealed partial class ProjectPackageService
             .ToArray();
         // With no preparer configured, stale sidecars are left as they are and the export still
         // goes on with an empty map.
-        if (stale.Length != 0 && dependencyPreparer != null)
+        if (stale.Length != 0 && preparation != null)
         {
-            state.prepared = await dependencyPreparer.PrepareAsync(stale, ct);
+            state.prepared = await preparation.PrepareAsync(stale, ct);
         }
         else
         {
@@ -179,7 +179,7 @@ public sealed partial class ProjectPackageService
             // A bundle without index.html at its root is rejected.
             if (!state.files.ContainsKey("bundle/index.html"))
             {
-                throw new InvalidDataException(ApiTexts.PackageConfiguratorIndexMissing);
+                throw new InvalidDataException(ApiTexts.PackageConfiguratorIndexMissing.Original());
             }
         }
 
@@ -189,7 +189,7 @@ public sealed partial class ProjectPackageService
             // stops the export.
             if (!state.project.IconUrl.StartsWith("/uploads/projects/", StringComparison.OrdinalIgnoreCase))
             {
-                throw new InvalidDataException(ApiTexts.PackageIconNotLocal);
+                throw new InvalidDataException(ApiTexts.PackageIconNotLocal.Original());
             }
 
             var iconPath = state.project.IconUrl.Substring("/uploads/projects/".Length);
@@ -230,14 +230,14 @@ public sealed partial class ProjectPackageService
         // are checked before any byte goes to the output stream.
         if (json.Length > 16777216 || state.files.Count >= 20000)
         {
-            throw new InvalidDataException(ApiTexts.PackageLimits);
+            throw new InvalidDataException(ApiTexts.PackageLimits.Original());
         }
 
         // The size total uses the current file lengths plus the JSON, so a too-large package fails
         // before the archive is created.
         if (state.files.Values.Sum(p => new FileInfo(p).Length) + json.Length > MaxBytes)
         {
-            throw new InvalidDataException(ApiTexts.PackageTooLarge);
+            throw new InvalidDataException(ApiTexts.PackageTooLarge.Original());
         }
 
         // leaveOpen is true, so the caller's stream stays open after the archive writes its

@@ -50,6 +50,9 @@ public sealed partial class ProjectPackageService
         public Dictionary<string,string> ModelSources { get; set; } = [];
         public Dictionary<string,string[]> Dependencies { get; set; }=[];
     }
+#if PACKAGE_EXPORT_FROM_PROJECT_FILES
+    // Out of the build: this ExportAsync walks members Core lacks (Project.Files, Models, FilenameRule,
+    // TableAccessEntries, DeletedAt ...); the built ExportAsync is the one in ProjectPackageService.2.cs.
     public async Task ExportAsync(Guid id, Stream output, CancellationToken ct)
     {
         if(preparation is not null && !await preparation.TryPrepareAsync(id,ct)) throw new KeyNotFoundException(ApiTexts.ProjectNotFoundForExport.Original(id));
@@ -157,6 +160,7 @@ public sealed partial class ProjectPackageService
         // entry order.
         foreach(var f in files.OrderBy(p=>p.Value,StringComparer.OrdinalIgnoreCase).ThenBy(p=>p.Key,StringComparer.Ordinal)) await Entry(f.Key,f.Value);
     }
+#endif
     private static void ValidateCadProject(Project project) { try { CadConfigurationValidator.ValidateProject(project,null,false); CadEngineConfigurations.Read(project); } catch(CadConfigurationException ex) { throw new InvalidDataException(ex.Message,ex); } }
     private static void ResetProject(Project project,Guid id,string user,Guid group) { project.Id=id; project.GroupId=group; project.CreatedBy=user; project.ModelsPath=null; project.OutputPath=null; project.Status=ProjectStatus.Draft; project.CreatedAt=project.UpdatedAt=DateTime.UtcNow; project.PublishedAt=null; project.PublishedCustomerName=null; project.PublishedDomain=null; project.PublishedReservationId=null; project.PublishedGrantAccountId=null; project.PublishedGrantInstallationId=null; project.PublishedGrantValidUntil=null; project.PublishedGrantSignature=null; }
     /// <summary>
@@ -167,34 +171,35 @@ public sealed partial class ProjectPackageService
     private static void ValidatePath(string path) { if(string.IsNullOrWhiteSpace(path)||path.Contains('\\')||path.StartsWith('/')||path.Split('/').Any(p=>p is ""or"."or".."||p.EndsWith('.') || p.EndsWith(' ') || p.IndexOfAny([':','*','?','"','<','>','|','\0']) >= 0 || System.Text.RegularExpressions.Regex.IsMatch(p,@"^(CON|PRN|AUX|NUL|COM[0-9]|LPT[0-9])($|\.)",System.Text.RegularExpressions.RegexOptions.IgnoreCase))) throw new InvalidDataException(ApiTexts.PackageUnsafePath.Original()); }
     public async Task<Project> ImportAsync(Stream input,Guid groupId,string? code,string userId,CancellationToken ct)
     {
-        var id=Guid.NewGuid(); var modelsRoot=Path.GetFullPath(storage.ModelsRootPath); var assembled=Path.Combine(storage.ProjectFilesRootPath,id+".package.zip"); var staging=Path.Combine(modelsRoot,".import-"+id);
+        var id=Guid.NewGuid(); var modelsRoot=Path.GetFullPath(string.IsNullOrWhiteSpace(storage.ModelsRootPath)?storage.GetProjectsPath():storage.ModelsRootPath); var assembled=Path.Combine(string.IsNullOrWhiteSpace(storage.ProjectFilesRootPath)?modelsRoot:storage.ProjectFilesRootPath,id+".package.zip"); var staging=Path.Combine(modelsRoot,".import-"+id);
         // Non-seekable input cannot be checked up front, so the size is checked again after
         // copying.
-        if(input.CanSeek && input.Length>MaxBytes) throw new InvalidDataException(ApiTexts.PackageSizeLimitExceeded.Original(MaxBytes/1048576));
+        if(input.CanSeek && input.Length>MaxBytes) throw new InvalidDataException(ApiTexts.PackageTooLarge.Original(MaxBytes/1048576));
         // The whole upload is copied to disk first because ZipArchive in read mode needs a
         // seekable stream.
         Directory.CreateDirectory(staging); using var output=File.Create(assembled); await input.CopyToAsync(output,ct);
-        if(output.Position>MaxBytes || new FileInfo(assembled).Length>MaxBytes) throw new InvalidDataException(ApiTexts.PackageSizeLimitExceeded.Original(MaxBytes/1048576));
+        if(output.Position>MaxBytes || new FileInfo(assembled).Length>MaxBytes) throw new InvalidDataException(ApiTexts.PackageTooLarge.Original(MaxBytes/1048576));
         output.Position=0; using var archive=new ZipArchive(output,ZipArchiveMode.Read,false);
         // Directory entries have an empty Name and are dropped. Keys ignore case, so two entries
         // differing only in case throw here.
         var archiveEntries=archive.Entries.Where(e=>!string.IsNullOrEmpty(e.Name)).ToDictionary(e=>e.FullName,e=>e,StringComparer.OrdinalIgnoreCase);
         foreach(var pair in archiveEntries) if(pair.Key.Length>4096 || pair.Key.Where(c=>char.IsControl(c)).Any()) throw new InvalidDataException(ApiTexts.PackageUnsafePath.Original());
-        var manifestEntry=archiveEntries.GetValueOrDefault("manifest.json")??throw new InvalidDataException(ApiTexts.PackageMissingManifest.Original());
+        var manifestEntry=archiveEntries.GetValueOrDefault("project.json")??throw new InvalidDataException(ApiTexts.PackageManifestMissing.Original());
         // Caps the manifest at 128 MiB before parsing so a huge manifest fails without being read.
-        if(manifestEntry.Length<0 || manifestEntry.Length>128L*1048576) throw new InvalidDataException(ApiTexts.PackageInvalidManifestSize.Original(128));
+        if(manifestEntry.Length<0 || manifestEntry.Length>128L*1048576) throw new InvalidDataException(ApiTexts.PackageManifestMissing.Original(128));
         // Export writes property names in PascalCase; any top-level name starting otherwise is
         // listed and rejected instead of silently ignored.
         await using var manifestStream=manifestEntry.Open(); using var manifestJson=await JsonDocument.ParseAsync(manifestStream,cancellationToken:ct); var diagnostics=manifestJson.RootElement.EnumerateObject().Where(p=>!char.IsUpper(p.Name[0])).Select(p=>p.Name).ToArray();
-        if(diagnostics.Length>0) throw new InvalidDataException(ApiTexts.PackageManifestPascal.Original(string.Join(", ",diagnostics.Order().Take(20).ToArray())));
-        var data=JsonSerializer.Deserialize<Package>(manifestJson,Json)??throw new InvalidDataException(ApiTexts.PackageInvalidManifest.Original());
+        if(diagnostics.Length>0) throw new InvalidDataException(ApiTexts.PackageManifestInvalid.Original(string.Join(", ",diagnostics.Order().Take(20).ToArray())));
+        var data=JsonSerializer.Deserialize<Package>(manifestJson,Json)??throw new InvalidDataException(ApiTexts.PackageManifestInvalid.Original());
         // Null list items or null dependency arrays would throw later with no clear message, so
         // they are rejected here.
-        if(data.Dependencies.Values.Any(paths=>paths==null) || new System.Collections.IEnumerable[]{data.Variables,data.Models,data.Dimensions,data.Features,data.Properties,data.Drawings,data.Formats,data.Rules,data.Replacements,data.Tables,data.TableAssignments,data.Templates}.Any(list=>list.Cast<object>().Any(item=>item==null))) throw new InvalidDataException(ApiTexts.PackageInvalidManifest.Original());
-        if(data.Format!="syvira-project" || data.Version!=1) throw new InvalidDataException(ApiTexts.PackageUnsupported.Original());
-        var entries=archiveEntries.Where(p=>p.Key.StartsWith("bundle/")).ToDictionary(p=>p.Key[7..],p=>p.Value,StringComparer.OrdinalIgnoreCase);
+        if(data.Dependencies.Values.Any(paths=>paths==null) || new System.Collections.IEnumerable[]{data.Variables,data.Models,data.Dimensions,data.Features,data.Properties,data.Drawings,data.Formats,data.Rules,data.Replacements,data.Tables,data.TableAssignments,data.Templates}.Any(list=>list.Cast<object>().Any(item=>item==null))) throw new InvalidDataException(ApiTexts.PackageManifestInvalid.Original());
+        if(data.Format!="syvira-project" || data.Version is not (1 or 2 or 3 or 4 or 5)) throw new InvalidDataException(ApiTexts.PackageVersionUnsupported.Original());
+        var entries=archiveEntries.Where(p=>p.Key!="project.json").ToDictionary(p=>p.Key,p=>p.Value,StringComparer.OrdinalIgnoreCase);
         var project=data.Project;
-        ValidatePath(project.OutputFolderName);
+        if(!string.IsNullOrWhiteSpace(code)) project.Code=code.Trim();
+        ValidatePath(project.Code); if(data.OutputFolder is not null && data.OutputFolder!=".") ValidatePath(data.OutputFolder);
         // Resetting before validation means the imported project is checked as a new draft in the
         // target group, with all publishing fields cleared.
         ResetProject(project,id,userId,groupId);
@@ -207,15 +212,21 @@ public sealed partial class ProjectPackageService
             var result=Guid.NewGuid(); ids.Add(old,result); return result;
         }
         Guid Map(Guid old) => ids.TryGetValue(old,out var result)?result:throw new InvalidDataException(ApiTexts.PackageBrokenReference.Original());
-        // All three prefixes unpack into the staging folder, with drawings and output nested
-        // inside it as the exporter laid them out.
-        var roots=new Dictionary<string,string>{["models"]=staging,["drawings"]=Path.Combine(staging,storage.DrawingsRootPath),["output"]=Path.Combine(staging,project.OutputFolderName)};
+        // Models (with their drawings and output) unpack into the staging folder, which becomes the
+        // project's models folder; templates and the icon into folders of this import; the
+        // configurator into the bundles folder unless a bundle of that code is already there.
+        var roots=new Dictionary<string,string>{["models"]=staging,["documents"]=Path.Combine(storage.GetDocumentsPath(),"imported",id.ToString("N")),["icon"]=Path.Combine(storage.GetUploadsPath(),"projects",id.ToString("N"))};
+        if(!Directory.Exists(Path.Combine(storage.GetBundlesPath(),project.Code))) roots["bundle"]=Path.Combine(storage.GetBundlesPath(),project.Code);
         // Every path from the manifest must name an entry that really exists in the bundle, so
         // manifest rows cannot point at files the package lacks.
         string Packaged(string prefix,string path) { ValidatePath(path); if(!entries.ContainsKey(prefix+"/"+path)) throw new InvalidDataException(ApiTexts.PackageMissingPackagedFile.Original(prefix+"/"+path)); return Path.Combine(roots[prefix],path.Replace('/',Path.DirectorySeparatorChar)); }
-        string Stored(string path) => Path.GetRelativePath(modelsRoot,Packaged("models",path));
-        // Only models, drawings and output prefixes are unpacked; other bundle entries are
-        // ignored.
+        string Stored(string path) => Path.GetRelativePath(staging,Packaged("models",path));
+        // The export writes the engines' master paths relative to the package; they point into the
+        // unpacked models again.
+        var configurations=CadEngineConfigurations.Read(project);
+        foreach(var (engine,c) in configurations.ToArray()) configurations[engine]=c with{MasterPath=string.IsNullOrWhiteSpace(c.MasterPath)?c.MasterPath:Packaged("models",c.MasterPath),AssemblyMasterPath=string.IsNullOrWhiteSpace(c.AssemblyMasterPath)?c.AssemblyMasterPath:Packaged("models",c.AssemblyMasterPath)};
+        CadEngineConfigurations.Apply(project,configurations[project.CadEngine]); CadEngineConfigurations.Write(project,configurations);
+        // Only the prefixes above are unpacked; other entries are ignored.
         foreach(var prefix in roots.Keys)
             foreach(var pair in entries.Where(p=>p.Key.StartsWith(prefix+"/")))
             {
@@ -223,8 +234,8 @@ public sealed partial class ProjectPackageService
                 Directory.CreateDirectory(Path.GetDirectoryName(target)!);
                 await using var read=pair.Value.Open(); await using var write=File.Create(target); await read.CopyToAsync(write,ct);
             }
-        if(project.Files.Any(f=>!f.RepositoryPath.StartsWith("models/")))
-            throw new InvalidDataException(ApiTexts.PackageExternalRepositoryPath.Original());
+        if(data.ModelSources.Values.Any(p=>!entries.ContainsKey("models/"+p)))
+            throw new InvalidDataException(ApiTexts.PackageUnsafePath.Original());
         // Models must be remapped before any row that refers to them, since Map throws for unknown
         // identifiers.
         foreach(var m in data.Models) { m.Id=Id(m.Id); m.ProjectId=id; if(m.RelativePath is not null) m.RelativePath=Stored(m.RelativePath); }
@@ -233,30 +244,32 @@ public sealed partial class ProjectPackageService
         // keys.
         foreach(var f in data.Features) { f.Id=default; f.CapturedModelId=Map(f.CapturedModelId); }
         foreach(var p in data.Properties) { p.Id=default; p.CapturedModelId=Map(p.CapturedModelId); }
-        foreach(var d in data.Drawings) { d.Id=default; d.CapturedModelId=Map(d.CapturedModelId); d.ProjectId=id; d.RelativePath=Stored(d.RelativePath); }
-        foreach(var f in data.Formats) { f.Id=default; f.CapturedModelId=Map(f.CapturedModelId); if(f.ReferencedPath is not null) f.ReferencedPath=Stored(f.ReferencedPath); }
+        foreach(var d in data.Drawings) { d.Id=default; d.CapturedModelId=Map(d.CapturedModelId); d.RelativePath=Stored(d.RelativePath); }
+        foreach(var f in data.Formats) { f.Id=default; f.CapturedModelId=Map(f.CapturedModelId); }
         // Every dependency path must exist in the bundle before the inventory is written back into
         // staging.
-        foreach(var item in data.Dependencies) { if(!entries.ContainsKey("models/"+item.Key)) throw new InvalidDataException(ApiTexts.PackageMissingDependency.Original(item.Key)); foreach(var dependency in item.Value) Packaged("models",dependency); try { DependencyFileInventory.RestoreInventory(item.Key,item.Value,storage.ModelsRootPath,staging); } catch(InvalidDataException) { throw new InvalidDataException(ApiTexts.PackageInventoryRejected.Original(item.Key)); } }
-        // Rule items point at dimensions, so dimensions must have been remapped on the line above.
-        foreach(var r in data.Rules) { r.Id=Id(r.Id); r.Project=project; r.CapturedModelId=Map(r.CapturedModelId); foreach(var i in r.Items) { i.Id=Id(i.Id); i.DimensionRuleId=r.Id; i.DimensionRule=r; i.CapturedDimensionId=Map(i.CapturedDimensionId); } }
-        foreach(var r in data.Replacements) { r.Id=default; r.OriginalCapturedModelId=Map(r.OriginalCapturedModelId); r.PathsJson=JsonSerializer.Serialize((JsonSerializer.Deserialize<string[]>(r.PathsJson)??[]).Select(Stored).ToArray()); }
+        foreach(var item in data.Dependencies) { if(!entries.ContainsKey("models/"+item.Key)) throw new InvalidDataException(ApiTexts.PackageDependencyNotFound.Original(item.Key)); foreach(var dependency in item.Value) Packaged("models",dependency); try { DependencyFileInventory.RestoreInventory(item.Key,item.Value,staging,staging); } catch(InvalidDataException) { throw new InvalidDataException(ApiTexts.PackageInvalidDependencies.Original(item.Key)); } }
+        // Rules point at dimensions, so dimensions must have been remapped above.
+        foreach(var r in data.Rules) { r.Id=Id(r.Id); r.Project=project; r.CapturedDimensionId=Map(r.CapturedDimensionId); }
+        foreach(var r in data.Replacements) { r.Id=default; r.ProjectId=id; r.PathsJson=JsonSerializer.Serialize((JsonSerializer.Deserialize<string[]>(r.PathsJson)??[]).Select(Stored).ToArray()); }
         foreach(var v in data.Variables) v.Project=project;
         foreach(var template in data.Templates)
         {
-            if(template.DocxFilePath is null || !entries.ContainsKey("models/"+template.DocxFilePath)) throw new InvalidDataException(ApiTexts.PackageDocumentTemplateBundleMissing.Original(template.Id));
-            template.Id=default; template.DocxFilePath=Stored(template.DocxFilePath);
+            if(template.DocxFilePath is not null && !entries.ContainsKey(template.DocxFilePath)) throw new InvalidDataException(ApiTexts.PackageInvalidTemplatePath.Original(template.Id));
+            template.Id=default; if(template.DocxFilePath is not null) template.DocxFilePath=Packaged("documents",template.DocxFilePath[10..]);
         }
         // An alias must be non-blank, at most 100 characters, not . or .., not "assignments", and
         // without slashes; any write permission requires read permission.
-        foreach(var a in data.TableAssignments.Where(a=>a is null || string.IsNullOrWhiteSpace(a.Alias) || a.Alias.Length>100 || a.Alias.Trim() is "." or ".." || string.Equals(a.Alias.Trim(),"assignments",StringComparison.OrdinalIgnoreCase) || a.Alias.Contains('/') || a.Alias.Contains('\\') || (!a.CanRead && (a.CanUpdate || a.CanInsert || a.CanDelete)))) throw new InvalidDataException(ApiTexts.PackageInvalidLookupTableAccess.Original(a?.Alias ?? ""));
+        foreach(var a in data.TableAssignments.Where(a=>a is null || string.IsNullOrWhiteSpace(a.Alias) || a.Alias.Length>100 || a.Alias.Trim() is "." or ".." || string.Equals(a.Alias.Trim(),"assignments",StringComparison.OrdinalIgnoreCase) || a.Alias.Contains('/') || a.Alias.Contains('\\') || (!a.CanRead && (a.CanUpdate || a.CanInsert || a.CanDelete)))) throw new InvalidDataException(ApiTexts.PackageInvalidTableAssignments.Original(a?.Alias ?? ""));
         var tableMap=new Dictionary<int,LookupTable>();
         // Table keys are reset so the database issues new ones; tableMap keeps old key to new
         // entity for the assignment rows.
-        foreach(var table in data.Tables) { var old=table.Id; table.Id=0; table.GroupId=groupId; table.CreatedBy=userId; tableMap.Add(old,table); db.LookupTables.Add(table); }
+        foreach(var table in data.Tables) { var old=table.Id; table.Id=0; table.GroupId=groupId; tableMap.Add(old,table); db.LookupTables.Add(table); }
         var missingTable=data.TableAssignments.FirstOrDefault(a=>!tableMap.ContainsKey(a.LookupTableId));
-        if(missingTable is not null) throw new InvalidDataException(ApiTexts.PackageMissingLookupTable.Original(missingTable.LookupTableId));
-        project.ModelsPath=storage.ModelsRootPath;
+        if(missingTable is not null) throw new InvalidDataException(ApiTexts.PackageMissingAssignedTable.Original(missingTable.LookupTableId));
+        project.ModelsPath=staging; project.OutputPath=data.OutputFolder is null?null:Path.GetFullPath(Path.Combine(staging,data.OutputFolder));
+        project.BundleUrl=entries.ContainsKey("bundle/index.html")?"/bundles/"+project.Code+"/index.html":null;
+        if(project.IconUrl?.StartsWith("icon/")==true) { Packaged("icon",project.IconUrl[5..]); project.IconUrl="/uploads/projects/"+id.ToString("N")+"/"+project.IconUrl[5..]; }
         await db.Projects.AddAsync(project,ct);
         db.AddRange(data.Variables); db.AddRange(data.Models); db.AddRange(data.Dimensions); db.AddRange(data.Features); db.AddRange(data.Properties); db.AddRange(data.Drawings); db.AddRange(data.Formats); db.AddRange(data.Rules); db.AddRange(data.Replacements); db.AddRange(data.Templates);
         // The first save gives templates and tables their new keys; the link rows below need them,
