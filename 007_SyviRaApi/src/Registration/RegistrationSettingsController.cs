@@ -172,7 +172,7 @@ public sealed class RegistrationSettingsController(RegistrationSettingsStore sto
         var passwordConfigured = !string.IsNullOrEmpty(value.ConnectionString);
         value.ConnectionString = "";
         value.SmtpPassword = "";
-        return Ok(new { settings = value, passwordConfigured });
+        return Ok(new { settings = value, connectionConfigured = passwordConfigured });
     }
     private async Task<string?> Validate(CustomerRegistrationOptions value, CancellationToken ct)
     {
