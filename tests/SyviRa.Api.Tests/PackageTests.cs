@@ -91,14 +91,14 @@ public class PackageTests(ApiFactory api) : IClassFixture<ApiFactory>
         var modelsPath = await target.WithDbAsync(db => db.Projects.Where(p => p.Id == importedId).Select(p => p.ModelsPath!).SingleAsync());
         Assert.Equal("plate master", await File.ReadAllTextAsync(Path.Combine(modelsPath, "Parts", "plate.sldprt")));
 
-        // The same package again: its code is taken, so it is refused and no second project is made.
-        var again = await targetClient.PostAsync("/api/projects/import-package", new MultipartFormDataContent
+        // The same package again under another code: a second project with keys of its own.
+        var copy = await targetClient.PostAsync("/api/projects/import-package", new MultipartFormDataContent
         {
             { new ByteArrayContent(package), "file", "project.msproject.zip" },
-            { new StringContent(targetGroup.ToString()), "groupId" }
+            { new StringContent(targetGroup.ToString()), "groupId" },
+            { new StringContent("PKG-COPY"), "code" }
         });
-        Assert.Equal(HttpStatusCode.BadRequest, again.StatusCode);
-        Assert.Equal(1, await target.WithDbAsync(db => db.Projects.CountAsync(p => p.Code == "PKG")));
+        await AssertImportedAsync(targetClient, (await copy.DataAsync()).GetProperty("id").GetGuid(), "PKG-COPY");
     }
 
     [Fact]

@@ -252,7 +252,7 @@ public sealed partial class ProjectPackageService
         // Rules point at dimensions, so dimensions must have been remapped above.
         foreach(var r in data.Rules) { r.Id=Id(r.Id); r.Project=project; r.CapturedDimensionId=Map(r.CapturedDimensionId); }
         foreach(var r in data.Replacements) { r.Id=default; r.ProjectId=id; r.PathsJson=JsonSerializer.Serialize((JsonSerializer.Deserialize<string[]>(r.PathsJson)??[]).Select(Stored).ToArray()); }
-        foreach(var v in data.Variables) v.Project=project;
+        foreach(var v in data.Variables) { v.Id=default; v.Project=project; }
         foreach(var template in data.Templates)
         {
             if(template.DocxFilePath is not null && !entries.ContainsKey(template.DocxFilePath)) throw new InvalidDataException(ApiTexts.PackageInvalidTemplatePath.Original(template.Id));
