@@ -237,6 +237,9 @@ public class JobsController : LocalizedControllerBase
             }
 
             _logger.LogInformation("Job {JobId} started", id);
+            // The start holds only the columns it changed; the worker goes on from the whole job and its instance.
+            job = await _jobRepository.GetByIdAsync(id) ?? job;
+            job.ModelInstance ??= (await _modelInstanceRepository.GetByIdAsync(job.ModelInstanceId))!;
             return Ok(ApiResponse<GenerationJobDto>.SuccessResult(MapToDto(job)));
         }
         catch (Exception ex)
