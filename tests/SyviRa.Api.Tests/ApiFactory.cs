@@ -24,10 +24,8 @@ namespace SyviRa.Api.Tests;
 /// </summary>
 public sealed class ApiFactory : WebApplicationFactory<Program>, IAsyncLifetime
 {
-    public const string AdminEmail = "admin@syvira.local";
+    public const string AdminEmail = DatabaseStartup.AdminEmail;
     public const string AdminPassword = "Test-Admin-1!";
-
-    public static readonly JsonSerializerOptions Json = new(JsonSerializerDefaults.Web);
 
     private readonly string _server =
         Environment.GetEnvironmentVariable("SYVIRA_TEST_POSTGRES") is { Length: > 0 } value
@@ -65,18 +63,6 @@ public sealed class ApiFactory : WebApplicationFactory<Program>, IAsyncLifetime
         return await action(scope.ServiceProvider.GetRequiredService<AppDbContext>());
     }
 
-    /// <summary>A client signed in as the given user (the admin by default).</summary>
-    public async Task<HttpClient> LoginAsync(string email = AdminEmail, string password = AdminPassword)
-    {
-        var client = CreateClient();
-        var response = await client.PostAsJsonAsync("/api/auth/login", new { email, password });
-        response.EnsureSuccessStatusCode();
-        var body = await response.Content.ReadFromJsonAsync<JsonElement>();
-        client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue(
-            "Bearer", body.GetProperty("data").GetProperty("accessToken").GetString());
-        return client;
-    }
-
     async Task IAsyncLifetime.InitializeAsync()
     {
         _licenceServer = SyviRa.Stubs.LicenseServer.LicenseServerStandIn.Create("http://127.0.0.1:0");
@@ -106,6 +92,19 @@ public sealed class ApiFactory : WebApplicationFactory<Program>, IAsyncLifetime
 
 public static class HttpJson
 {
+    /// <summary>A client of the host signed in as the given user (the admin by default).</summary>
+    public static async Task<HttpClient> LoginAsync(this WebApplicationFactory<Program> host,
+        string email = ApiFactory.AdminEmail, string password = ApiFactory.AdminPassword)
+    {
+        var client = host.CreateClient();
+        var response = await client.PostAsJsonAsync("/api/auth/login", new { email, password });
+        response.EnsureSuccessStatusCode();
+        var body = await response.Content.ReadFromJsonAsync<JsonElement>();
+        client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue(
+            "Bearer", body.GetProperty("data").GetProperty("accessToken").GetString());
+        return client;
+    }
+
     /// <summary>The "data" of an ApiResponse envelope, after checking the status code.</summary>
     public static async Task<JsonElement> DataAsync(this HttpResponseMessage response)
     {

@@ -37,14 +37,14 @@ public class PackageTests(ApiFactory api) : IClassFixture<ApiFactory>
         return projectId;
     }
 
-    private static async Task<JsonElement> ImportAsync(HttpClient client, byte[] package, Guid groupId)
+    private static async Task<JsonElement> ImportAsync(HttpClient client, byte[] package, Guid groupId, string code = "")
     {
         // The Admin sends an empty code: the package's own code is kept.
         using var form = new MultipartFormDataContent
         {
             { new ByteArrayContent(package), "file", "project.msproject.zip" },
             { new StringContent(groupId.ToString()), "groupId" },
-            { new StringContent(""), "code" }
+            { new StringContent(code), "code" }
         };
         return await (await client.PostAsync("/api/projects/import-package", form)).DataAsync();
     }
@@ -92,13 +92,8 @@ public class PackageTests(ApiFactory api) : IClassFixture<ApiFactory>
         Assert.Equal("plate master", await File.ReadAllTextAsync(Path.Combine(modelsPath, "Parts", "plate.sldprt")));
 
         // The same package again under another code: a second project with keys of its own.
-        var copy = await targetClient.PostAsync("/api/projects/import-package", new MultipartFormDataContent
-        {
-            { new ByteArrayContent(package), "file", "project.msproject.zip" },
-            { new StringContent(targetGroup.ToString()), "groupId" },
-            { new StringContent("PKG-COPY"), "code" }
-        });
-        await AssertImportedAsync(targetClient, (await copy.DataAsync()).GetProperty("id").GetGuid(), "PKG-COPY");
+        var copy = await ImportAsync(targetClient, package, targetGroup, "PKG-COPY");
+        await AssertImportedAsync(targetClient, copy.GetProperty("id").GetGuid(), "PKG-COPY");
     }
 
     [Fact]

@@ -1,6 +1,5 @@
 using System.IO.Compression;
 using System.Net;
-using System.Net.Http.Headers;
 using System.Net.Http.Json;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.EntityFrameworkCore;
@@ -31,10 +30,7 @@ public class PortalTests(ApiFactory api) : IClassFixture<ApiFactory>
         var web = Path.Combine(api.StoragePath, "web");
         await using var site = api.WithWebHostBuilder(builder => builder.ConfigureAppConfiguration((_, config) =>
             config.AddInMemoryCollection(new Dictionary<string, string?> { ["Storage:WebPath"] = web })));
-        var client = site.CreateClient();
-        var login = await client.PostAsJsonAsync("/api/auth/login", new { email = ApiFactory.AdminEmail, password = ApiFactory.AdminPassword });
-        client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer",
-            (await login.DataAsync()).GetProperty("accessToken").GetString());
+        var client = await site.LoginAsync();
 
         var published = await client.PostAsync("/api/portal-deployment", Upload(Zip(("index.html", "<h1>Portal</h1>"), ("assets/app.js", "start()"))));
         Assert.Equal(HttpStatusCode.OK, published.StatusCode);

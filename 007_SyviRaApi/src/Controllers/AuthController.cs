@@ -1,7 +1,6 @@
 using System.Security.Claims;
 using System.Security.Cryptography;
 using System.Text;
-using System.Text.Json.Nodes;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Identity;
 using Microsoft.AspNetCore.Mvc;
@@ -13,6 +12,7 @@ using SyviRa.Api.Configuration;
 using SyviRa.Api.DTOs.Auth;
 using SyviRa.Api.DTOs.Common;
 using SyviRa.Api.Localization;
+using SyviRa.Api.Services;
 using SyviRa.Core.Entities;
 using SyviRa.Infrastructure.Data;
 using SyviRa.Infrastructure.Identity;
@@ -108,7 +108,7 @@ public class AuthController : LocalizedControllerBase
             Email = request.Email,
             EmailConfirmed = true,
             FullName = request.FullName,
-            MetadataJson = WithCreatesOrders(null, request.CreatesOrders)
+            MetadataJson = GenerationRecordWriter.WithCreatesOrders(null!, request.CreatesOrders)
         };
         var created = await _users.CreateAsync(user, request.Password);
         if (!created.Succeeded)
@@ -153,7 +153,7 @@ public class AuthController : LocalizedControllerBase
 
         user.FullName = request.FullName;
         user.IsActive = request.IsActive;
-        user.MetadataJson = WithCreatesOrders(user.MetadataJson, request.CreatesOrders);
+        user.MetadataJson = GenerationRecordWriter.WithCreatesOrders(user.MetadataJson!, request.CreatesOrders);
         var updated = await _users.UpdateAsync(user);
         if (!updated.Succeeded)
             return BadRequest(ApiResponse<UserDto>.ErrorResult(Text(ApiTexts.UserUpdateFailed), Describe(updated)));
@@ -304,43 +304,9 @@ public class AuthController : LocalizedControllerBase
         FullName = user.FullName ?? string.Empty,
         IsActive = user.IsActive,
         Roles = (await _users.GetRolesAsync(user)).ToList(),
-        CreatesOrders = CreatesOrders(user.MetadataJson)
+        CreatesOrders = GenerationRecordWriter.CreatesOrders(user.MetadataJson!)
     };
 
     private List<string> Describe(IdentityResult result) =>
         result.Errors.Select(e => Translate(e.Description)).ToList();
-
-    // The per-user order opt-out that GenerationRecordWriter reads: { "createsOrders": false } in
-    // MetadataJson; absent (or anything but false) means the user creates orders.
-    private const string CreatesOrdersKey = "createsOrders";
-
-    private static bool CreatesOrders(string? metadataJson)
-    {
-        try
-        {
-            return JsonNode.Parse(string.IsNullOrWhiteSpace(metadataJson) ? "{}" : metadataJson) is not JsonObject metadata ||
-                   metadata[CreatesOrdersKey]?.GetValueKind() != System.Text.Json.JsonValueKind.False;
-        }
-        catch (System.Text.Json.JsonException)
-        {
-            return true;
-        }
-    }
-
-    private static string? WithCreatesOrders(string? metadataJson, bool createsOrders)
-    {
-        if (CreatesOrders(metadataJson) == createsOrders) return metadataJson;
-        JsonObject metadata;
-        try
-        {
-            metadata = JsonNode.Parse(string.IsNullOrWhiteSpace(metadataJson) ? "{}" : metadataJson) as JsonObject ?? new JsonObject();
-        }
-        catch (System.Text.Json.JsonException)
-        {
-            metadata = new JsonObject();
-        }
-        if (createsOrders) metadata.Remove(CreatesOrdersKey);
-        else metadata[CreatesOrdersKey] = false;
-        return metadata.ToJsonString();
-    }
 }

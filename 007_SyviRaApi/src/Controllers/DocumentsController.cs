@@ -275,7 +275,7 @@ public class DocumentsController : LocalizedControllerBase
             return NotFound(ApiResponse<object>.ErrorResult(Text(ApiTexts.GeneratedFileMissing)));
         }
 
-        // Only Pdf gets the PDF content type. Every other format is served as a Word document.
+        // Only PDF gets the PDF content type. Every other format is served as a Word document.
         var contentType = document.Format == DocumentFormat.PDF
             ? "application/pdf"
             : "application/vnd.openxmlformats-officedocument.wordprocessingml.document";

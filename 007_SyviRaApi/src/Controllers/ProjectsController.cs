@@ -765,7 +765,7 @@ public class ProjectsController : LocalizedControllerBase
     }
 
     /// <summary>
-    /// Publica un proyecto cambiando su estado a Active
+    /// Publica un proyecto cambiando su estado a Published
     /// </summary>
     /// <param name="id">ID del proyecto</param>
     /// <returns>Proyecto actualizado</returns>
@@ -1350,7 +1350,7 @@ public class ProjectsController : LocalizedControllerBase
             t.Type.ToString(),
             t.Format.ToString(),
             t.IsActive,
-            // Sin asignaciones explícitas, las plantillas de código grupal no se
+            // Sin asignaciones explícitas, las plantillas de coste (Cost) no se
             // aplican; el resto es válido por defecto.
             isRestricted ? selectedIds.Contains(t.Id) : t.Type != DocumentType.Cost
         )).ToList();
