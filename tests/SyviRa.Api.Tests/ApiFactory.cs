@@ -48,6 +48,7 @@ public sealed class ApiFactory : WebApplicationFactory<Program>, IAsyncLifetime
         {
             ["ConnectionStrings:DefaultConnection"] = ConnectionString,
             ["Storage:RootPath"] = StoragePath,
+            ["Storage:WebPath"] = Path.Combine(StoragePath, "web"),
             ["Seed:AdminPassword"] = AdminPassword,
             ["Activation:ControlPlaneUrl"] = _licenceServer?.Urls.First()
         }));

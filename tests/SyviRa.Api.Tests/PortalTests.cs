@@ -28,9 +28,7 @@ public class PortalTests(ApiFactory api) : IClassFixture<ApiFactory>
     public async Task The_portal_and_a_project_bundle_are_served_as_static_files_but_not_the_bundle_sources()
     {
         var web = Path.Combine(api.StoragePath, "web");
-        await using var site = api.WithWebHostBuilder(builder => builder.ConfigureAppConfiguration((_, config) =>
-            config.AddInMemoryCollection(new Dictionary<string, string?> { ["Storage:WebPath"] = web })));
-        var client = await site.LoginAsync();
+        var client = await api.LoginAsync();
 
         var published = await client.PostAsync("/api/portal-deployment", Upload(Zip(("index.html", "<h1>Portal</h1>"), ("assets/app.js", "start()"))));
         Assert.Equal(HttpStatusCode.OK, published.StatusCode);
