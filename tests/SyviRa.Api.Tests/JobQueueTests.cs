@@ -92,6 +92,7 @@ public class JobQueueTests(ApiFactory api) : IClassFixture<ApiFactory>
         var admin = await api.LoginAsync();
         var job = await (await admin.GetAsync($"/api/jobs/{jobId}")).DataAsync();
         Assert.Equal(part, Assert.Single(job.GetProperty("generatedFiles").EnumerateArray()).GetProperty("filePath").GetString());
+        Assert.Equal(JsonValueKind.String, job.GetProperty("completedAt").ValueKind);
         var instance = await api.WithDbAsync(db => db.ModelInstances.SingleAsync(i => i.Id == instanceId));
         Assert.Equal(ModelInstanceStatus.Completed, instance.Status);
         // Completion writes the instance's documents (the seeded PDF templates) beside the job's files.

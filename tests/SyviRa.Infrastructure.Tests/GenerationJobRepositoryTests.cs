@@ -52,4 +52,19 @@ public class GenerationJobRepositoryTests : IClassFixture<PostgresDatabase>
         Assert.Equal("[\"a.sldprt\"]", instance.GeneratedFilesJson);
         Assert.False(await jobs.HeartbeatAsync(job.Id, "worker-1", executionId));
     }
+
+    [Fact]
+    public async Task A_running_job_finishes_as_failed_with_its_error()
+    {
+        var (job, executionId) = await StartJobAsync();
+        await using var context = db.NewContext();
+        var jobs = new GenerationJobRepository(context);
+
+        var finished = await jobs.TryFinishAsync(job.Id, "worker-1", executionId, false, "{}", "[]", "CAD crashed", "at Rebuild()");
+
+        Assert.Equal(JobStatus.Failed, finished!.Status);
+        var stored = await context.GenerationJobs.AsNoTracking().SingleAsync(j => j.Id == job.Id);
+        Assert.Equal("CAD crashed", stored.ErrorMessage);
+        Assert.Equal(ModelInstanceStatus.Failed, (await context.ModelInstances.SingleAsync(m => m.Id == job.ModelInstanceId)).Status);
+    }
 }

@@ -24,7 +24,6 @@ public class GenerationJob
     public DateTime CreatedAt { get; set; } = DateTime.UtcNow;
     public DateTime? StartedAt { get; set; }
     public DateTime? FinishedAt { get; set; }
-    public DateTime? CompletedAt { get; set; }
     public DateTime? LockedAt { get; set; }
     public string? WorkerId { get; set; }
     public Guid? ExecutionId { get; set; }

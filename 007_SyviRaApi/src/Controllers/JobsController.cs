@@ -526,7 +526,7 @@ public class JobsController : LocalizedControllerBase
             Status = job.Status,
             CreatedAt = job.CreatedAt,
             StartedAt = job.StartedAt,
-            CompletedAt = job.CompletedAt,
+            CompletedAt = job.FinishedAt,
             ErrorMessage = job.ErrorMessage,
             InputVariables = string.IsNullOrWhiteSpace(job.InputVariablesJson)
                 ? new Dictionary<string, object>()

@@ -101,7 +101,7 @@ public sealed class GenerationRecordWriter : IGenerationRecordWriter
         // The job's timestamps are UTC; the rows are written in local time.
         var submitted = DateTime.SpecifyKind(job.CreatedAt, DateTimeKind.Utc).ToLocalTime();
         // A job that reports no completion time is dated at the moment it is recorded.
-        var completed = DateTime.SpecifyKind(job.CompletedAt ?? DateTime.UtcNow, DateTimeKind.Utc).ToLocalTime();
+        var completed = DateTime.SpecifyKind(job.FinishedAt ?? DateTime.UtcNow, DateTimeKind.Utc).ToLocalTime();
 
         // Input JSON that is a valid array or scalar yields an empty object, so no "__record:"
         // values are copied. Input that does not parse throws here, before the per-table handling,

@@ -580,9 +580,6 @@ namespace SyviRa.Migrations.PostgreSql.Migrations
                     b.Property<string>("CalculatedVariablesJson")
                         .HasColumnType("text");
 
-                    b.Property<DateTime?>("CompletedAt")
-                        .HasColumnType("timestamp with time zone");
-
                     b.Property<DateTime>("CreatedAt")
                         .HasColumnType("timestamp with time zone");
 
