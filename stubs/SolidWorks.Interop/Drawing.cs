@@ -7,7 +7,7 @@ using SolidWorks.Interop.swconst;
 
 namespace SolidWorks.Interop.sldworks;
 
-public partial class DrawingDoc : ModelDoc2, IDrawingDoc
+public partial class DrawingDoc : ModelDoc2
 {
     private int _current;
 
@@ -44,7 +44,7 @@ public partial class DrawingDoc : ModelDoc2, IDrawingDoc
     internal View ViewOf(SheetData sheet, ViewData view) => Wrap((object)view ?? sheet.Views, () => new View(this, sheet, view));
 }
 
-public partial class Sheet : ISheet
+public partial class Sheet
 {
     private readonly DrawingDoc _doc;
     private readonly SheetData _data;
@@ -73,7 +73,7 @@ public partial class Sheet : ISheet
     }
 }
 
-public partial class View : IView
+public partial class View
 {
     private readonly DrawingDoc _doc;
     private readonly SheetData _sheet;
@@ -87,35 +87,11 @@ public partial class View : IView
         _data = data;
     }
 
-    public string Name
-    {
-        get => _data?.Name ?? _sheet.Name;
-        set
-        {
-            if (_data is null)
-            {
-                _sheet.Name = value;
-            }
-            else
-            {
-                _data.Name = value;
-            }
+    public string Name => _data?.Name ?? _sheet.Name;
 
-            _doc.Touch();
-        }
-    }
+    public int UseSheetScale => _data?.UseSheetScale == true ? 1 : 0;
 
-    public int UseSheetScale
-    {
-        get => _data?.UseSheetScale == true ? 1 : 0;
-        set => Change(() => _data.UseSheetScale = value != 0);
-    }
-
-    public bool UseParentScale
-    {
-        get => _data?.UseParentScale == true;
-        set => Change(() => _data.UseParentScale = value);
-    }
+    public bool UseParentScale => _data?.UseParentScale == true;
 
     public double ScaleDecimal => _data is null
         ? 1
@@ -199,7 +175,7 @@ public partial class View : IView
     }
 }
 
-public partial class Annotation : IAnnotation
+public partial class Annotation
 {
     private readonly ModelDoc2 _doc;
     private readonly NoteData _data;
@@ -210,15 +186,7 @@ public partial class Annotation : IAnnotation
         _data = data;
     }
 
-    public int Visible
-    {
-        get => (int)(_data.Hidden ? swAnnotationVisibility_e.swAnnotationHidden : swAnnotationVisibility_e.swAnnotationVisible);
-        set
-        {
-            _data.Hidden = value == (int)swAnnotationVisibility_e.swAnnotationHidden;
-            _doc.Touch();
-        }
-    }
+    public int Visible => (int)(_data.Hidden ? swAnnotationVisibility_e.swAnnotationHidden : swAnnotationVisibility_e.swAnnotationVisible);
 
     public object GetDisplayData() => new DisplayData(_data);
 
@@ -233,7 +201,7 @@ public partial class Annotation : IAnnotation
 }
 
 /// <summary>A note shows its text and no lines.</summary>
-public partial class DisplayData : IDisplayData
+public partial class DisplayData
 {
     private readonly NoteData _data;
 

@@ -12,19 +12,6 @@ public partial interface IModelDoc2
     object AddDimension2(double X, double Y, double Z);
 }
 
-public partial interface IView
-{
-    MathTransform ModelToViewTransform { get; }
-    bool SelectEntity(object Entity, bool Append);
-}
-
-public partial interface IAnnotation
-{
-    object GetSpecificAnnotation();
-    object GetAttachedEntities3();
-    bool Select3(bool AppendFlag, object Data);
-}
-
 public partial class ModelDoc2
 {
     public object AddDimension2(double X, double Y, double Z) => this is DrawingDoc drawing ? drawing.AddViewDimension(X, Y) : null;

@@ -21,15 +21,7 @@ public partial class Feature : IFeature
 
     internal FeatureData Data { get; }
 
-    public string Name
-    {
-        get => Data.Name;
-        set
-        {
-            Data.Name = value;
-            _doc.Touch();
-        }
-    }
+    public string Name => Data.Name;
 
     public string GetTypeName2() => Data.Type;
 
@@ -48,10 +40,6 @@ public partial class Feature : IFeature
                 break;
             case (int)swFeatureSuppressionAction_e.swUnSuppressFeature:
                 Data.Suppressed = false;
-                break;
-            case (int)swFeatureSuppressionAction_e.swUnSuppressDependent:
-                Data.Suppressed = false;
-                Data.Children.ForEach(c => c.Suppressed = false);
                 break;
             default:
                 return false;
@@ -199,7 +187,7 @@ public partial class DisplayDimension : IDisplayDimension
     public Dimension GetDimension2(int Index) => _dimension;
 }
 
-public partial class EnumDisplayDimensions : IEnumDisplayDimensions
+public partial class EnumDisplayDimensions
 {
     private readonly List<DisplayDimension> _items;
     private int _next;
@@ -281,7 +269,7 @@ public partial class WizardHoleFeatureData2 : IWizardHoleFeatureData2
     }
 }
 
-public partial class Sketch : ISketch
+public partial class Sketch
 {
     private readonly ModelDoc2 _doc;
 
@@ -296,11 +284,7 @@ public partial class Sketch : ISketch
 
     internal SketchData Data { get; }
 
-    public MathTransform ModelToSketchTransform
-    {
-        get => new((double[])Data.Transform.Clone());
-        set => Data.Transform = ((double[])value.ArrayData).ToArray();
-    }
+    public MathTransform ModelToSketchTransform => new((double[])Data.Transform.Clone());
 
     public object GetSketchPoints2() => Data.Points.Select(p => (object)_doc.Wrap(p, () => new SketchPoint(_doc, this, p))).ToArray();
 
@@ -309,7 +293,7 @@ public partial class Sketch : ISketch
     public bool Is3D() => Data.Is3D;
 }
 
-public partial class SketchPoint : ISketchPoint
+public partial class SketchPoint
 {
     private readonly ModelDoc2 _doc;
 
@@ -324,26 +308,20 @@ public partial class SketchPoint : ISketchPoint
 
     internal double[] Data { get; }
 
-    public double X { get => Data[0]; set => Set(0, value); }
+    public double X => Data[0];
 
-    public double Y { get => Data[1]; set => Set(1, value); }
+    public double Y => Data[1];
 
-    public double Z { get => Data[2]; set => Set(2, value); }
+    public double Z => Data[2];
 
     public bool Select4(bool Append, object Data)
     {
         _doc.Select(this, Append, 0);
         return true;
     }
-
-    private void Set(int index, double value)
-    {
-        Data[index] = value;
-        _doc.Touch();
-    }
 }
 
-public partial class SketchSegment : ISketchSegment
+public partial class SketchSegment
 {
     private readonly ModelDoc2 _doc;
 
@@ -365,7 +343,7 @@ public partial class SketchSegment : ISketchSegment
     }
 }
 
-public partial class SketchManager : ISketchManager
+public partial class SketchManager
 {
     private readonly ModelDoc2 _doc;
 

@@ -6,7 +6,7 @@ using SolidWorks.Interop.StandIn;
 
 namespace SolidWorks.Interop.sldworks;
 
-public partial class Body2 : IBody2
+public partial class Body2
 {
     private readonly ModelDoc2 _doc;
     private readonly BodyData _data;
@@ -20,7 +20,7 @@ public partial class Body2 : IBody2
     public object GetFaces() => _data.Faces.Select(f => (object)_doc.Wrap(f, () => new Face2(_doc, f))).ToArray();
 }
 
-public partial class Face2 : IFace2
+public partial class Face2
 {
     private readonly ModelDoc2 _doc;
     private readonly FaceData _data;
@@ -36,7 +36,7 @@ public partial class Face2 : IFace2
     public object GetEdges() => _data.Edges.Select(e => (object)_doc.Wrap(e, () => new Edge(e))).ToArray();
 }
 
-public partial class Surface : ISurface
+public partial class Surface
 {
     private readonly FaceData _data;
 
@@ -49,7 +49,7 @@ public partial class Surface : ISurface
     public bool IsCylinder() => ModelDoc2.Same(_data.Surface, "Cylinder");
 }
 
-public partial class Edge : IEdge
+public partial class Edge
 {
     private readonly EdgeData _data;
 
@@ -62,7 +62,7 @@ public partial class Edge : IEdge
     public object GetEndVertex() => new Vertex(_data.End);
 }
 
-public partial class Curve : ICurve
+public partial class Curve
 {
     private readonly EdgeData _data;
 
@@ -71,17 +71,12 @@ public partial class Curve : ICurve
     /// <summary>Centre (3), axis (3), radius.</summary>
     public object CircleParams => _data.Circle?.ToArray();
 
-    /// <summary>Root point (3), direction (3).</summary>
-    public object LineParams => IsLine()
-        ? _data.Start.Concat(_data.End.Zip(_data.Start, (e, s) => e - s)).ToArray()
-        : null;
-
     public bool IsCircle() => _data.Circle is not null;
 
     public bool IsLine() => _data.Circle is null;
 }
 
-public partial class Vertex : IVertex
+public partial class Vertex
 {
     private readonly double[] _point;
 
@@ -90,16 +85,16 @@ public partial class Vertex : IVertex
     public object GetPoint() => _point.ToArray();
 }
 
-public partial class MathUtility : IMathUtility
+public partial class MathUtility
 {
     public object CreatePoint(object ArrayDataIn) => new MathPoint(((double[])ArrayDataIn).ToArray());
 }
 
-public partial class MathPoint : IMathPoint
+public partial class MathPoint
 {
     internal MathPoint(double[] data) => ArrayData = data;
 
-    public object ArrayData { get; set; }
+    public object ArrayData { get; }
 
     public object MultiplyTransform(MathTransform Transform)
     {
@@ -114,11 +109,11 @@ public partial class MathPoint : IMathPoint
     }
 }
 
-public partial class MathTransform : IMathTransform
+public partial class MathTransform
 {
     internal MathTransform(double[] data) => ArrayData = data;
 
-    public object ArrayData { get; set; }
+    public object ArrayData { get; }
 
     /// <summary>The inverse of a rotation with translation and scale: the transposed rotation, 1/s and -(t/s)·Rᵀ.</summary>
     public object Inverse()

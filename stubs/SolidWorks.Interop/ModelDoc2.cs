@@ -11,7 +11,7 @@ namespace SolidWorks.Interop.sldworks;
 public partial class ModelDoc2 : IModelDoc2
 {
     private static readonly string[] ExportExtensions =
-        [".STEP", ".STP", ".IGS", ".IGES", ".STL", ".X_T", ".X_B", ".PDF", ".DXF", ".DWG", ".EDRW", ".EPRT", ".EASM", ".3MF", ".JPG", ".PNG", ".TIF"];
+        [".STEP", ".IGS", ".STL", ".X_T", ".PDF", ".DXF"];
 
     private readonly Dictionary<object, object> _wrappers = new(ReferenceEqualityComparer.Instance);
     private readonly Dictionary<FeatureData, int> _ids = new(ReferenceEqualityComparer.Instance);
@@ -86,8 +86,6 @@ public partial class ModelDoc2 : IModelDoc2
             return false;
         }
     }
-
-    public string get_SummaryInfo(int FieldId) => Data.Summary.GetValueOrDefault(FieldId.ToString()) ?? string.Empty;
 
     public void set_SummaryInfo(int FieldId, string Text)
     {
@@ -284,7 +282,7 @@ public partial class ModelDoc2 : IModelDoc2
     };
 }
 
-public partial class PartDoc : ModelDoc2, IPartDoc
+public partial class PartDoc : ModelDoc2
 {
     internal PartDoc(SldWorks app, string path, DocumentFile data)
         : base(app, path, data)
@@ -294,12 +292,12 @@ public partial class PartDoc : ModelDoc2, IPartDoc
     public object FeatureByName(string Name) => FindFeature(Name);
 
     public object GetBodies2(int BodyType, bool BVisibleOnly) =>
-        BodyType is (int)swBodyType_e.swSolidBody or (int)swBodyType_e.swAllBodies
+        BodyType == (int)swBodyType_e.swSolidBody
             ? Data.Bodies.Select(b => (object)Wrap(b, () => new Body2(this, b))).ToArray()
             : Array.Empty<object>();
 }
 
-public partial class AssemblyDoc : ModelDoc2, IAssemblyDoc
+public partial class AssemblyDoc : ModelDoc2
 {
     internal AssemblyDoc(SldWorks app, string path, DocumentFile data)
         : base(app, path, data)
@@ -309,7 +307,7 @@ public partial class AssemblyDoc : ModelDoc2, IAssemblyDoc
     public object FeatureByName(string Name) => FindFeature(Name);
 }
 
-public partial class ModelDocExtension : IModelDocExtension
+public partial class ModelDocExtension
 {
     private readonly ModelDoc2 _doc;
 
@@ -395,15 +393,11 @@ public partial class SelectionMgr : ISelectionMgr
 
     public int GetSelectedObjectCount2(int Mark) => Marked(Mark).Count;
 
+    // The add-in asks only whether a selection is a feature or a dimension; anything else is of no type it handles.
     public int GetSelectedObjectType3(int Index, int Mark) => Item(Index, Mark) switch
     {
         Feature => (int)swSelectType_e.swSelBODYFEATURES,
         DisplayDimension => (int)swSelectType_e.swSelDIMENSIONS,
-        SketchPoint => (int)swSelectType_e.swSelSKETCHPOINTS,
-        SketchSegment => (int)swSelectType_e.swSelSKETCHSEGS,
-        Edge => (int)swSelectType_e.swSelEDGES,
-        Face2 => (int)swSelectType_e.swSelFACES,
-        View => (int)swSelectType_e.swSelDRAWINGVIEWS,
         _ => (int)swSelectType_e.swSelNOTHING,
     };
 
@@ -426,35 +420,14 @@ public partial class ConfigurationManager : IConfigurationManager
     internal ConfigurationManager(ModelDoc2 doc) => _doc = doc;
 
     public Configuration ActiveConfiguration =>
-        new(_doc, _doc.Data.Configurations.FirstOrDefault() ?? "Default");
+        new(_doc.Data.Configurations.FirstOrDefault() ?? "Default");
 }
 
-public partial class Configuration : IConfiguration
+public partial class Configuration
 {
-    private readonly ModelDoc2 _doc;
-    private string _name;
+    internal Configuration(string name) => Name = name;
 
-    internal Configuration(ModelDoc2 doc, string name)
-    {
-        _doc = doc;
-        _name = name;
-    }
-
-    public string Name
-    {
-        get => _name;
-        set
-        {
-            var index = _doc.Data.Configurations.IndexOf(_name);
-            if (index >= 0)
-            {
-                _doc.Data.Configurations[index] = value;
-                _doc.Touch();
-            }
-
-            _name = value;
-        }
-    }
+    public string Name { get; }
 }
 
 public partial class CustomPropertyManager : ICustomPropertyManager
@@ -485,47 +458,18 @@ public partial class CustomPropertyManager : ICustomPropertyManager
         return key is null ? (int)swCustomInfoSetResult_e.swCustomInfoSetResult_NotPresent : 0;
     }
 
+    // The worker replaces a property's value (swCustomPropertyReplaceValue), the only option it passes.
     public int Add3(string FieldName, int FieldType, string FieldValue, int OverwriteExisting)
     {
-        var key = Key(FieldName);
-        if (key is not null && OverwriteExisting == (int)swCustomPropertyAddOption_e.swCustomPropertyOnlyIfNew)
-        {
-            return (int)swCustomInfoAddResult_e.swCustomInfoAddResult_GenericFail;
-        }
-
-        Properties[key ?? FieldName] = FieldValue ?? string.Empty;
+        Properties[Key(FieldName) ?? FieldName] = FieldValue ?? string.Empty;
         _doc.Touch();
         return (int)swCustomInfoAddResult_e.swCustomInfoAddResult_AddedOrChanged;
-    }
-
-    public int Set2(string FieldName, string FieldValue)
-    {
-        if (Key(FieldName) is not { } key)
-        {
-            return (int)swCustomInfoSetResult_e.swCustomInfoSetResult_NotPresent;
-        }
-
-        Properties[key] = FieldValue ?? string.Empty;
-        _doc.Touch();
-        return (int)swCustomInfoSetResult_e.swCustomInfoSetResult_OK;
-    }
-
-    public int Delete2(string FieldName)
-    {
-        if (Key(FieldName) is not { } key)
-        {
-            return (int)swCustomInfoSetResult_e.swCustomInfoSetResult_NotPresent;
-        }
-
-        Properties.Remove(key);
-        _doc.Touch();
-        return (int)swCustomInfoSetResult_e.swCustomInfoSetResult_OK;
     }
 
     private string Key(string name) => Properties.Keys.FirstOrDefault(k => ModelDoc2.Same(k, name));
 }
 
-public partial class PackAndGo : IPackAndGo
+public partial class PackAndGo
 {
     private readonly ModelDoc2 _doc;
     private string _folder;

@@ -14,7 +14,6 @@ public enum swDocumentTypes_e
 public enum swOpenDocOptions_e
 {
     swOpenDocOptions_Silent = 1,
-    swOpenDocOptions_ReadOnly = 2,
 }
 
 [Flags]
@@ -41,22 +40,16 @@ public enum swFileLoadError_e
 public enum swFileSaveError_e
 {
     swGenericSaveError = 1,
-    swReadOnlySaveError = 2,
     swFileNameEmpty = 4,
 }
 
 public enum swSummInfoField_e
 {
     swSumInfoTitle = 0,
-    swSumInfoSubject = 1,
-    swSumInfoAuthor = 2,
-    swSumInfoKeywords = 3,
-    swSumInfoComment = 4,
 }
 
 public enum swRebuildOnActivation_e
 {
-    swUserDecision = 0,
     swDontRebuildActiveDoc = 1,
     swRebuildActiveDoc = 2,
 }
@@ -64,48 +57,27 @@ public enum swRebuildOnActivation_e
 public enum swSelectType_e
 {
     swSelNOTHING = 0,
-    swSelEDGES = 1,
-    swSelFACES = 2,
-    swSelVERTICES = 3,
-    swSelSKETCHSEGS = 9,
-    swSelSKETCHPOINTS = 11,
     swSelDIMENSIONS = 14,
     swSelEXTSKETCHSEGS = 15,
     swSelBODYFEATURES = 22,
-    swSelSKETCHES = 24,
-    swSelDRAWINGVIEWS = 12,
     swSelFTRFOLDER = 94,
 }
 
 public enum swDimensionType_e
 {
-    swDimensionTypeUnknown = 0,
-    swOrdinateDimension = 1,
     swLinearDimension = 2,
     swAngularDimension = 3,
-    swArcLengthDimension = 4,
-    swRadialDimension = 5,
-    swDiameterDimension = 6,
-    swHorOrdinateDimension = 7,
-    swVertOrdinateDimension = 8,
     swScalarDimension = 13,
 }
 
 public enum swInConfigurationOpts_e
 {
-    swConfigPropertySuppressFeatures = 0,
     swThisConfiguration = 1,
-    swAllConfiguration = 2,
-    swSpecifyConfiguration = 3,
-    swLinkedToParent = 4,
 }
 
 public enum swSetValueInConfiguration_e
 {
-    swSetValue_UseCurrentSetting = 0,
     swSetValue_InThisConfiguration = 1,
-    swSetValue_InAllConfigurations = 2,
-    swSetValue_InSpecificConfigurations = 3,
 }
 
 public enum swSetValueReturnStatus_e
@@ -113,47 +85,34 @@ public enum swSetValueReturnStatus_e
     swSetValue_Successful = 0,
     swSetValue_Failure = 1,
     swSetValue_InvalidValue = 2,
-    swSetValue_DrivenDimension = 3,
-    swSetValue_ModelNotLoaded = 5,
 }
 
 public enum swEndConditions_e
 {
     swEndCondBlind = 0,
     swEndCondThroughAll = 1,
-    swEndCondThroughNext = 2,
-    swEndCondUpToVertex = 3,
-    swEndCondUpToSurface = 4,
-    swEndCondOffsetFromSurface = 5,
-    swEndCondMidPlane = 6,
 }
 
 public enum swFeatureSuppressionAction_e
 {
     swSuppressFeature = 0,
     swUnSuppressFeature = 1,
-    swUnSuppressDependent = 2,
 }
 
 public enum swBodyType_e
 {
-    swAllBodies = -1,
     swSolidBody = 0,
-    swSheetBody = 1,
 }
 
 public enum swAnnotationVisibility_e
 {
     swAnnotationVisible = 0,
     swAnnotationHidden = 1,
-    swAnnotationHalfHidden = 2,
 }
 
 public enum swViewEntityType_e
 {
     swViewEntityType_Edge = 1,
-    swViewEntityType_Vertex = 2,
-    swViewEntityType_Face = 3,
 }
 
 public enum swUserPreferenceToggle_e
@@ -244,7 +203,6 @@ public enum swParasolidOutputVersion_e
 
 public enum swCustomInfoType_e
 {
-    swCustomInfoUnknown = 0,
     swCustomInfoNumber = 3,
     swCustomInfoDouble = 5,
     swCustomInfoYesOrNo = 11,
@@ -254,21 +212,15 @@ public enum swCustomInfoType_e
 
 public enum swCustomPropertyAddOption_e
 {
-    swCustomPropertyOnlyIfNew = 0,
-    swCustomPropertyDeleteAndAdd = 1,
     swCustomPropertyReplaceValue = 2,
 }
 
 public enum swCustomInfoSetResult_e
 {
-    swCustomInfoSetResult_OK = 0,
     swCustomInfoSetResult_NotPresent = 1,
 }
 
 public enum swCustomInfoAddResult_e
 {
     swCustomInfoAddResult_AddedOrChanged = 0,
-    swCustomInfoAddResult_GenericFail = 1,
-    swCustomInfoAddResult_MismatchAgainstExistingType = 2,
-    swCustomInfoAddResult_MismatchAgainstSpecifiedType = 3,
 }

@@ -1,17 +1,15 @@
 using SyviRa.Core.Cad;
-using SyviRa.Core.Entities;
 
 namespace SyviRa.SwWorker.Models;
 
 /// <summary>
-/// The envelope every API reply comes in: Success, Data, Message and, for failures, Errors.
+/// The envelope every API reply comes in: Success, Data and Message.
 /// </summary>
 public sealed record ApiResponse<T>
 {
     public bool Success { get; init; }
     public T? Data { get; init; }
     public string? Message { get; init; }
-    public List<string>? Errors { get; init; }
 }
 
 public sealed record LoginRequest(string Email, string Password);
@@ -22,7 +20,6 @@ public sealed record LoginRequest(string Email, string Password);
 public sealed record LoginResponse
 {
     public string AccessToken { get; init; } = string.Empty;
-    public string RefreshToken { get; init; } = string.Empty;
     public DateTime ExpiresAt { get; init; }
 }
 
@@ -38,12 +35,8 @@ public sealed record GenerationJob
     public string ProjectCode { get; init; } = string.Empty;
     public string CadEngine { get; init; } = CadEngines.SolidWorks;
     public CadJobConfiguration CadConfiguration { get; init; } = new();
-    public string InstanceCode { get; init; } = string.Empty;
-    public JobStatus Status { get; init; }
-    public string? ErrorMessage { get; init; }
     public Dictionary<string, object?> InputVariables { get; init; } = new();
     public Dictionary<string, object?> CalculatedVariables { get; init; } = new();
-    public List<GeneratedFile> GeneratedFiles { get; init; } = new();
 }
 
 /// <summary>

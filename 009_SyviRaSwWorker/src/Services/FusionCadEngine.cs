@@ -9,10 +9,12 @@ using SyviRa.SwWorker.Configuration;
 namespace SyviRa.SwWorker.Services;
 
 /// <summary>
-/// Drives Fusion through the FusionBridge add-in, which runs inside Fusion and answers on the local
-/// address its connection descriptor names ({"url": ..., "token": ...}). GET status tells whether
-/// Fusion is ready or busy; POST generate and POST catalog run one command each. A command the
-/// bridge refuses as busy (409) is retried until BusyWaitSeconds have passed.
+/// Drives Fusion through the FusionBridge add-in, which runs inside Fusion. The bridge is not part of
+/// this project, which holds only where its connection descriptor lies and that it may refuse a
+/// command as busy (FusionOptions); the protocol below is assumed, the least the callers need: the
+/// descriptor names {"url", "token"}; GET status answers {ready, busy}; POST generate takes a
+/// NativeCadGeneration and answers the files it wrote; POST catalog takes the claimed work and
+/// answers a FusionCatalogReply. A busy refusal (409) is retried until BusyWaitSeconds have passed.
 /// </summary>
 public sealed class FusionCadEngine : ICadEngineAdapter
 {

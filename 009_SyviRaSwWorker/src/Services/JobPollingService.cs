@@ -64,7 +64,7 @@ public sealed class JobPollingService : BackgroundService
         await _solidWorks.StopAsync();
     }
 
-    internal async Task PollOnceAsync(CancellationToken cancellationToken)
+    private async Task PollOnceAsync(CancellationToken cancellationToken)
     {
         try
         {

@@ -181,6 +181,14 @@ public static class NativeCadJobPlan
     private static double Number(IReadOnlyDictionary<string, object?> values, CadParameterBinding binding)
     {
         values.TryGetValue(binding.Variable, out var value);
+        return Number(value)
+            ?? throw new InvalidOperationException(
+                $"Variable '{binding.Variable}', bound to parameter '{binding.Parameter}', has no numeric value.");
+    }
+
+    /// <summary>A job value as a finite number (a JSON or .NET number, or text holding one); null otherwise.</summary>
+    internal static double? Number(object? value)
+    {
         double? number = value switch
         {
             JsonElement { ValueKind: JsonValueKind.Number } element => element.GetDouble(),
@@ -190,10 +198,7 @@ public static class NativeCadJobPlan
             IConvertible convertible => convertible.ToDouble(CultureInfo.InvariantCulture),
             _ => null,
         };
-        return number is { } n && double.IsFinite(n)
-            ? n
-            : throw new InvalidOperationException(
-                $"Variable '{binding.Variable}', bound to parameter '{binding.Parameter}', has no numeric value.");
+        return number is { } n && double.IsFinite(n) ? n : null;
     }
 
     private static double? Parse(string? text) =>

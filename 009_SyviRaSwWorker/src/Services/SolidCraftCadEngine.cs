@@ -8,9 +8,10 @@ using SyviRa.SwWorker.Configuration;
 namespace SyviRa.SwWorker.Services;
 
 /// <summary>
-/// Generates through the SolidCraft command line: each generation is written as a request file and
-/// run as "sc generate --request &lt;file&gt;"; the files the run leaves in the output folder are its
-/// outputs.
+/// Generates through the SolidCraft command line (CliPath, else "sc" on PATH). The CLI's contract is
+/// not part of this project; the call below is assumed, the least the callers need: each generation
+/// is written as a JSON request file and run as "sc generate --request &lt;file&gt;", a non-zero exit
+/// code is a failure, and the files the run leaves in the generation's own folder are its outputs.
 /// </summary>
 public sealed class SolidCraftCadEngine : ICadEngineAdapter
 {

@@ -1,6 +1,4 @@
-using System.Globalization;
 using System.Runtime.InteropServices;
-using System.Text.Json;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
 using SolidWorks.Interop.sldworks;
@@ -245,12 +243,11 @@ public sealed class SolidWorksService : ISolidWorksService
             return outputPath;
         }, cancellationToken);
 
-    /// <summary>The SolidWorks name of the format an export path asks for, as FormatExportOptions reads it.</summary>
+    /// <summary>The format an export path (an extension of CaptureBinder's export plan) asks for, as FormatExportOptions reads it.</summary>
     internal static string FormatOf(string path) => Path.GetExtension(path).TrimStart('.').ToUpperInvariant() switch
     {
-        "STP" or "STEP" => "STEP",
-        "IGS" or "IGES" => "IGES",
-        "X_T" or "X_B" => "PARASOLID",
+        "IGS" => "IGES",
+        "X_T" => "PARASOLID",
         var other => other,
     };
 
@@ -342,7 +339,7 @@ public sealed class SolidWorksService : ISolidWorksService
                 continue;
             }
 
-            if (Number(raw) is not { } value)
+            if (NativeCadJobPlan.Number(raw) is not { } value)
             {
                 _logger.LogWarning("{Dimension}: '{Value}' is not a number; the master's value stays", name, raw);
                 continue;
@@ -613,17 +610,4 @@ public sealed class SolidWorksService : ISolidWorksService
         "yesno" => (int)swCustomInfoType_e.swCustomInfoYesOrNo,
         _ => (int)swCustomInfoType_e.swCustomInfoText,
     };
-
-    private static double? Number(object? value) => value switch
-    {
-        null or bool => null,
-        JsonElement { ValueKind: JsonValueKind.Number } element => element.GetDouble(),
-        JsonElement { ValueKind: JsonValueKind.String } element => Parse(element.GetString()),
-        string text => Parse(text),
-        IConvertible convertible => convertible.ToDouble(CultureInfo.InvariantCulture),
-        _ => null,
-    };
-
-    private static double? Parse(string? text) =>
-        double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out var n) && double.IsFinite(n) ? n : null;
 }
