@@ -1,3 +1,4 @@
+// Stand-in for the update service, which is not part of this project: every check and install reports that no update source is configured.
 namespace SyviRa.Core.Support;
 
 /// <summary>
