@@ -208,9 +208,9 @@ public sealed class SqlTableEditingController : LocalizedControllerBase
         try
         {
             var source = Load(id, user);
-            // linked and editable both depend on the presence of a primary key; keys lists key
-            // columns and columns that cannot be written.
-            return Ok(new { found = source is not null, linked = source?.Columns.Any(c => c.PrimaryKey) == true, editable = source?.Columns.Any(c => c.PrimaryKey) == true, server = source?.Connection.Server, database = source?.Connection.Database, schema = source?.Connection.Schema, table = source?.Connection.Table, keys = source?.Columns.Where(column => column.PrimaryKey || column.ReadOnly).Select(column => column.Name).ToArray() ?? Array.Empty<string>() });
+            // linked and editable both depend on the presence of a primary key; readOnlyColumns lists
+            // key columns and columns that cannot be written.
+            return Ok(new { found = source is not null, linked = source?.Columns.Any(c => c.PrimaryKey) == true, editable = source?.Columns.Any(c => c.PrimaryKey) == true, server = source?.Connection.Server, database = source?.Connection.Database, schema = source?.Connection.Schema, table = source?.Connection.Table, readOnlyColumns = source?.Columns.Where(column => column.PrimaryKey || column.ReadOnly).Select(column => column.Name).ToArray() ?? Array.Empty<string>() });
         }
         catch (SqlException)
         {
@@ -237,7 +237,7 @@ public sealed class SqlTableEditingController : LocalizedControllerBase
             var columns = await Columns(connection, null, source, ct, false);
             ValidateImportedRows(table.DataJson, columns);
             Store(id, user, new SqlTableSourceBinding(source, columns));
-            return Ok(new { ok = true, source.Server, source.Database, source.Schema, source.Table, keys = columns.Where(column => column.PrimaryKey || column.ReadOnly).Select(column => column.Name).ToArray() });
+            return Ok(new { ok = true, source.Server, source.Database, source.Schema, source.Table, readOnlyColumns = columns.Where(column => column.PrimaryKey || column.ReadOnly).Select(column => column.Name).ToArray() });
         }
         catch (Exception error) when (error is SqlException or InvalidOperationException or System.Text.Json.JsonException or ArgumentException)
         {
