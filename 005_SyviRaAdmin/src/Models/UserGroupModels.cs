@@ -9,7 +9,7 @@ public sealed class UserGroupDto
     public string? IconUrl { get; set; }
     public string CreatedBy { get; set; } = string.Empty;
     public DateTime CreatedAt { get; set; }
-    public DateTime UpdatedAt { get; set; }
+    public DateTime? UpdatedAt { get; set; }
     public int MemberCount { get; set; }
     public List<string>? AllowedPages { get; set; }
 }
@@ -23,7 +23,7 @@ public sealed class UserGroupListItemDto
     public string? IconUrl { get; set; }
     public int MemberCount { get; set; }
     public DateTime CreatedAt { get; set; }
-    public DateTime UpdatedAt { get; set; }
+    public DateTime? UpdatedAt { get; set; }
 }
 
 public sealed class CreateUserGroupRequest

@@ -15,7 +15,7 @@ public sealed class WorkspaceDto
     public string? AutopilotSettingsJson { get; set; }
     public string CreatedBy { get; set; } = string.Empty;
     public DateTime CreatedAt { get; set; }
-    public DateTime UpdatedAt { get; set; }
+    public DateTime? UpdatedAt { get; set; }
 }
 
 public sealed class WorkspaceListItemDto
@@ -26,7 +26,7 @@ public sealed class WorkspaceListItemDto
     public string? Description { get; set; }
     public string? IconUrl { get; set; }
     public DateTime CreatedAt { get; set; }
-    public DateTime UpdatedAt { get; set; }
+    public DateTime? UpdatedAt { get; set; }
 }
 
 public sealed class CreateWorkspaceRequest
