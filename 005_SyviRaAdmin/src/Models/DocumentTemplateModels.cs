@@ -21,11 +21,11 @@ public sealed class DocumentTemplateDto
 public sealed class CreateDocumentTemplateRequest
 {
     public string Name { get; set; } = string.Empty;
-    public string? Description { get; set; }
+    public string Description { get; set; } = string.Empty;
     public int Type { get; set; }
     public int Format { get; set; }
     public string TemplateContent { get; set; } = string.Empty;
     public string? Category { get; set; }
-    public string? ExpectedVariablesJson { get; set; }
+    public string ExpectedVariablesJson { get; set; } = "{}";
     public int DisplayOrder { get; set; }
 }

@@ -90,7 +90,7 @@ public partial class DocumentTemplateEditorViewModel : ObservableObject
                 ? await _api.CreateDocumentTemplateAsync(new CreateDocumentTemplateRequest
                 {
                     Name = Name.Trim(),
-                    Description = Description,
+                    Description = Description ?? string.Empty,
                     Type = Type,
                     Format = Format,
                     TemplateContent = TemplateContent,
