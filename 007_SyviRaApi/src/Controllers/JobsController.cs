@@ -426,7 +426,7 @@ public class JobsController : LocalizedControllerBase
     }
 
     [HttpPost("recover-stuck")]
-    [Authorize(Roles = "Worker")]
+    [Authorize(Roles = "Worker,Admin")]
     public async Task<ActionResult<ApiResponse<int>>> RecoverStuckJobs(
         [FromQuery][Range(1, 1440)] int timeoutMinutes = 30)
     {
