@@ -687,8 +687,8 @@ public class ProjectsController : LocalizedControllerBase
             project.Name = request.Name;
             project.Description = request.Description ?? string.Empty;
             if (request.IconUrl != null) project.IconUrl = request.IconUrl;
-            project.ModelsPath = request.ModelsPath;
-            project.OutputPath = request.OutputPath;
+            if (request.ModelsPath != null) project.ModelsPath = request.ModelsPath;
+            if (request.OutputPath != null) project.OutputPath = request.OutputPath;
             if (request.NameByReferenceAndLot.HasValue)
                 project.NameByReferenceAndLot = request.NameByReferenceAndLot.Value;
             CadConfigurationValidator.ValidateProject(project);
