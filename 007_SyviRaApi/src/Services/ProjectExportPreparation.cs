@@ -6,7 +6,7 @@ namespace SyviRa.Api.Services;
 public sealed class ProjectExportPreparation
 {
     public sealed record Request(Guid Id, string[] Paths);
-    public sealed record Result(Dictionary<string, string[]> Dependencies, string? Error);
+    public sealed record Result(Dictionary<string, string[]>? Dependencies, string? Error);
     private sealed record Pending(Request Request, TaskCompletionSource<Result> Completion);
 
     private readonly ConcurrentDictionary<Guid, Pending> pending = new();
