@@ -1083,18 +1083,19 @@ internal sealed partial class CapturePanelViewModel : INotifyPropertyChanged, ID
         }
     }
 
-    private Task OpenSelectedModelAsync()
+    private async Task OpenSelectedModelAsync()
     {
-        if (SelectedModel is null) return Task.CompletedTask;
+        if (SelectedModel is null) return;
         var path = SelectedModel.RelativePath;
 
-        // The stored path is passed to File.Exists and OpenDoc6 as it is. A relative value is
-        // resolved against the process working directory.
+        // A relative path is resolved against the project models folder when one is set.
+        var project = Path.IsPathRooted(path) || SelectedProject is null ? null : (await _apis.Projects().GetProjectByIdAsync(SelectedProject.Id)).Data;
+        if (!string.IsNullOrWhiteSpace(project?.ModelsPath)) path = Path.Combine(project.ModelsPath, path);
         if (!System.IO.File.Exists(path))
         {
             Status = $"Archivo no encontrado: {path}";
             AddInLog.Warn($"OpenModel: no existe '{path}'");
-            return Task.CompletedTask;
+            return;
         }
 
         // Any type that is not an assembly or a drawing is opened as a part.
@@ -1115,14 +1116,13 @@ internal sealed partial class CapturePanelViewModel : INotifyPropertyChanged, ID
         {
             Status = $"No se pudo abrir '{SelectedModel.DisplayName}' (err={errors})";
             AddInLog.Warn($"OpenModel: OpenDoc6 errores={errors} warnings={warnings}");
-            return Task.CompletedTask;
+            return;
         }
         var activateErrors = 0;
         _sw.ActivateDoc3(path, false, (int)swRebuildOnActivation_e.swRebuildActiveDoc, ref activateErrors);
         AddInLog.Info($"OpenModel: ActivateDoc3 errores={activateErrors}");
         Status = $"✓ Abierto '{SelectedModel.DisplayName}'";
         AddInLog.Info($"OpenModel: OK");
-        return Task.CompletedTask;
     }
 
     private async Task CaptureSelectedAsync()
