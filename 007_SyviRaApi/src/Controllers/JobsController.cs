@@ -150,13 +150,17 @@ public class JobsController : LocalizedControllerBase
                     Text(ApiTexts.ModelInstanceNotFound)));
             }
 
+            var inputsJson = System.Text.Json.JsonSerializer.Serialize(request.InputVariables);
+            var snapshot = CadConfigurationValidator.CreateSnapshot(instance.Project, instance.Project.Variables.ToList(), inputsJson, "{}");
             var job = new GenerationJob
             {
                 Id = Guid.NewGuid(),
                 ModelInstanceId = request.ModelInstanceId,
                 ProjectCode = instance.Project.Code,
+                CadEngine = instance.Project.CadEngine,
+                CadConfigurationJson = snapshot is null ? null : CadConfigurationValidator.SerializeSnapshot(snapshot),
                 Status = SyviRa.Core.Entities.JobStatus.Pending,
-                InputVariablesJson = System.Text.Json.JsonSerializer.Serialize(request.InputVariables),
+                InputVariablesJson = inputsJson,
                 CalculatedVariablesJson = "{}",
                 GeneratedFilesJson = "[]",
                 CreatedBy = User.FindFirstValue(ClaimTypes.NameIdentifier) ?? "system"

@@ -432,11 +432,14 @@ public class ModelInstancesController : LocalizedControllerBase
 
             // Create GenerationJob
             var project = await _projectRepository.GetByIdAsync(instance.ProjectId);
+            var snapshot = CadConfigurationValidator.CreateSnapshot(instance.Project, instance.Project.Variables.ToList(), instance.InputValuesJson, instance.ComputedValuesJson);
             var job = new GenerationJob
             {
                 Id = Guid.NewGuid(),
                 ModelInstanceId = instance.Id,
                 ProjectCode = project?.Code ?? instance.ProjectId.ToString(),
+                CadEngine = instance.Project.CadEngine,
+                CadConfigurationJson = snapshot is null ? null : CadConfigurationValidator.SerializeSnapshot(snapshot),
                 Status = JobStatus.Pending,
                 CreatedAt = DateTime.UtcNow,
                 InputVariablesJson = instance.InputValuesJson,
@@ -544,11 +547,14 @@ public class ModelInstancesController : LocalizedControllerBase
 
             // Create new GenerationJob
             var project = await _projectRepository.GetByIdAsync(instance.ProjectId);
+            var snapshot = CadConfigurationValidator.CreateSnapshot(instance.Project, instance.Project.Variables.ToList(), instance.InputValuesJson, instance.ComputedValuesJson);
             var job = new GenerationJob
             {
                 Id = Guid.NewGuid(),
                 ModelInstanceId = instance.Id,
                 ProjectCode = project?.Code ?? instance.ProjectId.ToString(),
+                CadEngine = instance.Project.CadEngine,
+                CadConfigurationJson = snapshot is null ? null : CadConfigurationValidator.SerializeSnapshot(snapshot),
                 Status = JobStatus.Pending,
                 CreatedAt = DateTime.UtcNow,
                 InputVariablesJson = instance.InputValuesJson,

@@ -1,0 +1,59 @@
+using System.Net.Http.Json;
+using System.Text.Json;
+using Microsoft.EntityFrameworkCore;
+using SyviRa.Core.Cad;
+using SyviRa.Core.Entities;
+using SyviRa.Core.Enums;
+
+namespace SyviRa.Api.Tests;
+
+/// <summary>
+/// What submit, retry and the job queue write on the instance and the job, and what they answer.
+/// </summary>
+public class GenerationTests(ApiFactory api) : IClassFixture<ApiFactory>
+{
+    /// <summary>A draft instance of a published project, with a rule-computed variable (its pending job is left aside).</summary>
+    private async Task<(Guid ProjectId, Guid InstanceId)> ArrangeDraftAsync(string code, string rule, Action<Project>? project = null)
+    {
+        var (projectId, instanceId, jobId) = await JobQueueTests.ArrangePendingJobAsync(api, code);
+        await api.WithDbAsync(async db =>
+        {
+            var stored = await db.Projects.SingleAsync(p => p.Id == projectId);
+            project?.Invoke(stored);
+            db.Variables.Add(new Variable
+            {
+                Id = Guid.NewGuid(), ProjectId = projectId, Name = "Width", Type = VariableType.Decimal, EvaluationOrder = 1
+            });
+            db.Variables.Add(new Variable
+            {
+                Id = Guid.NewGuid(), ProjectId = projectId, Name = "Half", Type = VariableType.Decimal, Expression = rule, EvaluationOrder = 2
+            });
+            await db.ModelInstances.Where(i => i.Id == instanceId).ExecuteUpdateAsync(i => i
+                .SetProperty(x => x.Status, ModelInstanceStatus.Draft).SetProperty(x => x.SubmittedAt, (DateTime?)null));
+            await db.GenerationJobs.Where(j => j.Id == jobId).ExecuteDeleteAsync();
+            return await db.SaveChangesAsync();
+        });
+        return (projectId, instanceId);
+    }
+
+    [Fact]
+    public async Task A_Fusion_projects_submitted_job_carries_its_engine_and_configuration_snapshot()
+    {
+        var (_, instanceId) = await ArrangeDraftAsync("FUSION", "Width / 2", p =>
+        {
+            p.CadEngine = CadEngines.Fusion;
+            p.CadMasterPath = "plate.f3d";
+            p.CadParameterBindingsJson = """[{"variable":"Half","parameter":"half","unit":"mm"}]""";
+            p.OutputFormats = "STEP";
+        });
+        var admin = await api.LoginAsync();
+
+        await (await admin.PostAsync($"/api/model-instances/{instanceId}/submit", null)).DataAsync();
+
+        var job = Assert.Single((await (await admin.GetAsync($"/api/jobs/model-instance/{instanceId}")).DataAsync()).EnumerateArray());
+        Assert.Equal(CadEngines.Fusion, job.GetProperty("cadEngine").GetString());
+        var configuration = job.GetProperty("cadConfiguration");
+        Assert.Equal("plate.f3d", configuration.GetProperty("master_path").GetString());
+        Assert.Equal("half", Assert.Single(configuration.GetProperty("parameter_bindings").EnumerateArray()).GetProperty("parameter").GetString());
+    }
+}
