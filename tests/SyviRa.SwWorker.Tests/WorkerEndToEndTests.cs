@@ -24,30 +24,15 @@ public class WorkerEndToEndTests(ApiFactory api) : IClassFixture<ApiFactory>
     public async Task The_worker_generates_a_job_from_its_master_and_fails_the_one_whose_master_is_missing()
     {
         var admin = await api.LoginAsync();
-        var workerEmail = $"worker-{Guid.NewGuid():N}@syvira.test";
-        var workerUser = await (await admin.PostAsJsonAsync("/api/auth/register",
-            new { email = workerEmail, password = WorkerPassword, fullName = "SolidWorks worker", role = "Worker" })).DataAsync();
-        // The worker also reads any instance and the project's captures, which the API keeps to administrators.
-        await (await admin.PutAsJsonAsync($"/api/auth/users/{workerUser.GetProperty("id").GetString()}",
-            new { fullName = "SolidWorks worker", isActive = true, roles = new[] { "Worker", "Admin" } })).DataAsync();
-
-        var generated = await ArrangeJobAsync("E2E", """{"D1@Boss-Extrude1":120}""");
-        var missing = await ArrangeJobAsync("NOFILE", "{}");
+        var generated = await ArrangeJobAsync(api, "E2E", """{"D1@Boss-Extrude1":120}""");
+        var missing = await ArrangeJobAsync(api, "NOFILE", "{}");
         // The part master in the stand-in's document form, where the worker looks for the project's masters.
         var models = Path.Combine(api.StoragePath, "Projects", "E2E", "_Models");
         Directory.CreateDirectory(models);
         new DocumentFile { Type = "Part", Features = [new FeatureData { Name = "Boss-Extrude1", Dimensions = { ["D1"] = 0.1 } }] }
             .Save(Path.Combine(models, "E2E.SLDPRT"));
 
-        var builder = Host.CreateApplicationBuilder([
-            "--SyviRaApi:BaseUrl=http://localhost", $"--SyviRaApi:Username={workerEmail}", $"--SyviRaApi:Password={WorkerPassword}",
-            $"--Storage:RootPath={api.StoragePath}", "--JobPolling:IntervalSeconds=1"]);
-        WorkerHost.Configure(builder);
-        // The worker's HTTP clients reach the in-process API through its test server.
-        builder.Services.ConfigureAll<HttpClientFactoryOptions>(http =>
-            http.HttpMessageHandlerBuilderActions.Add(handlers => handlers.PrimaryHandler = api.Server.CreateHandler()));
-        using var worker = builder.Build();
-        await worker.StartAsync();
+        using var worker = await StartWorkerAsync(api);
         JsonElement done, failed;
         try
         {
@@ -73,10 +58,36 @@ public class WorkerEndToEndTests(ApiFactory api) : IClassFixture<ApiFactory>
     }
 
     /// <summary>
+    /// A Worker account (also Admin: the worker reads any instance and the project's captures, which the API keeps to
+    /// administrators) and the worker host as Program builds it, signed in with it and started; settings go after the
+    /// test's own.
+    /// </summary>
+    internal static async Task<IHost> StartWorkerAsync(ApiFactory api, params string[] settings)
+    {
+        var admin = await api.LoginAsync();
+        var workerEmail = $"worker-{Guid.NewGuid():N}@syvira.test";
+        var workerUser = await (await admin.PostAsJsonAsync("/api/auth/register",
+            new { email = workerEmail, password = WorkerPassword, fullName = "SolidWorks worker", role = "Worker" })).DataAsync();
+        await (await admin.PutAsJsonAsync($"/api/auth/users/{workerUser.GetProperty("id").GetString()}",
+            new { fullName = "SolidWorks worker", isActive = true, roles = new[] { "Worker", "Admin" } })).DataAsync();
+
+        var builder = Host.CreateApplicationBuilder([
+            "--SyviRaApi:BaseUrl=http://localhost", $"--SyviRaApi:Username={workerEmail}", $"--SyviRaApi:Password={WorkerPassword}",
+            $"--Storage:RootPath={api.StoragePath}", "--JobPolling:IntervalSeconds=1", .. settings]);
+        WorkerHost.Configure(builder);
+        // The worker's HTTP clients reach the in-process API through its test server.
+        builder.Services.ConfigureAll<HttpClientFactoryOptions>(http =>
+            http.HttpMessageHandlerBuilderActions.Add(handlers => handlers.PrimaryHandler = api.Server.CreateHandler()));
+        var worker = builder.Build();
+        await worker.StartAsync();
+        return worker;
+    }
+
+    /// <summary>
     /// A published project with its part master registered, one instance and its pending job, inserted as the
     /// publish (licence reservation), the add-in's capture and the instance's submission would have left them.
     /// </summary>
-    private Task<Guid> ArrangeJobAsync(string code, string inputs) =>
+    internal static Task<Guid> ArrangeJobAsync(ApiFactory api, string code, string inputs) =>
         api.WithDbAsync(async db =>
         {
             var adminId = await db.Users.Where(u => u.Email == ApiFactory.AdminEmail).Select(u => u.Id).SingleAsync();
@@ -106,7 +117,7 @@ public class WorkerEndToEndTests(ApiFactory api) : IClassFixture<ApiFactory>
         });
 
     /// <summary>The job as the API shows it once it has left Pending and Running (60 s at most).</summary>
-    private static async Task<JsonElement> FinishedAsync(HttpClient admin, Guid jobId)
+    internal static async Task<JsonElement> FinishedAsync(HttpClient admin, Guid jobId)
     {
         var deadline = DateTime.UtcNow.AddSeconds(60);
         while (true)

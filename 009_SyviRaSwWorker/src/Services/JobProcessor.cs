@@ -176,10 +176,11 @@ public sealed class JobProcessor : IJobProcessor
 
             cancellationToken.ThrowIfCancellationRequested();
             // This runs for both engines, so a file that was reported but is absent or zero bytes
-            // fails the job instead of being reported as complete.
+            // fails the job instead of being reported as complete; SolidWorks in simulation writes nothing.
             foreach (var file in generatedFiles)
             {
-                if (!File.Exists(file.FilePath) || new FileInfo(file.FilePath).Length == 0)
+                if (!(_swOptions.SimulationMode && job.CadEngine == CadEngines.SolidWorks)
+                    && (!File.Exists(file.FilePath) || new FileInfo(file.FilePath).Length == 0))
                 {
                     throw new InvalidOperationException($"Generated output '{file.FileName}' is missing or empty.");
                 }
@@ -503,7 +504,7 @@ public sealed class JobProcessor : IJobProcessor
 
         // Sin ningún documento SolidWorks (ni pieza ni ensamblaje) no hay vistas ni hoja que
         // generar. Hacerlo visible aquí evita un job "completado" que en realidad no produjo nada útil.
-        if (generatedModelPath is null && !_swOptions.SimulationMode)
+        if (generatedModelPath is null)
         {
             throw new InvalidOperationException(
                 $"No SolidWorks document was generated for '{job.ProjectCode}'. Check the project output settings (Part/Assembly) and that the masters are registered.");
