@@ -44,7 +44,7 @@ public class JobQueueTests(ApiFactory api) : IClassFixture<ApiFactory>
             return (project.Id, instance.Id, job.Id);
         });
 
-    private async Task<HttpClient> WorkerAsync()
+    internal static async Task<HttpClient> WorkerAsync(ApiFactory api)
     {
         var admin = await api.LoginAsync();
         var email = $"worker-{Guid.NewGuid():N}@syvira.test";
@@ -53,7 +53,7 @@ public class JobQueueTests(ApiFactory api) : IClassFixture<ApiFactory>
         return await api.LoginAsync(email, "Worker-Pass-1!");
     }
 
-    private static Task<HttpResponseMessage> PostAsync(HttpClient client, string url, Guid executionId, object? body = null)
+    internal static Task<HttpResponseMessage> PostAsync(HttpClient client, string url, Guid executionId, object? body = null)
     {
         var request = new HttpRequestMessage(HttpMethod.Post, url) { Content = body is null ? null : JsonContent.Create(body) };
         request.Headers.Add("X-Execution-Id", executionId.ToString());
@@ -64,7 +64,7 @@ public class JobQueueTests(ApiFactory api) : IClassFixture<ApiFactory>
     public async Task A_worker_takes_a_pending_job_heartbeats_and_completes_it_with_its_files()
     {
         var (_, instanceId, jobId) = await ArrangePendingJobAsync(api, "QUEUE");
-        var worker = await WorkerAsync();
+        var worker = await WorkerAsync(api);
 
         var pending = await (await worker.GetAsync("/api/jobs/pending?limit=10")).DataAsync();
         Assert.Contains(jobId, pending.EnumerateArray().Select(j => j.GetProperty("id").GetGuid()));
@@ -105,7 +105,7 @@ public class JobQueueTests(ApiFactory api) : IClassFixture<ApiFactory>
     public async Task A_failed_job_keeps_its_reason_and_cannot_be_finished_again()
     {
         var (_, instanceId, jobId) = await ArrangePendingJobAsync(api, "FAIL");
-        var worker = await WorkerAsync();
+        var worker = await WorkerAsync(api);
         var execution = Guid.NewGuid();
         await (await PostAsync(worker, $"/api/jobs/{jobId}/start", execution)).DataAsync();
 

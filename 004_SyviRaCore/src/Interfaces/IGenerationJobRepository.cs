@@ -40,6 +40,6 @@ public interface IGenerationJobRepository : IRepository<GenerationJob>
     /// affected.
     /// </summary>
     Task<int> RecoverStuckRunningJobsAsync(int timeoutMinutes, CancellationToken cancellationToken = default);
-    Task<(int Pending, int Running, int Completed, int Failed, int Cancelled)> GetSummaryAsync(
+    Task<(int Pending, int Running, int Completed, int Failed, int Total)> GetSummaryAsync(
         CancellationToken cancellationToken = default);
 }

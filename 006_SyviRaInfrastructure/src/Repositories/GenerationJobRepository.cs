@@ -53,18 +53,8 @@ public sealed class GenerationJobRepository : GenericRepository<GenerationJob>, 
                 return false;
             }
 
-            // Desanexa apenas as ModelInstances rastreadas para forçar reload do banco
-            var trackedInstances = _context.ChangeTracker.Entries<ModelInstance>()
-                .Where(e => e.Entity.Id == job.ModelInstanceId).ToList();
-
-            foreach (var entry in trackedInstances)
-            {
-                // ExecuteUpdateAsync writes straight to the database and leaves tracked entities
-                // alone. A tracked ModelInstance would still hold the old Status, and
-                // SaveChangesAsync below could write it back if it were modified. Detaching it
-                // also makes later reads load the Submitted status.
-                entry.State = EntityState.Detached;
-            }
+            // A tracked ModelInstance keeps what the caller set on it (SubmittedAt, computed
+            // values, error): SaveChangesAsync below writes those changed columns with the job.
 
             // Insere Job — qualquer falha faz rollback de toda a transação, incluindo o CAS acima
             _dbSet.Add(job);
@@ -144,6 +134,7 @@ public sealed class GenerationJobRepository : GenericRepository<GenerationJob>, 
             await _context.ModelInstances
                 .Where(m => m.Id == job.ModelInstanceId)
                 .ExecuteUpdateAsync(m => m.SetProperty(x => x.Status, ModelInstanceStatus.Generating)
+                    .SetProperty(x => x.GenerationStartedAt, now)
                     .SetProperty(x => x.UpdatedAt, now));
 
             // Invalida cache do ModelInstance para forçar releitura com novos Status
@@ -256,6 +247,7 @@ public sealed class GenerationJobRepository : GenericRepository<GenerationJob>, 
                 .ExecuteUpdateAsync(m => m.SetProperty(x => x.Status, finalInstanceStatus)
                     .SetProperty(x => x.CalculatedVariablesJson, calculatedVariablesJson)
                     .SetProperty(x => x.GeneratedFilesJson, generatedFilesJson)
+                    .SetProperty(x => x.CompletedAt, now)
                     .SetProperty(x => x.UpdatedAt, now));
 
             // Invalida cache do ModelInstance para forçar releitura com novos Status
@@ -358,7 +350,7 @@ public sealed class GenerationJobRepository : GenericRepository<GenerationJob>, 
     /// <summary>
     /// Obtém um resumo do pipeline de jobs.
     /// </summary>
-    public async Task<(int Pending, int Running, int Completed, int Failed, int Cancelled)> GetSummaryAsync(
+    public async Task<(int Pending, int Running, int Completed, int Failed, int Total)> GetSummaryAsync(
         CancellationToken cancellationToken = default)
     {
         // Each status present produces one group. A status with no jobs has no group, and the
@@ -368,14 +360,6 @@ public sealed class GenerationJobRepository : GenericRepository<GenerationJob>, 
             .Select(g => new { Status = g.Key, Count = g.Count() })
             .ToListAsync(cancellationToken);
 
-        // Each instance is counted once, even when it has several Pending jobs. Only instances
-        // that are still Submitted are included.
-        var uniqueQueuedInstances = await _dbSet
-            .Where(j => j.Status == JobStatus.Pending && j.ModelInstance.Status == ModelInstanceStatus.Submitted)
-            .Select(j => j.ModelInstanceId)
-            .Distinct()
-            .CountAsync(cancellationToken);
-
         // The total counts every job in any status, so it can exceed the sum of the four named
         // counts.
         var total = await _dbSet.CountAsync(cancellationToken);
@@ -383,7 +367,7 @@ public sealed class GenerationJobRepository : GenericRepository<GenerationJob>, 
         return (
             pending: byStatus.FirstOrDefault(x => x.Status == JobStatus.Pending)?.Count ?? 0,
             running: byStatus.FirstOrDefault(x => x.Status == JobStatus.Running)?.Count ?? 0,
-            succeeded: uniqueQueuedInstances,
+            succeeded: byStatus.FirstOrDefault(x => x.Status == JobStatus.Completed)?.Count ?? 0,
             failed: byStatus.FirstOrDefault(x => x.Status == JobStatus.Failed)?.Count ?? 0,
             total: total
         );

@@ -126,6 +126,7 @@ public class JobsController : LocalizedControllerBase
                 return Forbid();
             }
 
+            job.ModelInstance ??= (await _modelInstanceRepository.GetByIdAsync(job.ModelInstanceId))!;
             var dto = MapToDto(job);
             return Ok(ApiResponse<GenerationJobDto>.SuccessResult(dto));
         }
@@ -284,6 +285,9 @@ public class JobsController : LocalizedControllerBase
                 return Conflict(ApiResponse<GenerationJobDto>.ErrorResult(
                     Text(ApiTexts.JobNotOwned)));
             }
+            // The finish holds only the columns it changed; read back the whole job and its instance.
+            job = await _jobRepository.GetByIdAsync(id) ?? job;
+            job.ModelInstance ??= (await _modelInstanceRepository.GetByIdAsync(job.ModelInstanceId))!;
 
             _logger.LogInformation(
                 "Job {JobId} completed with {FileCount} files",
@@ -367,6 +371,9 @@ public class JobsController : LocalizedControllerBase
                 return Conflict(ApiResponse<GenerationJobDto>.ErrorResult(
                     Text(ApiTexts.JobNotOwned)));
             }
+            // The finish holds only the columns it changed; read back the whole job and its instance.
+            job = await _jobRepository.GetByIdAsync(id) ?? job;
+            job.ModelInstance ??= (await _modelInstanceRepository.GetByIdAsync(job.ModelInstanceId))!;
 
             _logger.LogWarning("Job {JobId} failed: {Error}", id, request.ErrorMessage);
             return Ok(ApiResponse<GenerationJobDto>.SuccessResult(MapToDto(job)));
@@ -386,7 +393,7 @@ public class JobsController : LocalizedControllerBase
     {
         try
         {
-            var (pending, running, needsAttention, completed, total) =
+            var (pending, running, completed, needsAttention, total) =
                 await _jobRepository.GetSummaryAsync();
 
             var dto = new JobSummaryDto

@@ -646,9 +646,7 @@ public class ModelInstancesController : LocalizedControllerBase
                 }
                 else
                 {
-                    // Unlike submit and retry, this joins the error objects themselves rather than
-                    // their Message property.
-                    instance.ErrorMessage = string.Join("; ", evaluationResult.Errors);
+                    instance.ErrorMessage = string.Join("; ", evaluationResult.Errors.Select(e => e.Message));
                     instance.Status = ModelInstanceStatus.Failed;
                 }
 
