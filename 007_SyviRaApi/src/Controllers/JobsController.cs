@@ -126,6 +126,7 @@ public class JobsController : LocalizedControllerBase
                 return Forbid();
             }
 
+            job.ModelInstance ??= (await _modelInstanceRepository.GetByIdAsync(job.ModelInstanceId))!;
             var dto = MapToDto(job);
             return Ok(ApiResponse<GenerationJobDto>.SuccessResult(dto));
         }
@@ -150,13 +151,17 @@ public class JobsController : LocalizedControllerBase
                     Text(ApiTexts.ModelInstanceNotFound)));
             }
 
+            var inputsJson = System.Text.Json.JsonSerializer.Serialize(request.InputVariables);
+            var snapshot = CadConfigurationValidator.CreateSnapshot(instance.Project, instance.Project.Variables.ToList(), inputsJson, "{}");
             var job = new GenerationJob
             {
                 Id = Guid.NewGuid(),
                 ModelInstanceId = request.ModelInstanceId,
                 ProjectCode = instance.Project.Code,
+                CadEngine = instance.Project.CadEngine,
+                CadConfigurationJson = snapshot is null ? null : CadConfigurationValidator.SerializeSnapshot(snapshot),
                 Status = SyviRa.Core.Entities.JobStatus.Pending,
-                InputVariablesJson = System.Text.Json.JsonSerializer.Serialize(request.InputVariables),
+                InputVariablesJson = inputsJson,
                 CalculatedVariablesJson = "{}",
                 GeneratedFilesJson = "[]",
                 CreatedBy = User.FindFirstValue(ClaimTypes.NameIdentifier) ?? "system"
@@ -280,6 +285,9 @@ public class JobsController : LocalizedControllerBase
                 return Conflict(ApiResponse<GenerationJobDto>.ErrorResult(
                     Text(ApiTexts.JobNotOwned)));
             }
+            // The finish holds only the columns it changed; read back the whole job and its instance.
+            job = await _jobRepository.GetByIdAsync(id) ?? job;
+            job.ModelInstance ??= (await _modelInstanceRepository.GetByIdAsync(job.ModelInstanceId))!;
 
             _logger.LogInformation(
                 "Job {JobId} completed with {FileCount} files",
@@ -363,6 +371,9 @@ public class JobsController : LocalizedControllerBase
                 return Conflict(ApiResponse<GenerationJobDto>.ErrorResult(
                     Text(ApiTexts.JobNotOwned)));
             }
+            // The finish holds only the columns it changed; read back the whole job and its instance.
+            job = await _jobRepository.GetByIdAsync(id) ?? job;
+            job.ModelInstance ??= (await _modelInstanceRepository.GetByIdAsync(job.ModelInstanceId))!;
 
             _logger.LogWarning("Job {JobId} failed: {Error}", id, request.ErrorMessage);
             return Ok(ApiResponse<GenerationJobDto>.SuccessResult(MapToDto(job)));
@@ -382,7 +393,7 @@ public class JobsController : LocalizedControllerBase
     {
         try
         {
-            var (pending, running, needsAttention, completed, total) =
+            var (pending, running, completed, needsAttention, total) =
                 await _jobRepository.GetSummaryAsync();
 
             var dto = new JobSummaryDto

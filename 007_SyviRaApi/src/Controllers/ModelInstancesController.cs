@@ -432,11 +432,14 @@ public class ModelInstancesController : LocalizedControllerBase
 
             // Create GenerationJob
             var project = await _projectRepository.GetByIdAsync(instance.ProjectId);
+            var snapshot = CadConfigurationValidator.CreateSnapshot(instance.Project, instance.Project.Variables.ToList(), instance.InputValuesJson, instance.ComputedValuesJson);
             var job = new GenerationJob
             {
                 Id = Guid.NewGuid(),
                 ModelInstanceId = instance.Id,
                 ProjectCode = project?.Code ?? instance.ProjectId.ToString(),
+                CadEngine = instance.Project.CadEngine,
+                CadConfigurationJson = snapshot is null ? null : CadConfigurationValidator.SerializeSnapshot(snapshot),
                 Status = JobStatus.Pending,
                 CreatedAt = DateTime.UtcNow,
                 InputVariablesJson = instance.InputValuesJson,
@@ -544,11 +547,14 @@ public class ModelInstancesController : LocalizedControllerBase
 
             // Create new GenerationJob
             var project = await _projectRepository.GetByIdAsync(instance.ProjectId);
+            var snapshot = CadConfigurationValidator.CreateSnapshot(instance.Project, instance.Project.Variables.ToList(), instance.InputValuesJson, instance.ComputedValuesJson);
             var job = new GenerationJob
             {
                 Id = Guid.NewGuid(),
                 ModelInstanceId = instance.Id,
                 ProjectCode = project?.Code ?? instance.ProjectId.ToString(),
+                CadEngine = instance.Project.CadEngine,
+                CadConfigurationJson = snapshot is null ? null : CadConfigurationValidator.SerializeSnapshot(snapshot),
                 Status = JobStatus.Pending,
                 CreatedAt = DateTime.UtcNow,
                 InputVariablesJson = instance.InputValuesJson,
@@ -640,9 +646,7 @@ public class ModelInstancesController : LocalizedControllerBase
                 }
                 else
                 {
-                    // Unlike submit and retry, this joins the error objects themselves rather than
-                    // their Message property.
-                    instance.ErrorMessage = string.Join("; ", evaluationResult.Errors);
+                    instance.ErrorMessage = string.Join("; ", evaluationResult.Errors.Select(e => e.Message));
                     instance.Status = ModelInstanceStatus.Failed;
                 }
 
