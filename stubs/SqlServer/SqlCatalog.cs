@@ -10,7 +10,7 @@ namespace SyviRa.Stubs.SqlServer;
 public static class SqlCatalog
 {
     // Raised whenever the script below changes, so a database made by an older stand-in gets the new catalog.
-    private const string Version = "SyviRa SQL Server stand-in catalog 1";
+    private const string Version = "SyviRa SQL Server stand-in catalog 2";
     private const long LockKey = 0x5359_5649_5241_5351; // any constant shared by all connections
 
     private const string Script = """
@@ -117,6 +117,10 @@ public static class SqlCatalog
         CREATE FUNCTION sys.has_dbaccess(database_name text) RETURNS int LANGUAGE sql STABLE AS $$
           SELECT CASE WHEN d.datallowconn AND has_database_privilege(d.oid, 'CONNECT') THEN 1 ELSE 0 END
           FROM pg_database d WHERE d.datname = database_name $$;
+
+        -- Every login reads the catalog (the views run as their owner over pg_catalog).
+        GRANT USAGE ON SCHEMA sys TO PUBLIC;
+        GRANT SELECT ON ALL TABLES IN SCHEMA sys TO PUBLIC;
         """;
 
     /// <summary>
