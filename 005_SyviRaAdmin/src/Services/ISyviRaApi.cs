@@ -105,7 +105,7 @@ public interface ISyviRaApi
     /// The same connection type selects both the server and the table to read. The caller fills in
     /// the table fields that the listing calls leave empty.
     /// </summary>
-    [Post("/api/lookup-table-import/read")]
+    [Post("/api/lookup-table-import/import")]
     [Headers("Authorization: Bearer")]
     Task<SyviRa.Admin.Views.SqlImportResult> ReadImportTableAsync([Body] SyviRa.Admin.Views.SqlImportConnection connection);
 

@@ -140,10 +140,24 @@ public sealed class SqlTableImportController : LocalizedControllerBase
             List<string> values = [];
             while (await reader.ReadAsync(ct))
                 values.Add(reader.GetString(0));
-            return Ok(new ApiData<IReadOnlyCollection<string>>(values));
+            return Ok(values);
         }
 
-        // Columns and import both need a schema and a table; databases returned before this check.
+        if (operation == "tables")
+        {
+            // The tables and views of the chosen database, as the Admin's import dialog lists them.
+            await using SqlCommand command = new(
+                "SELECT s.name, o.name, CASE o.type WHEN 'V' THEN 'VIEW' ELSE 'BASE TABLE' END FROM sys.objects o " +
+                "JOIN sys.schemas s ON s.schema_id = o.schema_id WHERE o.type IN ('U', 'V') AND o.is_ms_shipped = 0 ORDER BY s.name, o.name",
+                connection) { CommandTimeout = 15 };
+            await using SqlDataReader reader = await command.ExecuteReaderAsync(ct);
+            List<object> tables = [];
+            while (await reader.ReadAsync(ct))
+                tables.Add(new { schema = reader.GetString(0), name = reader.GetString(1), objectType = reader.GetString(2) });
+            return Ok(tables);
+        }
+
+        // Columns and import both need a schema and a table; databases and tables returned before this check.
         if (string.IsNullOrWhiteSpace(request.Schema) ||
             string.IsNullOrWhiteSpace(request.Table))
             return Problem(statusCode: 400, title: Validation("SelectTable"));
@@ -216,7 +230,8 @@ public sealed class SqlTableImportController : LocalizedControllerBase
             result.Add(row);
         }
 
-        return Ok(new ApiData<IReadOnlyCollection<Dictionary<string, object?>>>(result));
+        // The Admin's import dialog reads the rows as JSON text and their count.
+        return Ok(new { dataJson = System.Text.Json.JsonSerializer.Serialize(result), rowCount = result.Count });
     }
 
 }
