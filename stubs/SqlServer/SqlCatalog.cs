@@ -15,8 +15,10 @@ public static class SqlCatalog
 
     private const string Script = """
         CREATE SCHEMA IF NOT EXISTS dbo;
-        DROP SCHEMA IF EXISTS sys CASCADE;
-        CREATE SCHEMA sys;
+        CREATE SCHEMA IF NOT EXISTS sys;
+        DROP VIEW IF EXISTS sys.databases, sys.index_columns, sys.indexes, sys.columns, sys.tables, sys.objects, sys.schemas,
+          sys.types CASCADE;
+        DROP FUNCTION IF EXISTS sys.type_id(text), sys.object_id(text, text), sys.has_dbaccess(text) CASCADE;
 
         CREATE FUNCTION sys.type_id(pg_type_name text) RETURNS int LANGUAGE sql IMMUTABLE AS $$
           SELECT CASE pg_type_name WHEN 'bool' THEN 104 WHEN 'char' THEN 48 WHEN 'int2' THEN 52 WHEN 'int4' THEN 56
