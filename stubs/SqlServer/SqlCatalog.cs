@@ -10,7 +10,7 @@ namespace SyviRa.Stubs.SqlServer;
 public static class SqlCatalog
 {
     // Raised whenever the script below changes, so a database made by an older stand-in gets the new catalog.
-    private const string Version = "SyviRa SQL Server stand-in catalog 2";
+    private const string Version = "SyviRa SQL Server stand-in catalog 3";
     private const long LockKey = 0x5359_5649_5241_5351; // any constant shared by all connections
 
     private const string Script = """

@@ -17,7 +17,7 @@ public class SqlServerTablesTests(ApiFactory api, SqlServerFixture sql) : IClass
     {
         var admin = await api.LoginAsync();
         var databases = await admin.PostAsJsonAsync("/api/lookup-table-import/databases", sql.Connection());
-        Assert.Contains(sql.Database, await databases.Content.ReadFromJsonAsync<string[]>());
+        Assert.Contains(sql.Database, (await databases.Content.ReadFromJsonAsync<string[]>())!);
 
         var tables = await (await admin.PostAsJsonAsync("/api/lookup-table-import/tables", sql.Connection())).Content.ReadFromJsonAsync<JsonElement>();
         var table = Assert.Single(tables.EnumerateArray());
