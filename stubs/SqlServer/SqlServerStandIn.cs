@@ -111,7 +111,7 @@ public sealed class SqlServerStandIn : IAsyncDisposable
             await admin.OpenAsync(ct);
             await using var command = new NpgsqlCommand("SELECT rolpassword FROM pg_authid WHERE rolname = @name", admin);
             command.Parameters.AddWithValue("name", user);
-            if (await command.ExecuteScalarAsync(ct) is string verifier && !PasswordMatches(verifier, password))
+            if (await command.ExecuteScalarAsync(ct) is string verifier && !PasswordMatches(verifier, user, password))
                 throw new PostgresException("password authentication failed for user \"" + user + "\"", "FATAL", "FATAL", "28P01");
             if (catalogs.TryAdd(database, true))
             {
@@ -127,11 +127,11 @@ public sealed class SqlServerStandIn : IAsyncDisposable
         return connection;
     }
 
-    /// <summary>SCRAM-SHA-256$iterations:salt$StoredKey:ServerKey, as PostgreSQL stores a password.</summary>
-    private static bool PasswordMatches(string verifier, string password)
+    /// <summary>SCRAM-SHA-256$iterations:salt$StoredKey:ServerKey (or the older md5 form), as PostgreSQL stores a password.</summary>
+    private static bool PasswordMatches(string verifier, string user, string password)
     {
         var parts = Regex.Match(verifier, @"^SCRAM-SHA-256\$(\d+):([^$]+)\$([^:]+):");
-        if (!parts.Success) return false;
+        if (!parts.Success) return verifier == "md5" + Convert.ToHexStringLower(MD5.HashData(Encoding.UTF8.GetBytes(password + user)));
         var salted = Rfc2898DeriveBytes.Pbkdf2(Encoding.UTF8.GetBytes(password), Convert.FromBase64String(parts.Groups[2].Value),
             int.Parse(parts.Groups[1].Value), HashAlgorithmName.SHA256, 32);
         var stored = SHA256.HashData(HMACSHA256.HashData(salted, "Client Key"u8));
