@@ -106,7 +106,7 @@ public class WorkerEndToEndTests(ApiFactory api) : IClassFixture<ApiFactory>
         });
 
     /// <summary>The job as the API shows it once it has left Pending and Running (60 s at most).</summary>
-    private static async Task<JsonElement> FinishedAsync(HttpClient admin, Guid jobId)
+    internal static async Task<JsonElement> FinishedAsync(HttpClient admin, Guid jobId)
     {
         var deadline = DateTime.UtcNow.AddSeconds(60);
         while (true)
