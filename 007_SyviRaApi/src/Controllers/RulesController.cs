@@ -84,7 +84,7 @@ public class RulesController : LocalizedControllerBase
             return element.ValueKind switch
             {
                 System.Text.Json.JsonValueKind.Number =>
-                    element.TryGetInt64(out var l) ? l : element.GetDouble(),
+                    element.TryGetInt64(out var l) ? (object)l : element.GetDouble(),
                 System.Text.Json.JsonValueKind.String => element.GetString(),
                 System.Text.Json.JsonValueKind.True => true,
                 System.Text.Json.JsonValueKind.False => false,
