@@ -101,6 +101,10 @@ public class AppDbContext : IdentityDbContext<ApplicationUser>
             e.HasOne<LookupTable>().WithMany().HasForeignKey(a => a.LookupTableId);
         });
 
+        // The variable editor's optimistic check (VariablesController.UpdateVariable): the UPDATE
+        // matches the UpdatedAt the client read, compared in PostgreSQL at its microsecond precision.
+        builder.Entity<Variable>().Property(v => v.UpdatedAt).IsConcurrencyToken();
+
         builder.Entity<RefreshToken>(e =>
         {
             e.HasIndex(t => t.Token).IsUnique();
