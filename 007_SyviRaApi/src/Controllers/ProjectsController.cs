@@ -460,7 +460,7 @@ public class ProjectsController : LocalizedControllerBase
             return Conflict(ApiResponse<ProjectDto>.ErrorResult(Translate(ex.Message)));
         }
         catch (Exception ex) when (ex is ArgumentException or IOException or UnauthorizedAccessException
-            or NotSupportedException)
+            or NotSupportedException or CadConfigurationException)
         {
             return BadRequest(ApiResponse<ProjectDto>.ErrorResult(Translate(ex.Message)));
         }
@@ -753,7 +753,7 @@ public class ProjectsController : LocalizedControllerBase
             return Conflict(ApiResponse<ProjectDto>.ErrorResult(Translate(ex.Message)));
         }
         catch (Exception ex) when (ex is ArgumentException or IOException or UnauthorizedAccessException
-            or NotSupportedException)
+            or NotSupportedException or CadConfigurationException)
         {
             return BadRequest(ApiResponse<ProjectDto>.ErrorResult(Translate(ex.Message)));
         }
