@@ -159,6 +159,7 @@ public class CapturesController : LocalizedControllerBase
             Configuration = dto.Configuration,
             DocumentType = dto.DocumentType,
             IsMaster = dto.IsMaster,
+            CreatedAt = DateTime.UtcNow,
             CreatedBy = UserId,
         };
         _db.CapturedModels.Add(entity);
@@ -247,6 +248,7 @@ public class CapturesController : LocalizedControllerBase
             FeatureName = dto.FeatureName,
             DefaultValue = dto.DefaultValue,
             Unit = dto.Unit,
+            CreatedAt = DateTime.UtcNow,
             CreatedBy = UserId,
         };
         _db.CapturedDimensions.Add(entity);
@@ -363,6 +365,7 @@ public class CapturesController : LocalizedControllerBase
             FeatureType = dto.FeatureType,
             DefaultSuppressed = dto.DefaultSuppressed,
             OperationOptionsJson = SyviRa.Core.Operations.OperationOptionsValidator.Serialize(dto.OperationOptions),
+            CreatedAt = DateTime.UtcNow,
             CreatedBy = UserId,
         };
         _db.CapturedFeatures.Add(entity);
@@ -468,6 +471,7 @@ public class CapturesController : LocalizedControllerBase
             Configuration = dto.Configuration,
             PropertyType = dto.PropertyType,
             DefaultValue = dto.DefaultValue,
+            CreatedAt = DateTime.UtcNow,
             CreatedBy = UserId,
         };
         _db.CapturedCustomProperties.Add(entity);
@@ -547,6 +551,7 @@ public class CapturesController : LocalizedControllerBase
             SheetName = dto.SheetName,
             ExportPdf = dto.ExportPdf,
             ExportDxf = dto.ExportDxf,
+            CreatedAt = DateTime.UtcNow,
             CreatedBy = UserId,
         };
         _db.CapturedDrawings.Add(entity);
@@ -605,6 +610,7 @@ public class CapturesController : LocalizedControllerBase
             Token = dto.Token,
             Description = dto.Description,
             PathsJson = JsonSerializer.Serialize(dto.Paths),
+            CreatedAt = DateTime.UtcNow,
             CreatedBy = UserId,
         };
         _db.CapturedReplacementModels.Add(entity);
@@ -671,6 +677,7 @@ public class CapturesController : LocalizedControllerBase
             Format = dto.Format,
             Enabled = dto.Enabled,
             OptionsJson = dto.OptionsJson,
+            CreatedAt = DateTime.UtcNow,
             CreatedBy = UserId,
         };
         _db.CapturedFileFormats.Add(entity);
