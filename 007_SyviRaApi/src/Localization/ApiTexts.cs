@@ -31,9 +31,9 @@ public static partial class ApiTexts
     /// <summary>Traduce un mensaje del servidor al idioma pedido; si no se reconoce, lo devuelve tal cual.</summary>
     public static string Translate(string message, ApiLanguage language)
     {
-        // Nothing is looked up when English is requested: the message comes back exactly as given.
-        // Null and empty messages are also returned as they are.
-        if (language == ApiLanguage.English || string.IsNullOrEmpty(message))
+        // English is looked up too, since texts written in Spanish (Es) are raised in Spanish.
+        // Null and empty messages are returned as they are.
+        if (string.IsNullOrEmpty(message))
             return message;
 
         // Lookup failures never throw to the caller; an unrecognised message is returned
