@@ -276,7 +276,7 @@ public sealed partial class ProjectPackageService
         // so they are added after it.
         await db.SaveChangesAsync(ct);
         db.AddRange(data.Templates.Select(t=>new ProjectDocumentTemplate{ProjectId=id,DocumentTemplateId=t.Id,CreatedAt=DateTime.UtcNow}));
-        db.AddRange(data.TableAssignments.Select(a=>new ProjectTableAccess{ProjectId=id,LookupTableId=tableMap[a.LookupTableId].Id,Alias=a.Alias.Trim(),CanRead=a.CanRead,CanUpdate=a.CanUpdate,CanInsert=a.CanInsert,CanDelete=a.CanDelete}));
+        db.AddRange(data.TableAssignments.Select(a=>new ProjectTableAccess{ProjectId=id,LookupTableId=tableMap[a.LookupTableId].Id,Alias=a.Alias.Trim(),CanRead=a.CanRead,CanUpdate=a.CanUpdate,CanInsert=a.CanInsert,CanDelete=a.CanDelete,RecordOnGenerate=a.RecordOnGenerate,RecordCustomerColumn=a.RecordCustomerColumn,RecordLotColumn=a.RecordLotColumn,RecordOutputColumn=a.RecordOutputColumn,RecordDateColumn=a.RecordDateColumn}));
         await db.SaveChangesAsync(ct);
         return project;
     }
