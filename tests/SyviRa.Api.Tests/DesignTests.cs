@@ -11,7 +11,7 @@ namespace SyviRa.Api.Tests;
 /// </summary>
 public class DesignTests(ApiFactory api) : IClassFixture<ApiFactory>
 {
-    private async Task<(HttpClient Client, Guid ProjectId)> NewProjectAsync(string code)
+    internal static async Task<(HttpClient Client, Guid ProjectId)> NewProjectAsync(ApiFactory api, string code)
     {
         var client = await api.LoginAsync();
         var groupId = await api.WithDbAsync(db => db.Groups.Select(g => g.Id).FirstAsync());
@@ -23,7 +23,7 @@ public class DesignTests(ApiFactory api) : IClassFixture<ApiFactory>
     [Fact]
     public async Task Project_variables_are_evaluated_by_the_rule_engine()
     {
-        var (client, projectId) = await NewProjectAsync("VARS");
+        var (client, projectId) = await NewProjectAsync(api, "VARS");
         await (await client.PostAsJsonAsync($"/api/projects/{projectId}/variables",
             new { name = "Width", label = "Width", type = 2, defaultValue = "120", evaluationOrder = 0 })).DataAsync();
         await (await client.PostAsJsonAsync($"/api/projects/{projectId}/variables",
@@ -50,7 +50,7 @@ public class DesignTests(ApiFactory api) : IClassFixture<ApiFactory>
     [Fact]
     public async Task A_captured_model_and_dimension_read_back_and_its_rule_is_tested()
     {
-        var (client, projectId) = await NewProjectAsync("CAPT");
+        var (client, projectId) = await NewProjectAsync(api, "CAPT");
         await (await client.PostAsJsonAsync($"/api/projects/{projectId}/variables",
             new { name = "Length", label = "Length", type = 2, defaultValue = "250" })).DataAsync();
 

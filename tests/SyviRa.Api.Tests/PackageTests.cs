@@ -37,7 +37,7 @@ public class PackageTests(ApiFactory api) : IClassFixture<ApiFactory>
         return projectId;
     }
 
-    private static async Task<JsonElement> ImportAsync(HttpClient client, byte[] package, Guid groupId, string code = "")
+    internal static async Task<JsonElement> ImportAsync(HttpClient client, byte[] package, Guid groupId, string code = "")
     {
         // The Admin sends an empty code: the package's own code is kept.
         using var form = new MultipartFormDataContent
