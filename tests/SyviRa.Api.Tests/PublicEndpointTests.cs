@@ -1,6 +1,8 @@
 using System.Net;
 using System.Net.Http.Json;
 using System.Text.Json;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Logging;
 
 namespace SyviRa.Api.Tests;
 
@@ -24,25 +26,17 @@ public class PublicEndpointTests(ApiFactory api) : IClassFixture<ApiFactory>
     [Fact]
     public async Task The_support_report_carries_the_recent_log_with_its_secrets_left_out()
     {
-        var logs = Path.Combine(AppContext.BaseDirectory, "logs");
-        var log = Path.Combine(logs, "syvira-support-test.txt");
-        Directory.CreateDirectory(logs);
-        await File.WriteAllLinesAsync(log,
-        [
-            "Connection opened: Server=db;User Id=sa;Password=Pa55word!;",
-            "Authorization: Bearer eyJhbGciOiJIUzI1NiJ9.eyJzdWIiOiJhZG1pbiJ9.c2lnbmF0dXJl",
-            "Job 42 finished"
-        ]);
-        try
-        {
-            var client = await api.LoginAsync();
-            var report = (await (await client.GetAsync("/api/support/diagnostics")).DataAsync()).GetString()!;
-            Assert.Contains("Job 42 finished", report);
-            Assert.Contains("Password=[redacted]", report);
-            Assert.DoesNotContain("Pa55word!", report);
-            Assert.DoesNotContain("eyJzdWIiOiJhZG1pbiJ9", report);
-        }
-        finally { File.Delete(log); }
+        var client = await api.LoginAsync();
+        // Lines in the API's own log (logs/syvira-<date>.txt beside it), which the report reads.
+        var log = api.Services.GetRequiredService<ILogger<PublicEndpointTests>>();
+        log.LogInformation("Connection opened: Server=db;User Id=sa;Password=Pa55word!;");
+        log.LogInformation("Authorization: Bearer eyJhbGciOiJIUzI1NiJ9.eyJzdWIiOiJhZG1pbiJ9.c2lnbmF0dXJl");
+        log.LogInformation("Job 42 finished");
+        var report = (await (await client.GetAsync("/api/support/diagnostics")).DataAsync()).GetString()!;
+        Assert.Contains("Job 42 finished", report);
+        Assert.Contains("Password=[redacted]", report);
+        Assert.DoesNotContain("Pa55word!", report);
+        Assert.DoesNotContain("eyJzdWIiOiJhZG1pbiJ9", report);
 
         Assert.Equal(HttpStatusCode.Unauthorized, (await api.CreateClient().GetAsync("/api/support/diagnostics")).StatusCode);
     }
