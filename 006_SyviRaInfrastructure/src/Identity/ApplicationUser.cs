@@ -3,7 +3,7 @@ using Microsoft.AspNetCore.Identity;
 namespace SyviRa.Infrastructure.Identity;
 
 /// <summary>
-/// Identity user of the API. MetadataJson holds customer data as JSON (TaxId, CustomerNumber,
+/// Identity user of the API. MetadataJson holds customer data as JSON (TaxId, customerNumber,
 /// CustomerName) for users who signed up themselves.
 /// </summary>
 public class ApplicationUser : IdentityUser

@@ -148,7 +148,7 @@ public sealed class CustomerRegistrationController(
             {
                 UserName = request.UserName.Trim(), Email = customer.Email, EmailConfirmed = true,
                 FullName = customer.Name, IsActive = true, CreatedAt = DateTime.UtcNow,
-                MetadataJson = JsonSerializer.Serialize(new { TaxId = taxId, CustomerNumber = customer.Number, CustomerName = customer.Name })
+                MetadataJson = JsonSerializer.Serialize(new { TaxId = taxId, customerNumber = customer.Number, CustomerName = customer.Name })
             };
             var created = await users.CreateAsync(user, request.Password);
             if (!created.Succeeded) return BadRequest(new { Ok = false, Error = "invalid_account" });
