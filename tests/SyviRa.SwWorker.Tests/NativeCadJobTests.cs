@@ -1,9 +1,6 @@
 using System.Net.Http.Json;
 using System.Text.Json;
 using Microsoft.EntityFrameworkCore;
-using Microsoft.Extensions.DependencyInjection;
-using Microsoft.Extensions.Hosting;
-using Microsoft.Extensions.Http;
 using SolidWorks.Interop.StandIn;
 using SyviRa.Api.Tests;
 using SyviRa.Core.Cad;
@@ -21,7 +18,6 @@ namespace SyviRa.SwWorker.Tests;
 /// </summary>
 public class NativeCadJobTests(ApiFactory api) : IClassFixture<ApiFactory>
 {
-    private const string WorkerPassword = "Worker-Pass-1!";
     private static readonly JsonSerializerOptions Json = new(JsonSerializerDefaults.Web);
 
     [Fact]
@@ -38,7 +34,7 @@ public class NativeCadJobTests(ApiFactory api) : IClassFixture<ApiFactory>
         var admin = await api.LoginAsync();
         var project = await ArrangeProjectAsync("FUS", CadEngines.Fusion, "Bracket.f3d", "STEP", "Width");
 
-        using var worker = await StartWorkerAsync($"--CadEngines:Fusion:ConnectionFilePath={connection}");
+        using var worker = await WorkerEndToEndTests.StartWorkerAsync(api, $"--CadEngines:Fusion:ConnectionFilePath={connection}");
         JsonElement parameters, done;
         try
         {
@@ -88,7 +84,7 @@ public class NativeCadJobTests(ApiFactory api) : IClassFixture<ApiFactory>
         // Bound to a parameter the master does not have: sc refuses the request.
         var refused = await ArrangeJobAsync(await ArrangeProjectAsync("SCX", CadEngines.SolidCraft, "Plate.sc", "STEP", "Depth"), """{"Depth":5}""");
 
-        using var worker = await StartWorkerAsync($"--CadEngines:SolidCraft:CliPath={Path.Combine(AppContext.BaseDirectory, "sc")}");
+        using var worker = await WorkerEndToEndTests.StartWorkerAsync(api, $"--CadEngines:SolidCraft:CliPath={Path.Combine(AppContext.BaseDirectory, "sc")}");
         JsonElement done, failed;
         try
         {
@@ -148,30 +144,6 @@ public class NativeCadJobTests(ApiFactory api) : IClassFixture<ApiFactory>
             await db.SaveChangesAsync();
             return job.Id;
         });
-
-    /// <summary>The worker host as Program builds it, signed in to the in-process API as a Worker (and Admin) account.</summary>
-    private async Task<IHost> StartWorkerAsync(params string[] settings)
-    {
-        var admin = await api.LoginAsync();
-        var email = $"worker-{Guid.NewGuid():N}@syvira.test";
-        var user = await (await admin.PostAsJsonAsync("/api/auth/register",
-            new { email, password = WorkerPassword, fullName = "CAD worker", role = "Worker" })).DataAsync();
-        await (await admin.PutAsJsonAsync($"/api/auth/users/{user.GetProperty("id").GetString()}",
-            new { fullName = "CAD worker", isActive = true, roles = new[] { "Worker", "Admin" } })).DataAsync();
-
-        var builder = Host.CreateApplicationBuilder([
-            "--SyviRaApi:BaseUrl=http://localhost", $"--SyviRaApi:Username={email}", $"--SyviRaApi:Password={WorkerPassword}",
-            $"--Storage:RootPath={api.StoragePath}", "--JobPolling:IntervalSeconds=1", .. settings]);
-        WorkerHost.Configure(builder);
-        // The API's clients reach the in-process API through its test server; the bridge's client goes over the network.
-        builder.Services.ConfigureAll<HttpClientFactoryOptions>(http =>
-            http.HttpMessageHandlerBuilderActions.Add(handlers => handlers.PrimaryHandler = api.Server.CreateHandler()));
-        builder.Services.Configure<HttpClientFactoryOptions>(nameof(FusionCadEngine), http =>
-            http.HttpMessageHandlerBuilderActions.Add(handlers => handlers.PrimaryHandler = new SocketsHttpHandler()));
-        var worker = builder.Build();
-        await worker.StartAsync();
-        return worker;
-    }
 
     /// <summary>Posts a catalogue request as the Admin does and reads it until the worker has answered it (30 s at most).</summary>
     private static async Task<JsonElement> CatalogAsync(HttpClient admin, Guid projectId, object request)

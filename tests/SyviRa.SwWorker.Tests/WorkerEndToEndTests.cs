@@ -8,6 +8,7 @@ using SolidWorks.Interop.StandIn;
 using SyviRa.Api.Tests;
 using SyviRa.Core.Entities;
 using SyviRa.Core.Enums;
+using SyviRa.SwWorker.Services;
 
 namespace SyviRa.SwWorker.Tests;
 
@@ -75,9 +76,11 @@ public class WorkerEndToEndTests(ApiFactory api) : IClassFixture<ApiFactory>
             "--SyviRaApi:BaseUrl=http://localhost", $"--SyviRaApi:Username={workerEmail}", $"--SyviRaApi:Password={WorkerPassword}",
             $"--Storage:RootPath={api.StoragePath}", "--JobPolling:IntervalSeconds=1", .. settings]);
         WorkerHost.Configure(builder);
-        // The worker's HTTP clients reach the in-process API through its test server.
+        // The API's clients reach the in-process API through its test server; the Fusion bridge's client goes over the network.
         builder.Services.ConfigureAll<HttpClientFactoryOptions>(http =>
             http.HttpMessageHandlerBuilderActions.Add(handlers => handlers.PrimaryHandler = api.Server.CreateHandler()));
+        builder.Services.Configure<HttpClientFactoryOptions>(nameof(FusionCadEngine), http =>
+            http.HttpMessageHandlerBuilderActions.Add(handlers => handlers.PrimaryHandler = new SocketsHttpHandler()));
         var worker = builder.Build();
         await worker.StartAsync();
         return worker;
