@@ -128,11 +128,11 @@ namespace Refit.Implementation {
                 var settings = _settings;
                 // Reading a table also posts the whole connection object, so that object must
                 // carry whatever selects the table.
-                var requestMessage = new global::System.Net.Http.HttpRequestMessage(global::System.Net.Http.HttpMethod.Post, global::Refit.GeneratedRequestRunner.BuildRelativeUri(Client, """/api/lookup-table-import/import""", settings.UrlResolution)) { Content = global::Refit.GeneratedRequestRunner.CreateBodyContent<global::SyviRa.Admin.Views.SqlImportConnection>(settings, connection, global::Refit.BodySerializationMethod.Default, !settings.Buffered) };
+                var requestMessage = new global::System.Net.Http.HttpRequestMessage(global::System.Net.Http.HttpMethod.Post, global::Refit.GeneratedRequestRunner.BuildRelativeUri(Client, """/api/lookup-table-import/read""", settings.UrlResolution)) { Content = global::Refit.GeneratedRequestRunner.CreateBodyContent<global::SyviRa.Admin.Views.SqlImportConnection>(settings, connection, global::Refit.BodySerializationMethod.Default, !settings.Buffered) };
                 global::Refit.GeneratedRequestRunner.SetHeader(requestMessage, "Authorization", "Bearer", settings.ValidateHeaders);
                 global::Refit.GeneratedRequestRunner.AddConfiguredRequestOptions(requestMessage, settings, typeof(global::SyviRa.Admin.Services.ISyviRaApi));
                 global::Refit.GeneratedRequestRunner.AddRequestProperty<string>(requestMessage, global::Refit.HttpRequestMessageOptions.MethodName, """ReadImportTableAsync""");
-                global::Refit.GeneratedRequestRunner.AddRequestProperty<string>(requestMessage, global::Refit.HttpRequestMessageOptions.RelativePathTemplate, """/api/lookup-table-import/import""");
+                global::Refit.GeneratedRequestRunner.AddRequestProperty<string>(requestMessage, global::Refit.HttpRequestMessageOptions.RelativePathTemplate, """/api/lookup-table-import/read""");
                 if (settings.CaptureMethodArguments)
                 {
                     global::Refit.GeneratedRequestRunner.AddRequestProperty<global::System.Object[]>(requestMessage, global::Refit.HttpRequestMessageOptions.MethodArguments, new object[] { connection });
