@@ -9,8 +9,8 @@ namespace SyviRa.Api.Tests;
 
 /// <summary>
 /// What a new user meets through the API: the rule test's numbers, a stale variable edit, invalid CAD
-/// settings, capture dates, texts for an English client, the API log in the support report and a
-/// package's table record settings.
+/// settings, capture dates, texts for an English client and a package's table record settings
+/// (the API log in the support report: PublicEndpointTests).
 /// </summary>
 public class ApiInUseTests(ApiFactory api) : IClassFixture<ApiFactory>
 {
@@ -86,16 +86,6 @@ public class ApiInUseTests(ApiFactory api) : IClassFixture<ApiFactory>
         Assert.Equal(HttpStatusCode.BadRequest, response.StatusCode);
         var body = await response.Content.ReadFromJsonAsync<JsonElement>();
         Assert.Equal(ApiTexts.FusionEngineRequired.English, body.GetProperty("message").GetString());
-    }
-
-    [Fact]
-    public async Task The_support_report_holds_the_api_log()
-    {
-        var code = "LOG" + Guid.NewGuid().ToString("N")[..8].ToUpperInvariant();
-        var (client, _) = await DesignTests.NewProjectAsync(api, code);
-        var report = (await (await client.GetAsync("/api/support/diagnostics")).DataAsync()).GetString()!;
-        Assert.Contains("Recent API log:", report);
-        Assert.Contains($"Project {code} created", report);
     }
 
     [Fact]

@@ -6,7 +6,11 @@ using Microsoft.Extensions.Logging;
 
 namespace SyviRa.Api.Tests;
 
-/// <summary>Customer self-signup, the support report and the source notice.</summary>
+/// <summary>
+/// Customer self-signup, the support report and the source notice. The report reads the newest log file beside
+/// the API, which every host in this process writes, so these run alone, after the parallel classes.
+/// </summary>
+[Collection(nameof(PublicEndpointTests))]
 public class PublicEndpointTests(ApiFactory api) : IClassFixture<ApiFactory>
 {
     [Fact]
@@ -49,3 +53,6 @@ public class PublicEndpointTests(ApiFactory api) : IClassFixture<ApiFactory>
         Assert.False(string.IsNullOrEmpty(source.GetProperty("displayVersion").GetString()));
     }
 }
+
+[CollectionDefinition(nameof(PublicEndpointTests), DisableParallelization = true)]
+public class PublicEndpointTestsCollection;
