@@ -54,7 +54,7 @@ public sealed partial class ProjectPackageService
                     throw new InvalidDataException(ApiTexts.PackageLinkedDirectories.Original(directory));
                 foreach (var file in Directory.EnumerateFiles(directory))
                     if (!Path.GetFileName(file).StartsWith(".syvira-", StringComparison.OrdinalIgnoreCase)
-                        && !file.EndsWith(".syvira-dependencies.json", StringComparison.OrdinalIgnoreCase))
+                        && !file.EndsWith(DependencyFileInventory.Suffix, StringComparison.OrdinalIgnoreCase))
                         AddFile(file, prefix + "/" + Path.GetRelativePath(root, file).Replace('\\', '/'));
                 foreach (var child in Directory.EnumerateDirectories(directory))
                     if (directory != root || skipChild == null || !Path.GetFileName(child).Equals(skipChild, StringComparison.OrdinalIgnoreCase))
@@ -77,7 +77,7 @@ public sealed partial class ProjectPackageService
                 target = "models/external/" + sourcePaths.Count + "/" + Path.GetFileName(absolute);
                 AddFile(absolute, target);
             }
-            var inventoryPath = absolute + ".syvira-dependencies.json";
+            var inventoryPath = absolute + DependencyFileInventory.Suffix;
             if (requireInventory && prepared.TryGetValue(absolute, out var direct))
                 data.Dependencies[target[7..]] = direct.Select(p => AddModel(LocateDependency(p, absolute), false)[7..]).ToArray();
             else if (requireInventory && File.Exists(inventoryPath))
