@@ -1,5 +1,4 @@
 using System.Globalization;
-using System.Text.Json;
 using System.Text.RegularExpressions;
 using SyviRa.Core.Cad;
 using SyviRa.SwWorker.Models;
@@ -186,13 +185,11 @@ public static class NativeCadJobPlan
                 $"Variable '{binding.Variable}', bound to parameter '{binding.Parameter}', has no numeric value.");
     }
 
-    /// <summary>A job value as a finite number (a JSON or .NET number, or text holding one); null otherwise.</summary>
+    /// <summary>A job value, as JobProcessor.MergeJobValues unwraps it, as a finite number (a .NET number, or text holding one); null otherwise.</summary>
     internal static double? Number(object? value)
     {
         double? number = value switch
         {
-            JsonElement { ValueKind: JsonValueKind.Number } element => element.GetDouble(),
-            JsonElement { ValueKind: JsonValueKind.String } element => Parse(element.GetString()),
             string text => Parse(text),
             bool => null,
             IConvertible convertible => convertible.ToDouble(CultureInfo.InvariantCulture),
