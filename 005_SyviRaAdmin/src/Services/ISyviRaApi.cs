@@ -9,9 +9,7 @@ using Refit;
 namespace SyviRa.Admin.Services;
 
 /// <summary>
-/// Refit builds the implementation of this interface. The "Authorization: Bearer" header is sent
-/// with no token, so each request carrying it needs a handler that adds the token. Without one,
-/// those calls go out with only the scheme word. Login and health carry no header of their own
+/// Refit builds the implementation of this interface. Login and health carry no header of their own
 /// because they are called before sign-in; the interface-wide one below reaches them as the bare
 /// scheme, which AuthHttpMessageHandler replaces with the token or removes.
 /// Refit leaves a bare "Bearer" scheme for an authorization handler on the HttpClient to fill in,
