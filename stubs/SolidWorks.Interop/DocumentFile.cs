@@ -37,6 +37,16 @@ public sealed class DocumentFile
     public void Save(string path) => File.WriteAllText(path, ToJson());
 
     public string ToJson() => JsonSerializer.Serialize(this, Json);
+
+    /// <summary>Names each reference and each drawing view's model by what <paramref name="retarget"/> makes of it.</summary>
+    internal void Retarget(Func<string, string> retarget)
+    {
+        References = References.Select(retarget).ToList();
+        foreach (var view in Sheets.SelectMany(s => s.Views).Where(v => v.Model is not null))
+        {
+            view.Model = retarget(view.Model!);
+        }
+    }
 }
 
 public sealed class FeatureData

@@ -215,20 +215,16 @@ public partial class ModelDoc2 : IModelDoc2
     /// <summary>The document as it would be saved now: references named by the current paths of their documents.</summary>
     internal DocumentFile Snapshot()
     {
-        string Current(string reference)
-        {
-            var full = Resolve(PathName, reference);
-            return Referenced.TryGetValue(full, out var doc) ? doc.GetPathName() : full;
-        }
-
         var copy = DocumentFile.FromJson(Data.ToJson());
-        copy.References = copy.References.Select(Current).ToList();
-        foreach (var view in copy.Sheets.SelectMany(s => s.Views).Where(v => v.Model is not null))
-        {
-            view.Model = Current(view.Model);
-        }
-
+        copy.Retarget(Current);
         return copy;
+    }
+
+    /// <summary>The full path a reference of this document names now: its loaded document's current path.</summary>
+    private string Current(string reference)
+    {
+        var full = Resolve(PathName, reference);
+        return Referenced.TryGetValue(full, out var doc) ? doc.GetPathName() : full;
     }
 
     internal void Write(string path)
@@ -240,17 +236,12 @@ public partial class ModelDoc2 : IModelDoc2
     internal void MoveTo(string path)
     {
         // The loaded references keep their documents under the full paths the file will now name.
-        var referenced = Referenced.ToDictionary(p => p.Key, p => p.Value);
+        Data.Retarget(Current);
+        var referenced = Referenced.Values.ToList();
         Referenced.Clear();
-        foreach (var (_, doc) in referenced)
+        foreach (var doc in referenced)
         {
             Referenced[doc.GetPathName()] = doc;
-        }
-
-        Data.References = Data.References.Select(r => referenced.TryGetValue(Resolve(PathName, r), out var d) ? d.GetPathName() : Resolve(PathName, r)).ToList();
-        foreach (var view in Data.Sheets.SelectMany(s => s.Views).Where(v => v.Model is not null))
-        {
-            view.Model = referenced.TryGetValue(Resolve(PathName, view.Model), out var d) ? d.GetPathName() : Resolve(PathName, view.Model);
         }
 
         PathName = path;
@@ -536,11 +527,7 @@ public partial class PackAndGo
                 var data = _doc.App.GetOpenDocumentByName(sources[i]) is ModelDoc2 open ? open.Snapshot() : DocumentFile.Load(sources[i]);
                 string Retarget(string reference) =>
                     map.TryGetValue(ModelDoc2.Resolve(sources[i], reference), out var target) ? target : ModelDoc2.Resolve(sources[i], reference);
-                data.References = data.References.Select(Retarget).ToList();
-                foreach (var view in data.Sheets.SelectMany(s => s.Views).Where(v => v.Model is not null))
-                {
-                    view.Model = Retarget(view.Model);
-                }
+                data.Retarget(Retarget);
 
                 Directory.CreateDirectory(Path.GetDirectoryName(map[sources[i]])!);
                 data.Save(map[sources[i]]);

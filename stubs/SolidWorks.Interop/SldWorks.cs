@@ -116,11 +116,7 @@ public partial class SldWorks : ISldWorks
         string Replace(string reference) =>
             string.Equals(ModelDoc2.Resolve(path, reference), old, StringComparison.OrdinalIgnoreCase) ? replacement : reference;
 
-        data.References = data.References.Select(Replace).ToList();
-        foreach (var view in data.Sheets.SelectMany(s => s.Views).Where(v => v.Model is not null))
-        {
-            view.Model = Replace(view.Model);
-        }
+        data.Retarget(Replace);
 
         data.Save(path);
         return true;
