@@ -36,7 +36,7 @@ public partial class DrawingDoc
         double Distance(double[] a, double[] b) => Math.Sqrt(a.Zip(b, (p, q) => (p - q) * (p - q)).Sum());
         var value = points.Count == 2
             ? Distance(points[0], points[1])
-            : Selection[0].Item is Edge { IsLineEdge: true } edge ? Distance(edge.Data.Start, edge.Data.End) : 0;
+            : Selection[0].Item is Edge { Data.Circle: null } edge ? Distance(edge.Data.Start, edge.Data.End) : 0;
         var owner = new FeatureData { Name = SelectedView.Name, Dimensions = { ["D1"] = value } };
         SelectedView.AddNote(new NoteData { Text = (value * 1000).ToString("0.##", CultureInfo.InvariantCulture), Position = [x, y] });
         return DimensionOf(owner, "D1").Display;
@@ -45,7 +45,7 @@ public partial class DrawingDoc
     private static double[] Point(object entity) => entity switch
     {
         Vertex vertex => (double[])vertex.GetPoint(),
-        Edge { IsLineEdge: false } edge => edge.Data.Circle[..3],
+        Edge { Data.Circle: not null } edge => edge.Data.Circle[..3],
         Edge edge => edge.Data.Start.Zip(edge.Data.End, (a, b) => (a + b) / 2).ToArray(),
         _ => null,
     };
@@ -103,6 +103,4 @@ public partial class Annotation
 public partial class Edge
 {
     internal EdgeData Data => _data;
-
-    internal bool IsLineEdge => _data.Circle is null;
 }
