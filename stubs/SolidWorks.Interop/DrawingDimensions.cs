@@ -7,11 +7,6 @@ using SolidWorks.Interop.StandIn;
 
 namespace SolidWorks.Interop.sldworks;
 
-public partial interface IModelDoc2
-{
-    object AddDimension2(double X, double Y, double Z);
-}
-
 public partial class ModelDoc2
 {
     public object AddDimension2(double X, double Y, double Z) => this is DrawingDoc drawing ? drawing.AddViewDimension(X, Y) : null;
