@@ -7,6 +7,7 @@
 // designs (.f3d) and drawings (.f2d) in them are documents in the SolidWorks stand-in's plain JSON form (NativeDocument),
 // a drawing naming its design first among its References. Every document is at version 1. Folder and file ids are
 // Fusion's URN forms ending in the document's path under the hub, base64url-encoded.
+using System.Buffers.Text;
 using System.Globalization;
 using System.Security.Cryptography;
 using System.Text;
@@ -320,10 +321,9 @@ public static class FusionBridgeStandIn
             string? path = null;
             if (id is not null && id.StartsWith(prefix, StringComparison.Ordinal))
             {
-                var text = id[prefix.Length..].Replace('-', '+').Replace('_', '/');
                 try
                 {
-                    path = Path.GetFullPath(Encoding.UTF8.GetString(Convert.FromBase64String(text.PadRight(text.Length + (4 - text.Length % 4) % 4, '='))), root);
+                    path = Path.GetFullPath(Encoding.UTF8.GetString(Base64Url.DecodeFromChars(id.AsSpan(prefix.Length))), root);
                 }
                 catch (FormatException)
                 {
@@ -341,8 +341,7 @@ public static class FusionBridgeStandIn
 
         private string Relative(string path) => Path.GetRelativePath(root, path).Replace('\\', '/');
 
-        private static string Token(string text) =>
-            Convert.ToBase64String(Encoding.UTF8.GetBytes(text)).TrimEnd('=').Replace('+', '-').Replace('/', '_');
+        private static string Token(string text) => Base64Url.EncodeToString(Encoding.UTF8.GetBytes(text));
 
         /// <summary>A file-name-safe output name for a drawing, unique within its set.</summary>
         private static string OutputName(string name, HashSet<string> taken)
