@@ -220,21 +220,17 @@ public sealed class SqlServerStandIn : IAsyncDisposable
         private async Task<bool> LoginAsync(byte[] payload, CancellationToken ct)
         {
             var reader = new PayloadReader(payload);
-            string Field(int at)
+            byte[] Field(int at)
             {
                 reader.Position = at;
                 var offset = reader.UShort();
                 var length = reader.UShort();
                 reader.Position = offset;
-                return reader.Chars(length);
+                return reader.Bytes(length * 2);
             }
-            var user = Field(40);
-            reader.Position = 44;
-            var offset = reader.UShort();
-            var length = reader.UShort();
-            var password = Encoding.Unicode.GetString(payload.AsSpan(offset, length * 2).ToArray()
-                .Select(b => { b ^= 0xA5; return (byte)((b << 4) | (b >> 4)); }).ToArray());
-            var database = Field(68);
+            var user = Encoding.Unicode.GetString(Field(40));
+            var password = Encoding.Unicode.GetString(Field(44).Select(b => { b ^= 0xA5; return (byte)((b << 4) | (b >> 4)); }).ToArray());
+            var database = Encoding.Unicode.GetString(Field(68));
             if (database.Length == 0) database = "master";
 
             var reply = new TokenWriter();
