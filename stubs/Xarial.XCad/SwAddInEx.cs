@@ -20,10 +20,9 @@ namespace Xarial.XCad.SolidWorks
             public ISldWorks Sw { get; } = sw;
         }
 
-        private sealed class SwTaskPane<TControl>(TControl control, TaskPaneSpec spec) : ISwTaskPane<TControl>
+        private sealed class SwTaskPane<TControl>(TControl control) : ISwTaskPane<TControl>
         {
             public TControl Control { get; } = control;
-            public TaskPaneSpec Spec { get; } = spec;
         }
 
         public ISwApplication Application { get; private set; } = null!;
@@ -51,7 +50,7 @@ namespace Xarial.XCad.SolidWorks
 
         /// <summary>Creates the pane's control; the host docks it in the SolidWorks task pane.</summary>
         public ISwTaskPane<TControl> CreateTaskPane<TControl>(TaskPaneSpec spec) where TControl : new()
-            => new SwTaskPane<TControl>(new TControl(), spec);
+            => new SwTaskPane<TControl>(new TControl());
     }
 }
 
