@@ -1,8 +1,8 @@
 // Part of the SQL Server stand-in: turns the T-SQL batches the API sends into PostgreSQL SQL by careful text rewriting
-// (no full parser). [name] -> "name" (customer tables keep their case in schema dbo), N'..' -> '..', SELECT TOP (n) ->
-// LIMIT n, table hints dropped (UPDLOCK/XLOCK -> FOR UPDATE, HOLDLOCK -> FOR SHARE), catalog flags is_x = 0/1 ->
-// false/true, OBJECT_ID/HAS_DBACCESS -> the sys functions of SqlCatalog, ISNULL/LEN/GETDATE/DB_NAME, SET NOCOUNT
-// dropped. @name parameters stay as they are (Npgsql binds them); statements stay separated by ';'.
+// (no full parser). [name] -> "name" (customer tables keep their case in schema dbo), SELECT TOP (n) -> LIMIT n,
+// table hints dropped (UPDLOCK/XLOCK -> FOR UPDATE, HOLDLOCK -> FOR SHARE), catalog flags is_x = 0/1 -> false/true,
+// OBJECT_ID/HAS_DBACCESS -> the sys functions of SqlCatalog. @name parameters stay as they are (Npgsql binds them);
+// statements stay separated by ';'.
 using System.Text;
 using System.Text.RegularExpressions;
 
@@ -13,15 +13,12 @@ public static class TSqlTranslator
     private const RegexOptions Options = RegexOptions.IgnoreCase | RegexOptions.CultureInvariant;
     private const string Hint = "NOLOCK|READUNCOMMITTED|UPDLOCK|HOLDLOCK|ROWLOCK|PAGLOCK|XLOCK|TABLOCKX?|READPAST|SERIALIZABLE|REPEATABLEREAD|READCOMMITTED(?:LOCK)?";
     private static readonly Regex Kept = new("\u0001(\\d+)\u0002");
-    private static readonly Regex NoCount = new(@"^SET\s+NOCOUNT\s+(ON|OFF)$", Options);
     private static readonly Regex Top = new(@"^(SELECT\s+(?:DISTINCT\s+)?)TOP\s*(?:\(\s*([^()]+?)\s*\)|(\d+))\s*", Options);
     private static readonly Regex Hints = new($@"\s*\bWITH\s*\(\s*((?:{Hint})(?:\s*,\s*(?:{Hint}))*)\s*\)", Options);
     private static readonly Regex Flag = new(@"\b((?:\w+\.)?is_\w+)\s*(=|<>|!=)\s*([01])\b", Options);
-    private static readonly Regex Len = new(@"\bLEN\s*\(((?>[^()]+|\((?<d>)|\)(?<-d>))*(?(d)(?!)))\)", Options);
-    private static readonly Regex Now = new(@"\b(GETDATE|SYSDATETIME|GETUTCDATE|SYSUTCDATETIME|DB_NAME)\s*\(\s*\)", Options);
-    private static readonly Regex Call = new(@"\b(ISNULL|OBJECT_ID|HAS_DBACCESS)\s*\(", Options);
+    private static readonly Regex Call = new(@"\b(OBJECT_ID|HAS_DBACCESS)\s*\(", Options);
 
-    /// <summary>The PostgreSQL text of a T-SQL batch; statements the stand-in has nothing to do for are left out.</summary>
+    /// <summary>The PostgreSQL text of a T-SQL batch; empty statements are left out.</summary>
     public static string Translate(string tsql)
     {
         var kept = new List<string>();
@@ -32,7 +29,6 @@ public static class TSqlTranslator
     private static string Statement(string text)
     {
         text = text.Trim();
-        if (NoCount.IsMatch(text)) return "";
         string? limit = null, locking = null;
         text = Top.Replace(text, match => { limit = match.Groups[2].Success ? match.Groups[2].Value : match.Groups[3].Value; return match.Groups[1].Value; });
         text = Hints.Replace(text, match =>
@@ -42,19 +38,7 @@ public static class TSqlTranslator
             return "";
         });
         text = Flag.Replace(text, match => $"{match.Groups[1].Value} {match.Groups[2].Value} {(match.Groups[3].Value == "1" ? "true" : "false")}");
-        text = Len.Replace(text, match => $"length(rtrim({match.Groups[1].Value}))");
-        text = Now.Replace(text, match => match.Groups[1].Value.ToUpperInvariant() switch
-        {
-            "GETDATE" or "SYSDATETIME" => "LOCALTIMESTAMP",
-            "DB_NAME" => "current_database()::text",
-            _ => "(now() AT TIME ZONE 'UTC')",
-        });
-        text = Call.Replace(text, match => match.Groups[1].Value.ToUpperInvariant() switch
-        {
-            "ISNULL" => "COALESCE(",
-            "OBJECT_ID" => "sys.object_id(",
-            _ => "sys.has_dbaccess(",
-        });
+        text = Call.Replace(text, match => match.Groups[1].Value.ToUpperInvariant() == "OBJECT_ID" ? "sys.object_id(" : "sys.has_dbaccess(");
         if (limit is not null) text += " LIMIT " + limit;
         if (locking is not null && text.StartsWith("SELECT", StringComparison.OrdinalIgnoreCase)) text += " " + locking;
         return text;
@@ -73,7 +57,6 @@ public static class TSqlTranslator
             var next = i + 1 < sql.Length ? sql[i + 1] : '\0';
             if (c == '-' && next == '-') { while (i < sql.Length && sql[i] != '\n') i++; text.Append(' '); continue; }
             if (c == '/' && next == '*') { var end = sql.IndexOf("*/", i + 2, StringComparison.Ordinal); i = end < 0 ? sql.Length : end + 1; text.Append(' '); continue; }
-            if (c is 'N' or 'n' && next == '\'' && (i == 0 || !(char.IsLetterOrDigit(sql[i - 1]) || sql[i - 1] is '_' or '@' or '#'))) continue;
             if (c is '\'' or '[' or '"')
             {
                 var close = c == '[' ? ']' : c;
