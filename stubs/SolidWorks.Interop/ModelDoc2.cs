@@ -235,7 +235,8 @@ public partial class ModelDoc2 : IModelDoc2
 
     internal void MoveTo(string path)
     {
-        // The loaded references keep their documents under the full paths the file will now name.
+        // The file names its references by their documents' current paths (looked up under the old keys),
+        // and the loaded references keep their documents under those paths.
         Data.Retarget(Current);
         var referenced = Referenced.Values.ToList();
         Referenced.Clear();
