@@ -12,14 +12,6 @@ namespace SyviRa.Api.Tests;
 /// </summary>
 public class ClientCallsTests(ApiFactory api) : IClassFixture<ApiFactory>
 {
-    private async Task<(HttpClient Client, Guid ProjectId)> NewProjectAsync(string code)
-    {
-        var client = await api.LoginAsync();
-        var groupId = await api.WithDbAsync(db => db.Groups.Select(g => g.Id).FirstAsync());
-        var created = await client.PostAsJsonAsync("/api/projects", new { groupId, code, name = code + " name" });
-        return (client, (await created.DataAsync()).GetProperty("id").GetGuid());
-    }
-
     [Fact]
     public async Task The_administrator_recovers_a_stuck_running_job()
     {
@@ -35,7 +27,7 @@ public class ClientCallsTests(ApiFactory api) : IClassFixture<ApiFactory>
     [Fact]
     public async Task Saving_a_project_with_name_and_description_only_keeps_its_models_and_output_paths()
     {
-        var (client, projectId) = await NewProjectAsync("PATHS");
+        var (client, projectId) = await DesignTests.NewProjectAsync(api, "PATHS");
         var modelsPath = (await (await client.GetAsync($"/api/projects/{projectId}")).DataAsync()).GetProperty("modelsPath").GetString();
         await (await client.PutAsJsonAsync($"/api/projects/{projectId}",
             new { name = "Paths", modelsPath, outputPath = "/srv/out" })).DataAsync();
@@ -51,7 +43,7 @@ public class ClientCallsTests(ApiFactory api) : IClassFixture<ApiFactory>
     [Fact]
     public async Task An_export_preparation_the_add_in_could_not_do_fails_the_export_with_its_message()
     {
-        var (client, projectId) = await NewProjectAsync("PREP");
+        var (client, projectId) = await DesignTests.NewProjectAsync(api, "PREP");
         await (await client.PostAsJsonAsync($"/api/projects/{projectId}/captures/models",
             new { relativePath = "Parts/plate.sldprt", displayName = "Plate", documentType = "Part", isMaster = true })).DataAsync();
         var modelsPath = await api.WithDbAsync(db => db.Projects.Where(p => p.Id == projectId).Select(p => p.ModelsPath!).SingleAsync());
