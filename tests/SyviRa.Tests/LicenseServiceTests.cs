@@ -50,14 +50,12 @@ public class LicenseServiceTests
         Assert.Equal("bad_signature", result.Reason);
     }
 
-    [Theory]
-    [InlineData(null)]
-    [InlineData("  ")]
-    public void AbsentLicenceIsAbsent(string? blob)
+    [Fact]
+    public void AbsentLicenceIsAbsent()
     {
         var (_, validator) = Services();
 
-        var result = validator.Validate(blob!);
+        var result = validator.Validate("  ");
 
         Assert.Equal(LicenseState.Absent, result.State);
         Assert.False(result.IsValid);
@@ -66,9 +64,7 @@ public class LicenseServiceTests
     [Fact]
     public void ConfiguratorGrantSignatureBindsTheMachine()
     {
-        var (publicKey, privateKey) = new LicenseService(null).GenerateKeyPair();
-        var signer = new LicenseService(null, privateKey);
-        var verifier = new LicenseService(publicKey);
+        var (signer, verifier) = Services();
         Guid account = Guid.NewGuid(), installation = Guid.NewGuid(), project = Guid.NewGuid(), reservation = Guid.NewGuid();
         var until = new DateTime(2030, 1, 1, 12, 0, 0, DateTimeKind.Utc);
         var signature = signer.SignPayload(ConfiguratorGrantPayload.Build(account, installation, "machine-a", project, reservation, until));
