@@ -9,7 +9,7 @@ namespace SyviRa.Api.Tests;
 
 /// <summary>
 /// What a new user meets through the API: the rule test's numbers, a stale variable edit, invalid CAD
-/// settings, capture dates, texts for an English client and a package's table record settings
+/// settings, texts for an English client and a package's table record settings
 /// (the API log in the support report: PublicEndpointTests).
 /// </summary>
 public class ApiInUseTests(ApiFactory api) : IClassFixture<ApiFactory>
@@ -54,23 +54,6 @@ public class ApiInUseTests(ApiFactory api) : IClassFixture<ApiFactory>
             new { name = "Feet", cadParameterBindings = new[] { new { variable = "Width", parameter = "D1", unit = "ft" } } });
         Assert.Equal(HttpStatusCode.BadRequest, updated.StatusCode);
         Assert.Contains("CAD parameter units must be", await updated.Content.ReadAsStringAsync());
-    }
-
-    [Fact]
-    public async Task Captured_items_read_back_with_their_creation_time()
-    {
-        var (client, projectId) = await DesignTests.NewProjectAsync(api, "DATED");
-        var before = DateTime.UtcNow.AddMinutes(-1);
-        var modelId = (await (await client.PostAsJsonAsync($"/api/projects/{projectId}/captures/models",
-            new { relativePath = "Parts/plate.sldprt", displayName = "Plate", documentType = "Part", isMaster = true })).DataAsync())
-            .GetProperty("id").GetGuid();
-        await (await client.PostAsJsonAsync($"/api/projects/{projectId}/captures/dimensions",
-            new { capturedModelId = modelId, swName = "D1@Sketch1", alias = "PlateLength", unit = "mm", defaultValue = 100.0 })).DataAsync();
-
-        var model = (await (await client.GetAsync($"/api/projects/{projectId}/captures/models")).DataAsync())[0];
-        var dimension = (await (await client.GetAsync($"/api/projects/{projectId}/captures/dimensions?modelId={modelId}")).DataAsync())[0];
-        Assert.True(model.GetProperty("createdAt").GetDateTime() > before);
-        Assert.True(dimension.GetProperty("createdAt").GetDateTime() > before);
     }
 
     [Fact]

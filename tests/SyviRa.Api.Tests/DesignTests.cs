@@ -53,6 +53,7 @@ public class DesignTests(ApiFactory api) : IClassFixture<ApiFactory>
         var (client, projectId) = await NewProjectAsync(api, "CAPT");
         await (await client.PostAsJsonAsync($"/api/projects/{projectId}/variables",
             new { name = "Length", label = "Length", type = 2, defaultValue = "250" })).DataAsync();
+        var before = DateTime.UtcNow.AddMinutes(-1);
 
         var model = await (await client.PostAsJsonAsync($"/api/projects/{projectId}/captures/models", new
         {
@@ -77,8 +78,10 @@ public class DesignTests(ApiFactory api) : IClassFixture<ApiFactory>
         Assert.Equal(modelId, master.GetProperty("id").GetGuid());
         var models = await (await client.GetAsync($"/api/projects/{projectId}/captures/models")).DataAsync();
         Assert.Equal(1, models[0].GetProperty("dimensionsCount").GetInt32());
+        Assert.True(models[0].GetProperty("createdAt").GetDateTime() > before);
         var dimensions = await (await client.GetAsync($"/api/projects/{projectId}/captures/dimensions?modelId={modelId}")).DataAsync();
         Assert.Equal("D1@Sketch1", Assert.Single(dimensions.EnumerateArray()).GetProperty("swName").GetString());
+        Assert.True(dimensions[0].GetProperty("createdAt").GetDateTime() > before);
 
         await (await client.PutAsJsonAsync($"/api/projects/{projectId}/dimension-rules/{dimensionId}",
             new { expression = "Length * 2" })).DataAsync();
