@@ -37,7 +37,7 @@ public class GenerationTests(ApiFactory api) : IClassFixture<ApiFactory>
     }
 
     [Fact]
-    public async Task A_Fusion_projects_submitted_job_carries_its_engine_and_configuration_snapshot()
+    public async Task A_submitted_Fusion_instance_keeps_its_computed_values_and_its_job_carries_the_engine_and_configuration()
     {
         var (_, instanceId) = await ArrangeDraftAsync("FUSION", "Width / 2", p =>
         {
@@ -50,41 +50,14 @@ public class GenerationTests(ApiFactory api) : IClassFixture<ApiFactory>
 
         await (await admin.PostAsync($"/api/model-instances/{instanceId}/submit", null)).DataAsync();
 
+        var instance = await (await admin.GetAsync($"/api/model-instances/{instanceId}")).DataAsync();
+        Assert.Equal(JsonValueKind.String, instance.GetProperty("submittedAt").ValueKind);
+        Assert.Equal(60, instance.GetProperty("computedValues").GetProperty("Half").GetDouble());
         var job = Assert.Single((await (await admin.GetAsync($"/api/jobs/model-instance/{instanceId}")).DataAsync()).EnumerateArray());
         Assert.Equal(CadEngines.Fusion, job.GetProperty("cadEngine").GetString());
         var configuration = job.GetProperty("cadConfiguration");
         Assert.Equal("plate.f3d", configuration.GetProperty("master_path").GetString());
         Assert.Equal("half", Assert.Single(configuration.GetProperty("parameter_bindings").EnumerateArray()).GetProperty("parameter").GetString());
-    }
-
-    [Fact]
-    public async Task A_submitted_instance_keeps_its_submission_time_and_computed_values()
-    {
-        var (_, instanceId) = await ArrangeDraftAsync("SUBMIT", "Width / 2");
-        var admin = await api.LoginAsync();
-
-        await (await admin.PostAsync($"/api/model-instances/{instanceId}/submit", null)).DataAsync();
-
-        var instance = await (await admin.GetAsync($"/api/model-instances/{instanceId}")).DataAsync();
-        Assert.Equal(JsonValueKind.String, instance.GetProperty("submittedAt").ValueKind);
-        Assert.Equal(60, instance.GetProperty("computedValues").GetProperty("Half").GetDouble());
-    }
-
-    [Fact]
-    public async Task Starting_and_finishing_a_job_stamps_the_instances_generation_times()
-    {
-        var (_, instanceId, jobId) = await JobQueueTests.ArrangePendingJobAsync(api, "TIMES");
-        var worker = await JobQueueTests.WorkerAsync(api);
-        var execution = Guid.NewGuid();
-        Task<ModelInstance> Instance() => api.WithDbAsync(db => db.ModelInstances.AsNoTracking().SingleAsync(i => i.Id == instanceId));
-
-        await (await JobQueueTests.PostAsync(worker, $"/api/jobs/{jobId}/start", execution)).DataAsync();
-        Assert.NotNull((await Instance()).GenerationStartedAt);
-        await (await JobQueueTests.PostAsync(worker, $"/api/jobs/{jobId}/complete", execution,
-            new { generatedFiles = Array.Empty<object>(), calculatedVariables = new { } })).DataAsync();
-
-        var instance = await Instance();
-        Assert.True(instance.CompletedAt >= instance.GenerationStartedAt);
     }
 
     [Fact]
@@ -105,26 +78,6 @@ public class GenerationTests(ApiFactory api) : IClassFixture<ApiFactory>
         Assert.Equal(counts[JobStatus.Failed], summary.GetProperty("needsAttention").GetInt32());
         Assert.Equal(counts[JobStatus.Pending], summary.GetProperty("pending").GetInt32());
         Assert.Equal(counts.Values.Sum(), summary.GetProperty("total").GetInt32());
-    }
-
-    [Fact]
-    public async Task A_job_read_or_failed_names_its_project_and_instance()
-    {
-        var (projectId, _, jobId) = await JobQueueTests.ArrangePendingJobAsync(api, "NAMED");
-        var admin = await api.LoginAsync();
-
-        var job = await (await admin.GetAsync($"/api/jobs/{jobId}")).DataAsync();
-        Assert.Equal(projectId, job.GetProperty("projectId").GetGuid());
-        Assert.Equal("NAMED-0001", job.GetProperty("instanceCode").GetString());
-
-        var worker = await JobQueueTests.WorkerAsync(api);
-        var execution = Guid.NewGuid();
-        await (await JobQueueTests.PostAsync(worker, $"/api/jobs/{jobId}/start", execution)).DataAsync();
-        var failed = await (await JobQueueTests.PostAsync(worker, $"/api/jobs/{jobId}/fail", execution,
-            new { errorMessage = "Master model not found" })).DataAsync();
-        Assert.Equal("NAMED", failed.GetProperty("projectCode").GetString());
-        Assert.Equal("NAMED-0001", failed.GetProperty("instanceCode").GetString());
-        Assert.Equal(120, failed.GetProperty("inputVariables").GetProperty("Width").GetInt32());
     }
 
     [Fact]

@@ -95,6 +95,7 @@ public class JobQueueTests(ApiFactory api) : IClassFixture<ApiFactory>
         Assert.Equal(JsonValueKind.String, job.GetProperty("completedAt").ValueKind);
         var instance = await api.WithDbAsync(db => db.ModelInstances.SingleAsync(i => i.Id == instanceId));
         Assert.Equal(ModelInstanceStatus.Completed, instance.Status);
+        Assert.True(instance.CompletedAt >= instance.GenerationStartedAt);
         // Completion writes the instance's documents (the seeded PDF templates) beside the job's files.
         var documents = await (await admin.GetAsync($"/api/model-instances/{instanceId}/documents")).DataAsync();
         Assert.NotEmpty(documents.EnumerateArray());
@@ -102,9 +103,9 @@ public class JobQueueTests(ApiFactory api) : IClassFixture<ApiFactory>
     }
 
     [Fact]
-    public async Task A_failed_job_keeps_its_reason_and_cannot_be_finished_again()
+    public async Task A_failed_job_keeps_its_reason_names_its_project_and_instance_and_cannot_be_finished_again()
     {
-        var (_, instanceId, jobId) = await ArrangePendingJobAsync(api, "FAIL");
+        var (projectId, instanceId, jobId) = await ArrangePendingJobAsync(api, "FAIL");
         var worker = await WorkerAsync(api);
         var execution = Guid.NewGuid();
         await (await PostAsync(worker, $"/api/jobs/{jobId}/start", execution)).DataAsync();
@@ -112,11 +113,14 @@ public class JobQueueTests(ApiFactory api) : IClassFixture<ApiFactory>
         var failed = await (await PostAsync(worker, $"/api/jobs/{jobId}/fail", execution,
             new { errorMessage = "Master model not found" })).DataAsync();
         Assert.Equal((int)JobStatus.Failed, failed.GetProperty("status").GetInt32());
+        Assert.Equal(("FAIL", "FAIL-0001"), (failed.GetProperty("projectCode").GetString(), failed.GetProperty("instanceCode").GetString()));
+        Assert.Equal(120, failed.GetProperty("inputVariables").GetProperty("Width").GetInt32());
         Assert.Equal(HttpStatusCode.Conflict, (await PostAsync(worker, $"/api/jobs/{jobId}/complete", execution,
             new { generatedFiles = Array.Empty<object>(), calculatedVariables = new { } })).StatusCode);
 
         var job = await (await (await api.LoginAsync()).GetAsync($"/api/jobs/{jobId}")).DataAsync();
         Assert.Equal("Master model not found", job.GetProperty("errorMessage").GetString());
+        Assert.Equal((projectId, "FAIL-0001"), (job.GetProperty("projectId").GetGuid(), job.GetProperty("instanceCode").GetString()));
         var instance = await api.WithDbAsync(db => db.ModelInstances.SingleAsync(i => i.Id == instanceId));
         Assert.Equal(ModelInstanceStatus.Failed, instance.Status);
     }
