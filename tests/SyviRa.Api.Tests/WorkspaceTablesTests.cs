@@ -1,14 +1,12 @@
 using System.Net;
 using System.Net.Http.Json;
 using System.Text.Json;
-using SyviRa.Api.Localization;
 
 namespace SyviRa.Api.Tests;
 
 /// <summary>
 /// The Admin client's security and tables screens: workspaces (groups) with members and project
-/// access, user groups, lookup tables assigned to projects, SQL connection profiles and the SQL
-/// Server import.
+/// access, user groups, lookup tables assigned to projects and SQL connection profiles.
 /// </summary>
 public class WorkspaceTablesTests(ApiFactory api) : IClassFixture<ApiFactory>
 {
@@ -157,23 +155,5 @@ public class WorkspaceTablesTests(ApiFactory api) : IClassFixture<ApiFactory>
         // The stored profile decrypts back to the saved connection for the form that edits it.
         var read = await admin.GetFromJsonAsync<JsonElement>("/api/sql-connection-profiles/profile?name=ERP");
         Assert.Equal(password, read.GetProperty("connection").GetProperty("password").GetString());
-    }
-
-    [Fact]
-    public async Task An_import_from_an_unreachable_sql_server_is_answered_with_the_sql_error()
-    {
-        var admin = await api.LoginAsync();
-        // Nothing listens on port 1 of this machine: the connection is refused.
-        var connection = new { server = "tcp:127.0.0.1,1", user = "reader", password = "x", encrypt = false };
-
-        var databases = await admin.PostAsJsonAsync("/api/lookup-table-import/databases", connection);
-        Assert.Equal(HttpStatusCode.BadGateway, databases.StatusCode);
-        // The title is the controller's SQL failure text (which one depends on the error number the
-        // platform's SQL client reports for a refused connection).
-        var problem = await databases.Content.ReadFromJsonAsync<JsonElement>();
-        Assert.NotNull(ApiTexts.Find(problem.GetProperty("title").GetString()!));
-
-        Assert.Equal(HttpStatusCode.NotFound,
-            (await admin.PostAsJsonAsync("/api/lookup-table-import/drop", connection)).StatusCode);
     }
 }
