@@ -27,7 +27,7 @@ public sealed class ApiFactory : WebApplicationFactory<Program>, IAsyncLifetime
     public const string AdminEmail = DatabaseStartup.AdminEmail;
     public const string AdminPassword = "Test-Admin-1!";
 
-    private readonly string _server =
+    internal static readonly string PostgresServer =
         Environment.GetEnvironmentVariable("SYVIRA_TEST_POSTGRES") is { Length: > 0 } value
             ? value
             : "Host=127.0.0.1;Port=55432;Username=syvira;Password=syvira";
@@ -40,7 +40,7 @@ public sealed class ApiFactory : WebApplicationFactory<Program>, IAsyncLifetime
 
     private WebApplication? _licenceServer;
 
-    public string ConnectionString => new NpgsqlConnectionStringBuilder(_server) { Database = _database }.ConnectionString;
+    public string ConnectionString => new NpgsqlConnectionStringBuilder(PostgresServer) { Database = _database }.ConnectionString;
 
     protected override void ConfigureWebHost(IWebHostBuilder builder)
     {
@@ -81,7 +81,7 @@ public sealed class ApiFactory : WebApplicationFactory<Program>, IAsyncLifetime
         _dropped = true;
         if (_licenceServer is not null) await _licenceServer.DisposeAsync();
         NpgsqlConnection.ClearAllPools();
-        await using (var connection = new NpgsqlConnection(new NpgsqlConnectionStringBuilder(_server) { Database = "postgres" }.ConnectionString))
+        await using (var connection = new NpgsqlConnection(new NpgsqlConnectionStringBuilder(PostgresServer) { Database = "postgres" }.ConnectionString))
         {
             await connection.OpenAsync();
             await using var drop = new NpgsqlCommand($"DROP DATABASE IF EXISTS \"{_database}\" WITH (FORCE)", connection);

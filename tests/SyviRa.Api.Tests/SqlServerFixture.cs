@@ -11,10 +11,7 @@ namespace SyviRa.Api.Tests;
 /// </summary>
 public sealed class SqlServerFixture : IAsyncLifetime
 {
-    private readonly string _postgres =
-        Environment.GetEnvironmentVariable("SYVIRA_TEST_POSTGRES") is { Length: > 0 } value
-            ? value
-            : "Host=127.0.0.1;Port=55432;Username=syvira;Password=syvira";
+    private readonly string _postgres = ApiFactory.PostgresServer;
     private SqlServerStandIn? _server;
 
     public string Database { get; } = "syvira_customer_" + Guid.NewGuid().ToString("N");
