@@ -72,7 +72,7 @@ public sealed class JobPollingService : BackgroundService
             if (!verdict.Allowed)
             {
                 // The refusal is logged when it begins or its reason changes, not on every poll.
-                if (_refusal != verdict.Reason)
+                if (_refusal != (verdict.Reason ?? string.Empty))
                 {
                     _logger.LogWarning("The licence does not allow work now ({Mode}): {Reason}", verdict.Mode, verdict.Reason);
                 }
