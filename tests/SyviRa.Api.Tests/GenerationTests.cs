@@ -8,7 +8,7 @@ using SyviRa.Core.Enums;
 namespace SyviRa.Api.Tests;
 
 /// <summary>
-/// What submit, retry and the job queue write on the instance and the job, and what they answer.
+/// What submit and the job queue write on the instance and the job, and what they answer.
 /// </summary>
 public class GenerationTests(ApiFactory api) : IClassFixture<ApiFactory>
 {
