@@ -694,7 +694,7 @@ internal sealed partial class CapturePanelViewModel : INotifyPropertyChanged, ID
         {
             var dto = new CreateCapturedDrawingDto(
                 SelectedModel.Id,
-                info.FullPath ?? "unsaved/" + info.DisplayName + ".slddrw",
+                string.IsNullOrEmpty(info.FullPath) ? "unsaved/" + info.DisplayName + ".slddrw" : info.FullPath,
                 info.DisplayName,
                 null,
                 true,
