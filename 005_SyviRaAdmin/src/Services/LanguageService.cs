@@ -16,8 +16,6 @@ public static class LanguageService
     public static void SetLanguage(bool isSpanish)
     {
         IsSpanish = isSpanish;
-        // The preference file is written before the dictionary swap, so a write failure throws
-        // before the interface changes but after IsSpanish is already set.
         File.WriteAllText(PrefFilePath(), isSpanish ? "es" : "en");
         SwapDictionary(isSpanish ? EsUri : EnUri);
         LanguageChanged?.Invoke(null, EventArgs.Empty);
@@ -35,6 +33,7 @@ public static class LanguageService
     static string PrefFilePath()
     {
         var dir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "SyviRa");
+        Directory.CreateDirectory(dir);
         return Path.Combine(dir, "lang.pref");
     }
 
