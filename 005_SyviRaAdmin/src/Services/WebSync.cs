@@ -217,7 +217,7 @@ public sealed class WebSync : IDisposable
         }
         // Two local tables with the same name resolve to one server id, so sending both would
         // merge them.
-        if (desired.Select(a => a.LookupTableId).Distinct().Count() != desired.Count)
+        if (mine.Zip(desired, (m, d) => (Local: m.LookupTableId, Server: d.LookupTableId)).Distinct().GroupBy(p => p.Server).Any(g => g.Count() > 1))
         {
             item.TablesProblem = _spanish ? "dos de sus alias usan tablas con el mismo nombre, que en el servidor serían la misma" : "two of its aliases use tables with the same name, which would be the same one on the server";
 
