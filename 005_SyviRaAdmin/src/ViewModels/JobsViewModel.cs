@@ -88,11 +88,13 @@ public partial class JobsViewModel : ObservableObject
                 Jobs = new ObservableCollection<GenerationJobDto>(response.Data.Items);
                 TotalCount = response.Data.TotalCount;
                 // These computed properties depend on PageNumber and TotalCount, so they are
-                // raised by hand after both are set; the page commands' CanExecute points at them
-                // as well.
+                // raised by hand after both are set, and so are the page commands whose CanExecute
+                // points at them.
                 OnPropertyChanged(nameof(HasPreviousPage));
                 OnPropertyChanged(nameof(HasNextPage));
                 OnPropertyChanged(nameof(PaginationInfo));
+                PreviousPageCommand.NotifyCanExecuteChanged();
+                NextPageCommand.NotifyCanExecuteChanged();
 
                 // El resumen es complementario: si falla, no rompe la lista.
                 try
