@@ -273,6 +273,13 @@ public partial class MainWindowViewModel : ObservableObject
             // changes nothing and shows no message.
             if (response.Success && response.Data != null)
             {
+                if (_currentWorkspaceService.Current?.Id != response.Data.Id)
+                {
+                    // Projects belong to one workspace, so the previous workspace's project is dropped.
+                    _lastOpenedProject = null;
+                    SelectedProject = null;
+                    CurrentProject = "(none)";
+                }
                 await _currentWorkspaceService.SetCurrentAsync(response.Data);
                 ApplyCurrentWorkspace();
                 await RefreshProjectsAsync();
