@@ -100,6 +100,8 @@ public partial class ModelInstanceExplorerViewModel : ObservableObject
                 OnPropertyChanged(nameof(HasPreviousPage));
                 OnPropertyChanged(nameof(HasNextPage));
                 OnPropertyChanged(nameof(PaginationInfo));
+                PreviousPageCommand.NotifyCanExecuteChanged();
+                NextPageCommand.NotifyCanExecuteChanged();
             }
             else
             {
