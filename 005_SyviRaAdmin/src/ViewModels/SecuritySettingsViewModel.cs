@@ -177,8 +177,9 @@ public partial class SecuritySettingsViewModel : ObservableObject
 
             var membershipsResp = await _api.GetUserMembershipsAsync(SelectedUser.Id);
             // A failed membership response without an exception leaves every group unchecked and
-            // sets no error.
+            // sets an error, so the memberships are not saved.
             if (membershipsResp.Success && membershipsResp.Data != null) currentMemberships = membershipsResp.Data;
+            else groupsLoadError = $"No se pudieron cargar los grupos del usuario: {membershipsResp.Message}";
         }
         catch (Exception ex)
         {
@@ -246,8 +247,9 @@ public partial class SecuritySettingsViewModel : ObservableObject
                     // SelectedUser has just been replaced by response.Data, which has the same Id.
                     // Only the checked groups are sent, so with none checked the list is empty. If
                     // this call fails, the user update has already been saved and only the error
-                    // message is shown.
-                    await _api.SetUserMembershipsAsync(SelectedUser.Id, membershipsRequest);
+                    // message is shown. It is skipped when groups or memberships failed to load.
+                    if (groupsLoadError == null)
+                        await _api.SetUserMembershipsAsync(SelectedUser.Id, membershipsRequest);
                 }
                 catch (Exception mEx)
                 {
@@ -547,6 +549,7 @@ public partial class SecuritySettingsViewModel : ObservableObject
         }
         catch { /* optional */ }
 
+        var projectAccessLoaded = false;
         // Load projects and pre-select those that have access in this workspace
         try
         {
@@ -560,6 +563,7 @@ public partial class SecuritySettingsViewModel : ObservableObject
 
             if (allProjectsResp.Success && allProjectsResp.Data?.Items != null)
             {
+                projectAccessLoaded = wsAccessResp.Success;
                 foreach (var proj in allProjectsResp.Data.Items)
                 {
                     var access = wsAccess.FirstOrDefault(a => a.ProjectId == proj.Id);
@@ -611,7 +615,7 @@ public partial class SecuritySettingsViewModel : ObservableObject
                 };
                 // A failure to save project access is ignored. The workspace fields are already
                 // saved, and the success message is still shown.
-                try { await _api.SetWorkspaceProjectAccessAsync(SelectedWorkspace.Id, accessRequest); }
+                try { if (projectAccessLoaded) await _api.SetWorkspaceProjectAccessAsync(SelectedWorkspace.Id, accessRequest); }
                 catch { /* non-fatal */ }
 
                 WorkspacesSuccessMessage = "Workspace updated successfully";
@@ -971,12 +975,16 @@ public partial class SecuritySettingsViewModel : ObservableObject
 
         // Fetch current members to pre-check in dialog
         var currentMemberIds = new System.Collections.Generic.HashSet<string>();
+        var membersLoaded = false;
         try
         {
             var membersResp = await _api.GetUserGroupMembersAsync(SelectedUserGroup.Id);
             if (membersResp.Success && membersResp.Data != null)
+            {
+                membersLoaded = true;
                 foreach (var m in membersResp.Data)
                     currentMemberIds.Add(m.UserId);
+            }
         }
         catch { /* Proceed with empty member set */ }
 
@@ -1021,7 +1029,8 @@ public partial class SecuritySettingsViewModel : ObservableObject
                 var selectedUserIds = dialogVm.UserItems.Where(u => u.IsMember).Select(u => u.UserId).ToList();
                 try
                 {
-                    await _api.SetUserGroupMembersAsync(SelectedUserGroup.Id, new SetUserGroupMembersRequest { UserIds = selectedUserIds });
+                    if (membersLoaded && dialogVm.UserItems.Count > 0)
+                        await _api.SetUserGroupMembersAsync(SelectedUserGroup.Id, new SetUserGroupMembersRequest { UserIds = selectedUserIds });
                 }
                 catch (Exception ex) { UserGroupsErrorMessage = $"Grupo actualizado pero error al guardar miembros: {ex.Message}"; return; }
 
