@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
+using System.Globalization;
 using System.Linq;
 using System.Net;
 using System.Text.Json;
@@ -414,10 +415,10 @@ public class VariablesViewModel : ObservableObject
             }
             else if (!string.IsNullOrWhiteSpace(v.DefaultValue))
             {
-                // Numeric text is sent as a double using the current culture's parsing, anything
+                // Numeric text is sent as a double using invariant-culture parsing, anything
                 // else as the raw string. "12" goes as 12.0, while "abc" stays "abc". Blank
                 // defaults are left out entirely.
-                inputs[v.Name] = double.TryParse(v.DefaultValue, out var n) ? n : v.DefaultValue;
+                inputs[v.Name] = double.TryParse(v.DefaultValue, NumberStyles.Float, CultureInfo.InvariantCulture, out var n) ? n : v.DefaultValue;
             }
         }
 
