@@ -324,7 +324,7 @@ public sealed partial class SqlTableImportDialog : Window
             {
                 // A null body is parsed as "{}" so it falls through to the status-code message.
                 using var document = JsonDocument.Parse(api.Content ?? "{}");
-                if (document.RootElement.TryGetProperty("message", out var message) &&
+                if (document.RootElement.ValueKind == JsonValueKind.Object && document.RootElement.TryGetProperty("message", out var message) &&
                     message.ValueKind == JsonValueKind.String && !string.IsNullOrWhiteSpace(message.GetString()))
                     return message.GetString()![..Math.Min(message.GetString()!.Length, 700)];
             }
