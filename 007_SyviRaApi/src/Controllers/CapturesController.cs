@@ -43,8 +43,8 @@ public class CapturesController : LocalizedControllerBase
         Guid projectId,
         [FromQuery] string? documentType = null)
     {
-        // GetMasterModel does not include Dimensions, so the DimensionsCount in its response
-        // reflects only what is loaded with the row.
+        // GetMasterModel includes Dimensions, so the DimensionsCount in its response reflects the
+        // stored dimensions.
         var query = _db.CapturedModels.Where(m => m.ProjectId == projectId && m.IsMaster);
         if (!string.IsNullOrEmpty(documentType))
             query = query.Where(m => m.DocumentType == documentType);
@@ -52,7 +52,7 @@ public class CapturesController : LocalizedControllerBase
         // Without a documentType filter, any master of the project may be returned; with several
         // document types each holding a master, which one comes back is not fixed because no
         // ordering is applied.
-        var model = await query.AsNoTracking().FirstOrDefaultAsync();
+        var model = await query.Include(m => m.Dimensions).AsNoTracking().FirstOrDefaultAsync();
         if (model is null)
             return NotFound(ApiResponse<CapturedModelDto>.ErrorResult(
                 documentType is null ? Text(ApiTexts.NoMasterModel) : Text(ApiTexts.NoMasterModelOfType, documentType)));
