@@ -321,7 +321,7 @@ public class GroupsController : LocalizedControllerBase
         if (User.IsInRole("Admin")) return true;
         var userId = GetUserId();
         if (userId is null) return false;
-        return await _context.GroupMemberships.AnyAsync(m => m.GroupId == groupId && m.UserId == userId);
+        return await _context.Groups.AnyAsync(g => g.Id == groupId && g.CreatedBy == userId);
     }
 
     // ===== Group Project Access =====
