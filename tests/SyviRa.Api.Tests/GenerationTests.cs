@@ -1,3 +1,4 @@
+using System.Net;
 using System.Net.Http.Json;
 using System.Text.Json;
 using Microsoft.EntityFrameworkCore;
@@ -91,5 +92,18 @@ public class GenerationTests(ApiFactory api) : IClassFixture<ApiFactory>
 
         Assert.Equal((int)ModelInstanceStatus.Failed, instance.GetProperty("status").GetInt32());
         Assert.StartsWith("Runtime error: Rule refused", instance.GetProperty("errorMessage").GetString());
+    }
+
+    [Fact]
+    public async Task A_submitted_instance_is_not_recalculated()
+    {
+        var (_, instanceId, _) = await JobQueueTests.ArrangePendingJobAsync(api, "RECALCSUB");
+        var admin = await api.LoginAsync();
+
+        var response = await admin.PostAsJsonAsync($"/api/model-instances/{instanceId}/recalculate", new { inputValues = new { Width = 80 } });
+
+        Assert.Equal(HttpStatusCode.BadRequest, response.StatusCode);
+        var instance = await api.WithDbAsync(db => db.ModelInstances.SingleAsync(i => i.Id == instanceId));
+        Assert.Equal((ModelInstanceStatus.Submitted, """{"Width":120}"""), (instance.Status, instance.InputValuesJson));
     }
 }

@@ -630,6 +630,11 @@ public class ModelInstancesController : LocalizedControllerBase
                 return Forbid();
             }
 
+            if (instance.Status != ModelInstanceStatus.Draft && instance.Status != ModelInstanceStatus.Failed)
+            {
+                return BadRequest(ApiResponse<ModelInstanceDto>.ErrorResult(Text(ApiTexts.InstanceMustBeDraft)));
+            }
+
             try
             {
                 // Actualizar valores de entrada
