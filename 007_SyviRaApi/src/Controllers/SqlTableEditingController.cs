@@ -133,7 +133,8 @@ public sealed class SqlTableEditingController : LocalizedControllerBase
             // A profile without a database is expanded to one copy per online user database it can
             // open; database_id>4 leaves out the system databases.
             await using var connection = new SqlConnection(SqlTableImportController.BuildConnectionString(profile.Connection, true));
-            await connection.OpenAsync(ct);
+            try { await connection.OpenAsync(ct); }
+            catch (SqlException) { continue; }
             await using var databases = new SqlCommand("SELECT name FROM sys.databases WHERE database_id>4 AND state=0 AND HAS_DBACCESS(name)=1", connection);
             await using var reader = await databases.ExecuteReaderAsync(ct);
             while (await reader.ReadAsync(ct))
@@ -617,9 +618,9 @@ public sealed class SqlTableEditingController : LocalizedControllerBase
     }
     private static object? ServerValue(System.Text.Json.Nodes.JsonNode? node, string type)
     {
-        // A value that already reads as a DateTime is used as is; date-typed columns also accept
-        // invariant-culture date strings, and anything else goes through Value.
-        if (node is JsonValue value && value.TryGetValue<DateTime>(out var date)) return date;
+        // Date-typed columns take a value that already reads as a DateTime as is, or an
+        // invariant-culture date string; anything else goes through Value.
+        if (type is "date" or "datetime" or "datetime2" or "smalldatetime" or "datetimeoffset" && node is JsonValue value && value.TryGetValue<DateTime>(out var date)) return date;
         if (type is "date" or "datetime" or "datetime2" or "smalldatetime" or "datetimeoffset" && node is JsonValue text
             && text.TryGetValue<string>(out var textValue) && DateTime.TryParse(textValue, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out var parsed))
             return parsed;
