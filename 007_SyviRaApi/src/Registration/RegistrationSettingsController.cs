@@ -50,9 +50,12 @@ public sealed class RegistrationSettingsController(RegistrationSettingsStore sto
         if (!request.IntegratedSecurity)
         {
             connection.UserID = request.User.Trim();
-            // An empty password keeps the one already stored, so the admin can change other fields
-            // without typing it again. If nothing is stored either, the request is refused.
-            connection.Password = string.IsNullOrEmpty(request.Password) ? current.Password : request.Password;
+            // An empty password keeps the one already stored for the same server and user, so the
+            // admin can change other fields without typing it again. If nothing is kept, the
+            // request is refused.
+            var sameTarget = string.Equals(connection.DataSource, current.DataSource, StringComparison.OrdinalIgnoreCase) &&
+                string.Equals(connection.UserID, current.UserID, StringComparison.OrdinalIgnoreCase);
+            connection.Password = string.IsNullOrEmpty(request.Password) && sameTarget ? current.Password : request.Password;
             if (string.IsNullOrEmpty(connection.Password))
                 return BadRequest(Result("connection_required"));
         }
@@ -83,7 +86,8 @@ public sealed class RegistrationSettingsController(RegistrationSettingsStore sto
             return BadRequest(Result("connection_required"));
         var current = new SqlConnectionStringBuilder(store.Value.ConnectionString);
         // Databases are listed through master, so no database has to be chosen yet. The password
-        // falls back to the stored one, just as in SaveConnection.
+        // falls back to the stored one only for the stored server and user, just as in
+        // SaveConnection.
         var connection = new SqlConnectionStringBuilder
         {
             DataSource = request.Server.Trim(),
@@ -96,7 +100,9 @@ public sealed class RegistrationSettingsController(RegistrationSettingsStore sto
         if (!request.IntegratedSecurity)
         {
             connection.UserID = request.User.Trim();
-            connection.Password = string.IsNullOrEmpty(request.Password) ? current.Password : request.Password;
+            var sameTarget = string.Equals(connection.DataSource, current.DataSource, StringComparison.OrdinalIgnoreCase) &&
+                string.Equals(connection.UserID, current.UserID, StringComparison.OrdinalIgnoreCase);
+            connection.Password = string.IsNullOrEmpty(request.Password) && sameTarget ? current.Password : request.Password;
             if (string.IsNullOrEmpty(connection.Password))
                 return BadRequest(Result("connection_required"));
         }
@@ -176,9 +182,10 @@ public sealed class RegistrationSettingsController(RegistrationSettingsStore sto
     }
     private async Task<string?> Validate(CustomerRegistrationOptions value, CancellationToken ct)
     {
-        // An empty incoming connection string means keep the stored one, since Get never sends it
-        // out. This mutates the request object, so Save persists the stored string.
+        // An empty incoming connection string or SMTP password means keep the stored one, since Get
+        // never sends them out. This mutates the request object, so Save persists the stored values.
         if (string.IsNullOrEmpty(value.ConnectionString)) value.ConnectionString = store.Value.ConnectionString;
+        if (string.IsNullOrEmpty(value.SmtpPassword)) value.SmtpPassword = store.Value.SmtpPassword;
         // Disabled settings are saved without any checks, so the view and columns may be blank or
         // stale while registration is off.
         if (!value.Enabled) return null;
