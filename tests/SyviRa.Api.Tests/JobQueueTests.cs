@@ -103,6 +103,36 @@ public class JobQueueTests(ApiFactory api) : IClassFixture<ApiFactory>
     }
 
     [Fact]
+    public async Task Two_templates_of_one_name_and_format_write_two_documents()
+    {
+        var (projectId, instanceId, jobId) = await ArrangePendingJobAsync(api, "TWIN");
+        var admin = await api.LoginAsync();
+        // Both names become the file name "Specsheet".
+        foreach (var name in new[] { "Specsheet", "Spec/sheet" })
+        {
+            var template = await (await admin.PostAsJsonAsync("/api/documents/templates", new
+            {
+                name, description = name, type = (int)DocumentType.Quote, format = (int)DocumentFormat.PDF
+            })).DataAsync();
+            await api.WithDbAsync(db =>
+            {
+                db.ProjectDocumentTemplates.Add(new ProjectDocumentTemplate { ProjectId = projectId, DocumentTemplateId = template.GetProperty("id").GetGuid() });
+                return db.SaveChangesAsync();
+            });
+        }
+        var worker = await WorkerAsync(api);
+        var execution = Guid.NewGuid();
+        await (await PostAsync(worker, $"/api/jobs/{jobId}/start", execution)).DataAsync();
+
+        await (await PostAsync(worker, $"/api/jobs/{jobId}/complete", execution,
+            new { generatedFiles = Array.Empty<object>(), calculatedVariables = new { } })).DataAsync();
+
+        var documents = await (await admin.GetAsync($"/api/model-instances/{instanceId}/documents")).DataAsync();
+        var paths = documents.EnumerateArray().Select(d => d.GetProperty("filePath").GetString()).ToList();
+        Assert.Equal(2, paths.Distinct().Count(File.Exists));
+    }
+
+    [Fact]
     public async Task A_failed_job_keeps_its_reason_names_its_project_and_instance_and_cannot_be_finished_again()
     {
         var (projectId, instanceId, jobId) = await ArrangePendingJobAsync(api, "FAIL");

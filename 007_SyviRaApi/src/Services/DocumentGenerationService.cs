@@ -127,9 +127,10 @@ public sealed class DocumentGenerationService : IDocumentGenerationService
                 // code has no valid file-name characters left; other documents are named after
                 // their template.
                 var baseName = isDrawing ? SafeName(instance.Code) is { Length: > 0 } c ? c : "drawing" : SafeName(template.Name);
-                // Only job files are avoided; any other file at this path, such as an earlier
-                // run's output, is overwritten by the write below.
+                // Only job files and paths already taken in this run are avoided; any other file at
+                // this path, such as an earlier run's output, is overwritten by the write below.
                 path = FreePath(folder, baseName, extension, isDrawing ? "-drawing" : "-document", jobFiles);
+                jobFiles.Add(FullPath(path));
                 // The context is shared across templates, so the output path is set again before
                 // each render.
                 context.OutputPath = path;
