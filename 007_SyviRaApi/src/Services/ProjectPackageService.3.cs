@@ -77,6 +77,8 @@ public sealed partial class ProjectPackageService
         if (existing is not null)
         {
             existingImage = await projects.GetImageAsync(existing.Id, ct);
+            package.Project.Id = existing.Id;
+            package.Project.ModelGroupId = existing.ModelGroupId;
         }
 
         // ToDictionary throws on a duplicate archive document id, so such a package fails here
@@ -226,6 +228,7 @@ public sealed partial class ProjectPackageService
             throw;
         }
 
+        var committed = false;
         try
         {
             if (existing is not null)
@@ -405,6 +408,7 @@ public sealed partial class ProjectPackageService
             }
 
             await unitOfWork.CommitAsync(ct);
+            committed = true;
             // Data files are committed only after the database commit succeeds, so a rollback
             // leaves the old data folder in place.
             dataFilesScope.Commit();
@@ -456,13 +460,18 @@ public sealed partial class ProjectPackageService
                 }
             }
         }
+        catch (Exception) when (committed)
+        {
+            // The database state is committed, so the file tree swap below still runs.
+        }
         catch
         {
             // Duplicate groups can arrive as true concurrent requests that both enter
             // the BEGIN. With no existing row, SaveAsync cannot see a competitor's
             // savepoint insert until that insert commits. Convert that race to the
             // normal 409 so the client retries as an update.
-            if (existing is null && await projects.FindByCodeAsync(package.Project.Code, ct) is { } winner)
+            if (existing is null && await projects.FindByCodeAsync(package.Project.Code, ct) is { } winner
+                && winner.Id != package.Project.Id)
             {
                 await transaction.DisposeAsync();
                 DeleteStagingRoot();
@@ -495,7 +504,16 @@ public sealed partial class ProjectPackageService
             // The old tree is moved aside before the new one moves in, so the destination path is
             // free for the move.
             if (Directory.Exists(destination)) Directory.Move(destination, previous);
-            Directory.Move(filesRoot, destination);
+            try
+            {
+                Directory.Move(filesRoot, destination);
+            }
+            catch
+            {
+                if (Directory.Exists(previous) && !Directory.Exists(destination))
+                    Directory.Move(previous, destination);
+                throw;
+            }
             // The old tree is deleted only after the new one is in place; a failure here leaves
             // the new tree in place and removes only staging.
             if (Directory.Exists(previous)) Directory.Delete(previous, recursive: true);
