@@ -98,7 +98,9 @@ public sealed partial class ProjectPackageService(WorkspaceContext ww, IWorkspac
 		var id = Guid.NewGuid();
 		// ResetProject must run before the paths below are built, because the documents and icon
 		// roots use the new id.
+		var iconUrl = project.IconUrl;
 		ResetProject(project, id, userId, groupId);
+		project.IconUrl = iconUrl;
 		var workspace = await ww.Groups.Where(g => g.Id == groupId).Select(g => g.Code).SingleAsync(ct);
 		ValidatePath(workspace);
 		if (workspace.Contains('/')) throw new InvalidDataException(ApiTexts.PackageInvalidWorkspaceFolder.Original());
@@ -322,7 +324,7 @@ public sealed partial class ProjectPackageService(WorkspaceContext ww, IWorkspac
 		// package are replaced, so none of them carry over.
 		project.Id = id; project.GroupId = groupId; project.OwnerId = userId; project.CreatedBy = project.ModifiedBy = userId; project.LastCapturingDate = project.ModificationDate = project.CreationDate = DateTimeOffset.UtcNow; project.CadConnectorVersion = project.WorkingDirectory = project.ApiBaseUrl = project.BearerToken = null; project.IsVisible = true;
 		project.ExportFusionThumbnails = project.ExportYekubomThumbnails = project.AllowReplacementRules = project.AllowDownloadModel = project.AllowUploadModel = project.AllowCreateDocument = project.AllowEditTemplate = project.Confidential = false; project.ModelsPath = project.OutputPath = project.BundleUrl = project.IconUrl = null; project.Variables = []; project.CapturedModels = []; project.LookupTables = []; project.DocumentTemplates = [];
-		project.Metadata = project.LastMasterModelToSql ??= "";
+		project.Metadata ??= ""; project.LastMasterModelToSql ??= "";
 	}
 
 	private static void ValidateCadProject(Project project)
@@ -346,7 +348,7 @@ public sealed partial class ProjectPackageService(WorkspaceContext ww, IWorkspac
 	{
 		// Rejects rooted paths, backslashes, "../" segments, any segment starting with '.', and
 		// invalid file-name characters other than '/'.
-		if (Path.IsPathRooted(value) || value.Contains('\\') || value.Contains("../") || value.Contains("/.") || Path.GetInvalidFileNameChars().Any(c => c != '/' && value.Contains(c))) throw new InvalidDataException(ApiTexts.InvalidPackagePath.Original());
+		if (value is "." or ".." || Path.IsPathRooted(value) || value.Contains('\\') || value.Contains("../") || value.Contains("/.") || Path.GetInvalidFileNameChars().Any(c => c != '/' && value.Contains(c))) throw new InvalidDataException(ApiTexts.InvalidPackagePath.Original());
 	}
 	private sealed class Package
 	{
