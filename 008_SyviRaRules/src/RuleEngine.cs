@@ -124,7 +124,7 @@ public class RuleEngine : IRuleEngine
                         Location = ex.Diagnostics.FirstOrDefault()?.Location.ToString()
                     });
                 }
-                catch (Exception ex)
+                catch (Exception ex) when (ex is not OperationCanceledException || !cancellationToken.IsCancellationRequested)
                 {
                     errors.Add(new RuleError
                     {

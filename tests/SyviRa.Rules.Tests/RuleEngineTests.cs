@@ -32,6 +32,13 @@ public class RuleEngineTests
     }
 
     [Fact]
+    public async Task A_cancelled_evaluation_ends_in_cancellation_not_in_rule_errors()
+    {
+        await Assert.ThrowsAnyAsync<OperationCanceledException>(() =>
+            _engine.EvaluateAsync(BoxRules, Inputs("""{"W": 2, "H": 3.5, "Name": "box"}"""), new CancellationToken(true)));
+    }
+
+    [Fact]
     public async Task Incremental_evaluation_reruns_only_rules_downstream_of_the_changed_input()
     {
         var rules = new Dictionary<string, string>(BoxRules) { ["Shout"] = "Name + \"!\"" };
