@@ -73,6 +73,26 @@ public class CaptureBinderTests
     }
 
     [Fact]
+    public void Build_KeepsThePropertyDefaultForANullValue()
+    {
+        var properties = new CustomPropertyInfoDto[] { new() { SwName = "Finish", Alias = "fin", DefaultValue = "Raw", IsMaster = true } };
+
+        var result = CaptureBinder.Build(properties, [], new Dictionary<string, object> { ["fin"] = Json("null") }, "Part", NullLogger.Instance);
+
+        Assert.Equal(["Finish=Raw"], result.CustomProperties.Select(p => $"{p.SwName}={p.Value}"));
+    }
+
+    [Fact]
+    public void BuildReplacements_PrefersTheExactFileNameOverAnEndsWithMatch()
+    {
+        var models = new[] { new ReplacementModelInfoDto { Token = "$$PART", Paths = ["lib/XA.SLDPRT", "lib/A.SLDPRT"] } };
+
+        var chosen = CaptureBinder.BuildReplacements(models, new Dictionary<string, object> { ["$$PART"] = "A.SLDPRT" }, p => p, NullLogger.Instance);
+
+        Assert.Equal("lib/A.SLDPRT", Assert.Single(chosen).ChosenPath);
+    }
+
+    [Fact]
     public void BuildExportPlan_KeepsRequestedSupportedFormatsThatTheCaptureDoesNotDisable()
     {
         var captured = new FileFormatInfoDto[]

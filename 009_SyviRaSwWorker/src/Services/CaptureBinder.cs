@@ -296,9 +296,12 @@ internal static class CaptureBinder
                 continue;
             }
 
-            // The first path in capture order wins, so with an ends-with match such as "A.SLDPRT"
-            // matching both "A.SLDPRT" and "XA.SLDPRT", order decides.
-            string? selected = paths.FirstOrDefault(path => Matches(path, wanted));
+            // An exact file-name match wins; only without one does the first ends-with match in
+            // capture order apply, so "A.SLDPRT" picks "A.SLDPRT" over "XA.SLDPRT".
+            string? selected = paths.FirstOrDefault(path =>
+                    string.Equals(Path.GetFileName(path), wanted, StringComparison.OrdinalIgnoreCase)
+                    || string.Equals(Path.GetFileNameWithoutExtension(path), wanted, StringComparison.OrdinalIgnoreCase))
+                ?? paths.FirstOrDefault(path => Matches(path, wanted));
             if (selected is null)
             {
                 logger.LogWarning(
@@ -491,14 +494,16 @@ internal static class CaptureBinder
     {
         if (!string.IsNullOrWhiteSpace(alias)
             && variables.TryGetValue(alias, out object? byAlias)
-            && byAlias is not null)
+            && byAlias is not null
+            && byAlias is not System.Text.Json.JsonElement { ValueKind: System.Text.Json.JsonValueKind.Null })
         {
             return byAlias;
         }
 
         if (!string.IsNullOrWhiteSpace(swName)
             && variables.TryGetValue(swName, out object? bySwName)
-            && bySwName is not null)
+            && bySwName is not null
+            && bySwName is not System.Text.Json.JsonElement { ValueKind: System.Text.Json.JsonValueKind.Null })
         {
             return bySwName;
         }
