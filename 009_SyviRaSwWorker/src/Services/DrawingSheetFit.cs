@@ -188,7 +188,9 @@ internal static partial class DrawingSheetFit
 
     private static void SetScale(Sheet sheet, (double Part, double Sheet) scale)
     {
-        if (!sheet.SetScale(scale.Part, scale.Sheet, false, false))
+        // Index 4 of the sheet properties holds the first-angle projection flag, which is kept.
+        var firstAngle = ((double[])sheet.GetProperties2())[4] != 0;
+        if (!sheet.SetScale(scale.Part, scale.Sheet, firstAngle, false))
         {
             throw new InvalidOperationException($"Cannot set the scale of {sheet.GetName()} to {Ratio(scale.Part, scale.Sheet)}.");
         }
