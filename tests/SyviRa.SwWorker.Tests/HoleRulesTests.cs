@@ -53,6 +53,17 @@ public class HoleRulesTests
         Assert.Contains(message, error.Message);
     }
 
+    [Fact]
+    public void ValidatePhysicalHole_ChecksTheBoreOfAVLayout()
+    {
+        var variables = Plate();
+        variables["PBEnabled"] = 0;
+        var plan = SketchHolePlan.FromVariables(variables);
+
+        var error = Assert.Throws<InvalidOperationException>(() => plan.ValidatePhysicalHole([(0.0045, 0), (0.007, 0.002)]));
+        Assert.Contains("bore diameter", error.Message);
+    }
+
     [Theory]
     [InlineData(11, Blind, false, true, 11, Blind)]
     [InlineData(11, Through, false, true, 16, Through)]

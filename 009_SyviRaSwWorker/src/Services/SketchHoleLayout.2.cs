@@ -102,8 +102,8 @@ internal sealed record SketchHolePlan(
     internal void ValidatePhysicalHole(IEnumerable<(double Radius, double Level)> surfaces)
     {
         var observed = surfaces.ToArray();
-        // The bore wall is checked only where the PB square is smaller than the bore.
-        if (PBEnabled && SquareSide < BoreDiameter
+        // The bore wall is checked unless a PB square at least as wide as the bore trims it.
+        if (!BoreWallMayBeTrimmed
             && !observed.Any(p => Math.Abs(p.Radius - BoreDiameter / 2) < 1e-7))
             throw new InvalidOperationException("A physical hole diameter differs from the requested bore diameter.");
         // Radii and depth are compared in metres with a 1e-7 tolerance, so the surfaces must be
