@@ -23,8 +23,8 @@ internal static class MasterCopyPaths
         var mainFound = false;
         for (var i = 0; i < sources.Length; i++)
         {
-            var sourcePath1 = Path.GetFullPath(sources[i]);
-            if (comparer.Equals(sourcePath1, masterPath))
+            var fullSourcePath = Path.GetFullPath(sources[i]);
+            if (comparer.Equals(fullSourcePath, masterPath))
             {
                 mainFound = true;
                 continue;
@@ -32,7 +32,7 @@ internal static class MasterCopyPaths
 
             // Any reference whose destination differs from its source means files must still be
             // copied.
-            if (!comparer.Equals(sourcePath1, Path.GetFullPath(destinations[i]))) return false;
+            if (!comparer.Equals(fullSourcePath, Path.GetFullPath(destinations[i]))) return false;
         }
 
         return mainFound;
@@ -60,11 +60,11 @@ internal static class MasterCopyPaths
         var mapping = new Dictionary<string, string>(comparer);
 
         // Sorting makes the suffix and counter assignment independent of input order.
-        foreach (var sourcePath1 in uniqueSources.OrderBy(p => p, comparer))
+        foreach (var uniqueSource in uniqueSources.OrderBy(p => p, comparer))
         {
-            var fileName = Path.GetFileName(sourcePath1);
+            var fileName = Path.GetFileName(uniqueSource);
             var copyPath = Path.Combine(folder!, fileName);
-            if (comparer.Equals(sourcePath1, mainPath))
+            if (comparer.Equals(uniqueSource, mainPath))
             {
                 copyPath = destPath;
             }
@@ -73,9 +73,9 @@ internal static class MasterCopyPaths
                 // Uppercasing before hashing makes the suffix the same for paths differing only in
                 // case. Example: two "bracket.sldprt" in different folders become "bracket_<12
                 // hex>.sldprt" each.
-                var suffix = Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(sourcePath1.ToUpperInvariant())))[..12];
-                var baseName = Path.GetFileNameWithoutExtension(sourcePath1);
-                var extension = Path.GetExtension(sourcePath1);
+                var suffix = Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(uniqueSource.ToUpperInvariant())))[..12];
+                var baseName = Path.GetFileNameWithoutExtension(uniqueSource);
+                var extension = Path.GetExtension(uniqueSource);
                 copyPath = Path.Combine(folder!, $"{baseName}_{suffix}{extension}");
                 // If the hashed name is already reserved, _2, _3, … are appended until an unused
                 // one is found.
@@ -85,7 +85,7 @@ internal static class MasterCopyPaths
                 }
             }
 
-            mapping.Add(sourcePath1, copyPath);
+            mapping.Add(uniqueSource, copyPath);
         }
 
         return orderedSources.Select(p => mapping[p]).ToArray();

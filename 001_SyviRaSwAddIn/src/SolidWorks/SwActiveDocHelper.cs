@@ -87,8 +87,7 @@ internal static class SwActiveDocHelper
             if (!packAndGo.SetDocumentSaveToNames(destArray))
                 return "SolidWorks no pudo establecer las rutas de destino del master.";
 
-            var result = doc.Extension.SavePackAndGo(packAndGo);
-            var results = result as int[];
+            var results = doc.Extension.SavePackAndGo(packAndGo) as int[];
             for (var i = 0; i < sources.Length; i++)
             {
                 var status = results != null && i < results.Length ? results[i].ToString() : "sin estado";
@@ -182,7 +181,7 @@ internal static class SwActiveDocHelper
         }
 
         const int saveOptions = (int)(swSaveAsOptions_e.swSaveAsOptions_Silent | swSaveAsOptions_e.swSaveAsOptions_Copy);
-        const int saveAsVersion = 0;
+        const int saveAsVersion = (int)swSaveAsVersion_e.swSaveAsCurrentVersion;
         var result = doc.SaveAs3(destPath, saveAsVersion, saveOptions);
         // The low 13 bits hold the error flags; any set bit counts as failure.
         var errorBits = result & 0x1FFF;
@@ -220,7 +219,7 @@ internal static class SwActiveDocHelper
         }
 
         const int saveOptions = (int)swSaveAsOptions_e.swSaveAsOptions_Silent;
-        const int saveAsVersion = 0;
+        const int saveAsVersion = (int)swSaveAsVersion_e.swSaveAsCurrentVersion;
         var result = doc.SaveAs3(destPath, saveAsVersion, saveOptions);
         var errorBits = result & 0x1FFF;
         return errorBits == 0 ? null : $"SaveAs3 falló con código {result} (errores=0x{errorBits:X}). " +

@@ -575,16 +575,15 @@ internal sealed partial class CapturePanelViewModel : INotifyPropertyChanged, ID
         IsCapturingFeatures = true;
         try
         {
-            var sw = _sw.ActiveDoc as IModelDoc2;
-            if (sw is null) { Status = text["Activate"]; return; }
+            var doc = _sw.ActiveDoc as IModelDoc2;
+            if (doc is null) { Status = text["Activate"]; return; }
             // GetType here is the SOLIDWORKS document type, not the .NET type. Drawings are
             // rejected.
-            if (sw.GetType() is not ((int)swDocumentTypes_e.swDocPART or (int)swDocumentTypes_e.swDocASSEMBLY)) { Status = text["DocumentType"]; return; }
+            if (doc.GetType() is not ((int)swDocumentTypes_e.swDocPART or (int)swDocumentTypes_e.swDocASSEMBLY)) { Status = text["DocumentType"]; return; }
 
-            var path = sw.GetPathName();
-            var swConfiguration = (sw.ConfigurationManager as IConfigurationManager)?.ActiveConfiguration;
-            var configuration = swConfiguration?.Name;
-            var enumeration = SwFeatureHelper.EnumerateAllFeatures(sw);
+            var path = doc.GetPathName();
+            var configuration = doc.ConfigurationManager?.ActiveConfiguration?.Name;
+            var enumeration = SwFeatureHelper.EnumerateAllFeatures(doc);
             var project = await projects.GetProjectByIdAsync(selectedProject.Id, _lifetime.Token);
             // Checks that the active document and configuration match the selected model before
             // anything is sent. A non-null result is a message shown to the user.
@@ -976,13 +975,13 @@ internal sealed partial class CapturePanelViewModel : INotifyPropertyChanged, ID
                 var newBaseName = Path.GetFileNameWithoutExtension(destPath);
                 // After SaveAsRename the active document is the renamed file, so the title is
                 // written to it and saved silently. A failure here is only logged.
-                if (_sw.ActiveDoc is IModelDoc2 swModel3)
+                if (_sw.ActiveDoc is IModelDoc2 renamedDoc)
                 {
                     try
                     {
-                        swModel3.set_SummaryInfo((int)swSummInfoField_e.swSumInfoTitle, newBaseName);
+                        renamedDoc.set_SummaryInfo((int)swSummInfoField_e.swSumInfoTitle, newBaseName);
                         int errs = 0, warns = 0;
-                        swModel3.Save3((int)swSaveAsOptions_e.swSaveAsOptions_Silent, ref errs, ref warns);
+                        renamedDoc.Save3((int)swSaveAsOptions_e.swSaveAsOptions_Silent, ref errs, ref warns);
                         AddInLog.Info($"AddActiveAsMaster: SummaryInfo.Title='{newBaseName}' Save3 err={errs}");
                     }
                     catch (Exception ex) { AddInLog.Warn($"AddActiveAsMaster: error actualizando SummaryInfo.Title: {ex.Message}"); }
@@ -994,11 +993,11 @@ internal sealed partial class CapturePanelViewModel : INotifyPropertyChanged, ID
                     // The file is closed and opened again from destPath, in its original
                     // configuration, so SOLIDWORKS works on the copy on disk. Failures are not
                     // fatal, and registration continues.
-                    var currSw = _sw.ActiveDoc as IModelDoc2;
-                    if (currSw != null)
+                    var activeDoc = _sw.ActiveDoc as IModelDoc2;
+                    if (activeDoc != null)
                     {
-                        AddInLog.Info($"AddActiveAsMaster: cerrando '{currSw.GetTitle()}'");
-                        _sw.CloseDoc(currSw.GetTitle());
+                        AddInLog.Info($"AddActiveAsMaster: cerrando '{activeDoc.GetTitle()}'");
+                        _sw.CloseDoc(activeDoc.GetTitle());
                     }
                     int openErrs = 0, openWarns = 0;
                     // This branch handles only parts, so the document type is fixed to part.
