@@ -50,12 +50,10 @@ public class DocxDocumentService : IDocxDocumentService
             document.MainDocumentPart?.Document?.Save();
             document.Dispose();
             
-            var result = ms.ToArray();
-            
             return await Task.FromResult(new DocumentResult
             {
                 Success = true,
-                Content = result,
+                Content = ms.ToArray(),
                 ContentType = "application/vnd.openxmlformats-officedocument.wordprocessingml.document",
                 FileName = $"Document_{DateTime.UtcNow:yyyyMMdd_HHmmss}.docx"
             });

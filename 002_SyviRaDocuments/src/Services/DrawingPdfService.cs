@@ -194,10 +194,10 @@ public sealed class DrawingPdfService : IDrawingPdfService
         }
         else if (
             double.IsFinite(count)
-            && (count < 1 || count > 200))
+            && (count < 1 || count > PlateHoleRowGeometry.MaxHoleCount))
         {
             errors.Add(
-                $"Variable '{roles["holeCount"]}' (role holeCount) must be between 1 and 200 (got {DrawingNumber.Format(count)}).");
+                $"Variable '{roles["holeCount"]}' (role holeCount) must be between 1 and {PlateHoleRowGeometry.MaxHoleCount} (got {DrawingNumber.Format(count)}).");
         }
 
         var geometry = new PlateHoleRowGeometry
@@ -209,7 +209,7 @@ public sealed class DrawingPdfService : IDrawingPdfService
             HoleY = ReadRequiredNumber("holeY"),
             HoleSpacing = ReadRequiredNumber("holeSpacing"),
 
-            HoleCount = count >= 1 && count <= 200
+            HoleCount = count >= 1 && count <= PlateHoleRowGeometry.MaxHoleCount
                 ? (int)Math.Round(count)
                 : 0,
             CounterboreDiameter = ReadRequiredNumber("counterboreDiameter"),

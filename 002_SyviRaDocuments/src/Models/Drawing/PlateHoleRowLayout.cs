@@ -229,17 +229,17 @@ public static class PlateHoleRowLayout
                     _elements.Add(new DrawingCircle(center, _g.TransitionDiameter!.Value / 2 * s, DrawingStroke.Visible));
                 }
 
-                var seating = _g.ThroughHalfWidth * s;
+                var throughHalfWidth = _g.ThroughHalfWidth * s;
                 if (_g.HasSquareHole)
                 {
                     _elements.Add(new DrawingPolyline(
-                        new[] { new DrawingPoint(center.X - seating, center.Y - seating), new DrawingPoint(center.X + seating, center.Y - seating), new DrawingPoint(center.X + seating, center.Y + seating), new DrawingPoint(center.X - seating, center.Y + seating) },
+                        new[] { new DrawingPoint(center.X - throughHalfWidth, center.Y - throughHalfWidth), new DrawingPoint(center.X + throughHalfWidth, center.Y - throughHalfWidth), new DrawingPoint(center.X + throughHalfWidth, center.Y + throughHalfWidth), new DrawingPoint(center.X - throughHalfWidth, center.Y + throughHalfWidth) },
                         DrawingStroke.Visible,
                         Closed: true));
                 }
                 else
                 {
-                    _elements.Add(new DrawingCircle(center, seating, DrawingStroke.Visible));
+                    _elements.Add(new DrawingCircle(center, throughHalfWidth, DrawingStroke.Visible));
                 }
 
                 // The cross reaches 2 mm past the counterbore circle.
@@ -355,25 +355,25 @@ public static class PlateHoleRowLayout
             }
 
             // Section centre line: the hole axis, top and bottom.
-            var crestTop = P(_g.HoleY, t);
-            var crestBottom = P(_g.HoleY, 0);
-            _elements.Add(new DrawingLine(new DrawingPoint(crestTop.X, crestTop.Y - ExtensionOvershoot), new DrawingPoint(crestBottom.X, crestBottom.Y + ExtensionOvershoot), DrawingStroke.Thin, DrawingLineType.Center));
+            var axisTop = P(_g.HoleY, t);
+            var axisBottom = P(_g.HoleY, 0);
+            _elements.Add(new DrawingLine(new DrawingPoint(axisTop.X, axisTop.Y - ExtensionOvershoot), new DrawingPoint(axisBottom.X, axisBottom.Y + ExtensionOvershoot), DrawingStroke.Thin, DrawingLineType.Center));
 
             // The end face height up the left edge when there is a bevel; the thickness up the
             // right edge.
-            var end0Left = P(0, 0).X;
-            var end0Right = P(_g.Width, 0).X;
+            var leftEdgeX = P(0, 0).X;
+            var rightEdgeX = P(_g.Width, 0).X;
             if (_g.HasBevel)
             {
-                var x = end0Left - FirstOffset;
+                var x = leftEdgeX - FirstOffset;
                 VerticalDimension(x, P(0, t).Y, P(0, bevel).Y, "endFace", t - bevel);
-                Extension(new DrawingPoint(end0Left - ExtensionGap, P(0, t).Y), new DrawingPoint(x - ExtensionOvershoot, P(0, t).Y));
-                Extension(new DrawingPoint(end0Left - ExtensionGap, P(0, bevel).Y), new DrawingPoint(x - ExtensionOvershoot, P(0, bevel).Y));
+                Extension(new DrawingPoint(leftEdgeX - ExtensionGap, P(0, t).Y), new DrawingPoint(x - ExtensionOvershoot, P(0, t).Y));
+                Extension(new DrawingPoint(leftEdgeX - ExtensionGap, P(0, bevel).Y), new DrawingPoint(x - ExtensionOvershoot, P(0, bevel).Y));
             }
 
-            var rightX = end0Right + FirstOffset;
+            var rightX = rightEdgeX + FirstOffset;
             VerticalDimension(rightX, P(_g.Width, t).Y, P(_g.Width, 0).Y, "thickness", t);
-            Extension(new DrawingPoint(end0Right + ExtensionGap, P(_g.Width, t).Y), new DrawingPoint(rightX + ExtensionOvershoot, P(_g.Width, t).Y));
+            Extension(new DrawingPoint(rightEdgeX + ExtensionGap, P(_g.Width, t).Y), new DrawingPoint(rightX + ExtensionOvershoot, P(_g.Width, t).Y));
             // The bottom face ends where the right bevel starts; its extension runs from there.
             var endPoint = P(_g.Width - run, 0);
             Extension(new DrawingPoint(endPoint.X + ExtensionGap, endPoint.Y), new DrawingPoint(rightX + ExtensionOvershoot, endPoint.Y));
@@ -390,7 +390,7 @@ public static class PlateHoleRowLayout
             var label = _section.Factor == _plan.Factor ? "A-A" : $"A-A ({_section.Label})";
             var labelY = P(0, 0).Y + AngleDepth(_g) + LabelGap + LabelCapHeight;
             _elements.Add(new DrawingText(
-                new DrawingPoint((end0Left + end0Right) / 2, labelY),
+                new DrawingPoint((leftEdgeX + rightEdgeX) / 2, labelY),
                 label,
                 LabelSize,
                 DrawingTextAnchor.Middle));

@@ -188,7 +188,7 @@ public static partial class TitleBlockSvg
     /// <summary>Replaces each placeholder text with its value; returns the filled elements.</summary>
     public static IReadOnlyList<XElement> Fill(XElement root, IReadOnlyDictionary<string, string> values)
     {
-        var fitted = new List<XElement>();
+        var filled = new List<XElement>();
         // The leaves are snapshotted with ToList because setting Value on a leaf changes the tree
         // while it is being enumerated.
         foreach (var leaf in TextLeaves(root).ToList())
@@ -204,10 +204,10 @@ public static partial class TitleBlockSvg
             leaf.Value = values.TryGetValue(match.Groups[1].Value, out var value)
                 ? XmlSafe(value)
                 : string.Empty;
-            fitted.Add(leaf);
+            filled.Add(leaf);
         }
 
-        return fitted;
+        return filled;
     }
 
     /// <summary>Drops characters the XML 1.0 grammar forbids (C0 controls, lone surrogates);
@@ -343,11 +343,11 @@ public static partial class TitleBlockSvg
                     // An odd trailing coordinate is ignored. A polygon adds a closing edge from
                     // the last point back to the first; for example, 4 points give 4 edges for a
                     // polygon and 3 for a polyline.
-                    var polyline = points.Count / 2;
-                    var closed = e.Name.LocalName == "polygon" ? polyline : polyline - 1;
-                    for (var i = 0; i < closed; i++)
+                    var pointCount = points.Count / 2;
+                    var edgeCount = e.Name.LocalName == "polygon" ? pointCount : pointCount - 1;
+                    for (var i = 0; i < edgeCount; i++)
                     {
-                        var j = (i + 1) % polyline;
+                        var j = (i + 1) % pointCount;
                         Add(points[2 * i], points[(2 * i) + 1], points[2 * j], points[(2 * j) + 1]);
                     }
 
