@@ -229,8 +229,7 @@ public partial class App : System.Windows.Application
         AppendLog($"OnExit called - ExitCode: {e.ApplicationExitCode}");
         // The stack trace shows which call started the exit, to tell a deliberate Shutdown from an
         // unexpected one.
-        var stackTrace = new StackTrace(true);
-        AppendLog($"Exit StackTrace: {stackTrace}");
+        AppendLog($"Exit StackTrace: {new StackTrace(true)}");
         if (AppHost != null)
         {
             await AppHost.StopAsync();

@@ -38,7 +38,7 @@ public static class ProjectStatusAdmin
     /// <summary>
     /// Published on the web server (the API's ProjectStatus.Published).
     /// </summary>
-    public const int YaLaHasPublicadoAlServidorWeb = (int)SyviRa.Core.Enums.ProjectStatus.Published;
+    public const int Published = (int)SyviRa.Core.Enums.ProjectStatus.Published;
 }
 
 public sealed class CreateCapturedModelDto

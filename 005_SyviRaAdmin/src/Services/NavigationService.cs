@@ -42,15 +42,13 @@ namespace SyviRa.Admin.Services
         /// </summary>
         public void NavigateTo<TViewModel>() where TViewModel : class, new()
         {
-            var vm = new TViewModel();
-            CurrentView = vm;
+            CurrentView = new TViewModel();
         }
 
         public void NavigateTo<TViewModel>(Func<TViewModel> factory) where TViewModel : class
         {
             if (factory == null) throw new ArgumentNullException(nameof(factory));
-            var vm = factory();
-            CurrentView = vm;
+            CurrentView = factory();
         }
 
         public void ClearView()

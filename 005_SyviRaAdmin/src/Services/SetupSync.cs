@@ -30,11 +30,11 @@ public sealed partial class SetupSync(RemoteServerClient remote, ISyviRaApi loca
     }
 
     /// <summary>
-    /// Las tablas no se buscan por id — los ids no se repiten entre una instalación y otra (#1486) — sino por el
+    /// Las tablas no se buscan por id — los ids no se repiten entre una instalación y otra — sino por el
     /// nombre al pie de la letra, que en este producto es el identificador que vale: el de los parámetros con los que
     /// se muestra, el del origen de SQL Server, los catálogos y la ficha pública. Si la tabla tiene origen de SQL
     /// Server en este equipo se compara dónde apunta: cuando apunta a otro, el servidor tiene que leer de ese mismo
-    /// origen y no se copian datos (#1482).
+    /// origen y no se copian datos.
     /// </summary>
     private async Task<List<SetupSyncItem>> CheckTablesAsync(CancellationToken ct)
     {
@@ -127,7 +127,7 @@ public sealed partial class SetupSync(RemoteServerClient remote, ISyviRaApi loca
     /// <summary>
     /// Las tablas vinculadas llevan en este equipo el origen hasta su servidor de SQL Server. Por eso el origen es lo
     /// que manda: si la copia en el servidor apunta a otro SQL Server se le deja como está; si no, se busca en las
-    /// conexiones guardadas en este equipo la que ya usa esta tabla y se manda solo para vincularla (#1582).
+    /// conexiones guardadas en este equipo la que ya usa esta tabla y se manda solo para vincularla.
     /// </summary>
     private async Task CheckLinkedTableAsync(SetupSyncItem item, SqlTableSourceInfo source, List<RemoteTable> copies, CancellationToken ct)
     {
@@ -297,7 +297,7 @@ public sealed partial class SetupSync(RemoteServerClient remote, ISyviRaApi loca
                 continue;
             }
             // El .docx de Word solo viaja dentro del paquete de un proyecto.
-            if (template.Format == 2)
+            if (template.Format == DocumentTypes.Docx)
             {
                 Skip(item, spanish ? "es de Word: su archivo .docx solo viaja dentro del paquete de un proyecto"
                     : "it is a Word template: its .docx file only travels inside a project package");
@@ -388,7 +388,7 @@ public sealed partial class SetupSync(RemoteServerClient remote, ISyviRaApi loca
     {
         var table = item.LocalTable!;
         // Tablas vinculadas a un SQL Server: se crean vinculadas, con el origen de este equipo, para que lean la base
-        // de datos del cliente con su conexión en vez de quedarse con esta copia fija (#1582).
+        // de datos del cliente con su conexión en vez de quedarse con esta copia fija.
         if (item.Action == SetupSyncAction.Create)
         {
             await remote.CreateTableAsync(table.Name, table.Description, table.DataJson, item.SqlSource, ct);
@@ -401,7 +401,7 @@ public sealed partial class SetupSync(RemoteServerClient remote, ISyviRaApi loca
             Backup(backupFolder, "tables", copy.Name, copy.Id.ToString(), copy.Json);
             if (item.SqlSource != null)
             {
-                // Vincular no escribe en la tabla de SQL Server: no se le mandan las filas (#1581).
+                // Vincular no escribe en la tabla de SQL Server: no se le mandan las filas.
                 await remote.LinkTableToSqlAsync(copy.Id, item.SqlSource, ct);
             }
             else
@@ -427,7 +427,7 @@ public sealed partial class SetupSync(RemoteServerClient remote, ISyviRaApi loca
                 await remote.UpdateTemplateAsync(id, null, null, null, isActive: false, null, ct);
             }
         }
-        foreach (var (copy, newer) in item.Templates)
+        foreach (var (copy, isProjectCopy) in item.Templates)
         {
             // Template ids are cut to the first eight hex digits of the "N" form, so two copies
             // with the same name and the same first eight digits would write to the same backup
@@ -435,8 +435,8 @@ public sealed partial class SetupSync(RemoteServerClient remote, ISyviRaApi loca
             Backup(backupFolder, "templates", copy.Name, copy.Id.ToString("N")[..8], copy.Json);
             await remote.UpdateTemplateAsync(copy.Id, template.Description ?? string.Empty, template.TemplateContent ?? string.Empty,
                 template.Category ?? string.Empty,
-                isActive: newer ? null : template.IsActive,
-                displayOrder: newer ? null : template.DisplayOrder, ct);
+                isActive: isProjectCopy ? null : template.IsActive,
+                displayOrder: isProjectCopy ? null : template.DisplayOrder, ct);
             changed();
         }
     }
@@ -445,7 +445,7 @@ public sealed partial class SetupSync(RemoteServerClient remote, ISyviRaApi loca
     {
         // For templates only project copies are counted; the same-named template is not mentioned
         // as a copy.
-        var copies = item.Kind == SetupSyncKind.Template ? item.Templates.Count(t => t.ExpiresInAMonth) : item.Tables.Count;
+        var copies = item.Kind == SetupSyncKind.Template ? item.Templates.Count(t => t.IsProjectCopy) : item.Tables.Count;
         List<string> parts = [];
         if (item.Kind == SetupSyncKind.Table && copies > 1)
         {

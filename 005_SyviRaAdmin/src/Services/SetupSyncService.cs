@@ -49,10 +49,10 @@ public sealed class SetupSyncItem
     internal List<RemoteTable> Tables { get; } = [];
 
     /// <summary>
-    /// Each server template carries whether it expires within a month, so the flag can be shown
-    /// without a second lookup.
+    /// Each server template carries whether it is a copy left by an imported project package, so
+    /// the flag can be shown without a second lookup.
     /// </summary>
-    internal List<(RemoteTemplate Template, bool ExpiresInAMonth)> Templates { get; } = [];
+    internal List<(RemoteTemplate Template, bool IsProjectCopy)> Templates { get; } = [];
 
     internal bool CreateOnServer { get; set; }
 

@@ -88,7 +88,7 @@ public sealed class WebSync : IDisposable
     {
         ProjectDto local = item.Local = await _loadLocalProject(item.Project.Id, ct);
         // Publication is only proposed for projects already marked as published on this computer.
-        bool publish = local.Status == ProjectStatusAdmin.YaLaHasPublicadoAlServidorWeb;
+        bool publish = local.Status == ProjectStatusAdmin.Published;
 
         if (!onServer.TryGetValue(item.Code, out RemoteProject? server))
         {
@@ -103,7 +103,7 @@ public sealed class WebSync : IDisposable
         item.Remote = server;
         // A project already published on the server is not published again, even when it is also
         // published locally.
-        item.Publish = publish && server.Status != ProjectStatusAdmin.YaLaHasPublicadoAlServidorWeb;
+        item.Publish = publish && server.Status != ProjectStatusAdmin.Published;
 
         // Tables are only compared when a local API was given. A failure here is kept in
         // TablesProblem, so the configurator check below still runs.
@@ -368,7 +368,7 @@ public sealed class WebSync : IDisposable
                 Guid id = await _remote.ImportProjectAsync(item.PackagePath!, await remoteWorkspace(), ct);
                 // The returned id is what the configurator, tables and publication steps of a new
                 // project address.
-                item.Remote = new RemoteProject(id, item.Code, 0);
+                item.Remote = new RemoteProject(id, item.Code, (int)SyviRa.Core.Enums.ProjectStatus.Draft);
                 // An upload that will be published is reported by the publication step instead, so
                 // each project gets one outcome for it.
                 if (!item.Publish)

@@ -156,8 +156,7 @@ public class DimensionRulesViewModel : ObservableObject
 			{
 				try
 				{
-					var req = new UpsertDimensionRuleRequest { Expression = row.Expression };
-					var resp = await _api.UpsertDimensionRuleAsync(_projectId.Value, row.DimensionId, req);
+					var resp = await _api.UpsertDimensionRuleAsync(_projectId.Value, row.DimensionId, new UpsertDimensionRuleRequest { Expression = row.Expression });
 					// A failed row stays dirty and is sent again on the next save.
 					if (resp.Success) { row.ClearDirty(); saved++; } else errors++;
 				}

@@ -205,7 +205,7 @@ public partial class JobsViewModel : ObservableObject
     /// está en cola o corriendo y una Generada es un resultado bueno, no se
     /// toca por error.</summary>
     private static bool CanDeleteInstanceOf(GenerationJobDto job) =>
-        job.InstanceStatus == 4;
+        job.NeedsAttention;
 
     /// <summary>Filas sobre las que actúa el borrado masivo: la multi-selección
     /// de la grid si la hay; si no, el job activo (comportamiento clásico).</summary>

@@ -721,7 +721,7 @@ public partial class MainWindowViewModel : ObservableObject
 
     /// <summary>
     /// File > Create Project: create a project in the current workspace (locked as active) and
-    /// open the editor so publication can be activated right away (D28).
+    /// open the editor so publication can be activated right away.
     /// </summary>
     [RelayCommand(CanExecute = nameof(CanCreateProject))]
     private async Task CreateProject()
@@ -1573,9 +1573,9 @@ public partial class MainWindowViewModel : ObservableObject
             await DownloadProjectPackageAsync(project.Id, package);
             var remoteProjectId = await remote.ImportProjectAsync(package, workspaceId);
 
-            // Only local status 1 goes on to publishing on the server. Every other status is
-            // imported and stays a draft there.
-            if (local.Status != 1)
+            // Only a locally published project goes on to publishing on the server. Every other
+            // status is imported and stays a draft there.
+            if (local.Status != ProjectStatusAdmin.Published)
                 return new ServerUploadResult(project.Code, ServerUploadOutcome.UploadedDraft);
 
             // Publishing is caught separately, so the project still counts as uploaded. The result

@@ -76,7 +76,7 @@ public partial class ModelInstanceExplorerViewModel : ObservableObject
 
             // A negative SelectedStatusFilter means "all statuses" and sends no status code; zero
             // and above are passed through as the code.
-            int? statusCode = SelectedStatusFilter < 0 ? null : (int?)SelectedStatusFilter;
+            int? statusCode = SelectedStatusFilter < 0 ? null : SelectedStatusFilter;
             var response = await _api.GetModelInstancesAsync(PageNumber, PageSize, status: statusCode);
 
             if (response.Success && response.Data != null)

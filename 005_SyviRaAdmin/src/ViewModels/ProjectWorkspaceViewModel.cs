@@ -36,9 +36,9 @@ public partial class ProjectDocumentTemplateRow : ObservableObject
         FormatName = template.FormatName;
         IsActive = template.IsActive;
         int? typeCode = DocumentTypes.FromName(template.TypeName);
-        // Type code 6 marks a drawing template. If the type name is not recognised, the raw name
-        // is shown as the label.
-        IsDrawing = typeCode == 6;
+        // The Drawing type code marks a drawing template. If the type name is not recognised, the
+        // raw name is shown as the label.
+        IsDrawing = typeCode == DocumentTypes.Drawing;
         TypeLabel = typeCode.HasValue ? DocumentTypes.Label(typeCode.Value) : template.TypeName;
         IsChecked = isChecked;
     }
@@ -316,9 +316,9 @@ public class PublishedAppsViewModel : ObservableObject
 			await RefreshQuotaAsync();
 
 			Apps.Clear();
-			// Only projects with Status 1 are listed, newest first; a project with no PublishedAt
+			// Only published projects are listed, newest first; a project with no PublishedAt
 			// is ordered by UpdatedAt. Only the first 200 projects of the workspace are read.
-			foreach (var project in response.Data.Items.Where(p => p.Status == 1).OrderByDescending(p => p.PublishedAt ?? p.UpdatedAt))
+			foreach (var project in response.Data.Items.Where(p => p.Status == ProjectStatusAdmin.Published).OrderByDescending(p => p.PublishedAt ?? p.UpdatedAt))
 			{
 				Apps.Add(new PublishedAppDto
 				{
@@ -388,8 +388,8 @@ public class PublishedAppsViewModel : ObservableObject
 				return;
 			}
 
-			// Any status other than 1 counts as unpublished and can be offered for publishing.
-			var unpublished = response.Data.Items.Where(p => p.Status != 1).ToList();
+			// Any status other than Published counts as unpublished and can be offered for publishing.
+			var unpublished = response.Data.Items.Where(p => p.Status != ProjectStatusAdmin.Published).ToList();
 			if (unpublished.Count == 0)
 			{
 				ErrorMessage = "No hay proyectos sin publicar en este workspace.";
@@ -411,14 +411,14 @@ public class PublishedAppsViewModel : ObservableObject
 			if (publicationRequest == null)
 				return;
 
-			var response2 = await _api.PublishProjectAsync(selectVm.SelectedProject.Id, publicationRequest);
-			if (!response2.Success || response2.Data == null)
+			var publishResponse = await _api.PublishProjectAsync(selectVm.SelectedProject.Id, publicationRequest);
+			if (!publishResponse.Success || publishResponse.Data == null)
 			{
-				ErrorMessage = response2.Message ?? "Error al publicar el proyecto";
+				ErrorMessage = publishResponse.Message ?? "Error al publicar el proyecto";
 				return;
 			}
 
-			var published = response2.Data;
+			var published = publishResponse.Data;
 			Apps.Add(new PublishedAppDto
 			{
 				ProjectId = published.Id,

@@ -320,20 +320,20 @@ public partial class HomeView : UserControl
         foreach (var item in web.GetProperty("states").EnumerateArray()) statesPanel.Children.Add(Text($"{Value(item, "estado")} — {Value(item, "desc")}"));
         webCards.Children.Add(Card(statesPanel, Accents[2]));
 
-        var api = content.GetProperty("modelSpec");
-        var apiPanel = Section(content, "modelSpec", Accents[0]);
-        var apiCards = Cards(apiPanel, 2);
+        var modelSpec = content.GetProperty("modelSpec");
+        var modelSpecPanel = Section(content, "modelSpec", Accents[0]);
+        var modelSpecCards = Cards(modelSpecPanel, 2);
         var creation = new StackPanel();
-        creation.Children.Add(Text(Value(api.GetProperty("creation"), "title"), 19, true, "#334155"));
-        Bullets(creation, api.GetProperty("creation").GetProperty("steps"), true);
-        apiCards.Children.Add(Card(creation));
-        apiCards.Children.Add(DetailCard(api.GetProperty("admin"), "#7952B3"));
-        apiPanel.Children.Add(Text(Value(api, "statesTitle"), 20, true, "#334155"));
-        apiPanel.Children.Add(Text(Value(api, "statesNote"), 14, false, "#64748B"));
-        var specStateCards = Cards(apiPanel, 3);
+        creation.Children.Add(Text(Value(modelSpec.GetProperty("creation"), "title"), 19, true, "#334155"));
+        Bullets(creation, modelSpec.GetProperty("creation").GetProperty("steps"), true);
+        modelSpecCards.Children.Add(Card(creation));
+        modelSpecCards.Children.Add(DetailCard(modelSpec.GetProperty("admin"), "#7952B3"));
+        modelSpecPanel.Children.Add(Text(Value(modelSpec, "statesTitle"), 20, true, "#334155"));
+        modelSpecPanel.Children.Add(Text(Value(modelSpec, "statesNote"), 14, false, "#64748B"));
+        var specStateCards = Cards(modelSpecPanel, 3);
         // The text and background colours come from each state in the JSON, so those values must
         // be strings BrushConverter can parse.
-        foreach (var item in api.GetProperty("states").EnumerateArray()) specStateCards.Children.Add(DetailCard(item, Value(item, "color"), Value(item, "bg")));
+        foreach (var item in modelSpec.GetProperty("states").EnumerateArray()) specStateCards.Children.Add(DetailCard(item, Value(item, "color"), Value(item, "bg")));
 
         var worker = content.GetProperty("worker");
         var workerPanel = Section(content, "worker", Accents[3]);
