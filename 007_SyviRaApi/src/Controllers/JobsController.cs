@@ -62,7 +62,7 @@ public class JobsController : LocalizedControllerBase
             var (jobs, totalCount) = await _jobRepository.GetPagedAsync(
                 pageNumber,
                 pageSize,
-                (SyviRa.Core.Entities.JobStatus?)status,
+                status,
                 projectId);
 
             var names = await ResolveRequesterNamesAsync(jobs);

@@ -263,14 +263,14 @@ public class LookupTablesController : LocalizedControllerBase
             // is a plain row edit.
             if (_storage is not null && _protection is not null)
             {
-                var ties = new SqlTableLinkStore(_storage, _protection);
+                var links = new SqlTableLinkStore(_storage, _protection);
                 if (binding is not null)
                 {
                     // A new binding replaces the stored link without pushing DataJson through the
                     // SQL source; the row is then updated with the request's DataJson.
-                    ties.Save(id, binding);
+                    links.Save(id, binding);
                 }
-                else if (ties.Load(id) is not null && table.DataJson != request.DataJson)
+                else if (links.Load(id) is not null && table.DataJson != request.DataJson)
                 {
                     // A content change to a backed tie is saved through its SQL source first.
                     var editing = new SqlTableEditingController(_context, _storage, _protection)

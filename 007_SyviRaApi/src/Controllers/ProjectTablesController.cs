@@ -159,8 +159,8 @@ public sealed class ProjectTablesController:LocalizedControllerBase {
     if(operation=="delete")rows.RemoveAt(matches[0].index);else rows[matches[0].index]=request.Row.DeepClone();
    }
    // The limits are checked after the change but before saving, so an oversized result is rejected
-   // without touching stored data. The byte limit of 67108864 is 64 MiB of UTF-8 text.
-   if(rows.Count>100000 || Encoding.UTF8.GetByteCount(rows.ToJsonString())>67108864)return BadRequest(new{error=Text(ApiTexts.ProjectTableTooLarge)});
+   // without touching stored data. The byte limit is 64 MiB of UTF-8 text.
+   if(rows.Count>SqlTableImportController.MaximumRows || Encoding.UTF8.GetByteCount(rows.ToJsonString())>SqlTableImportController.MaximumBytes)return BadRequest(new{error=Text(ApiTexts.ProjectTableTooLarge)});
    table.DataJson=rows.ToJsonString();table.UpdatedAt=DateTime.UtcNow;await db.SaveChangesAsync(ct);
    }finally{gate.Release();}
    }

@@ -595,7 +595,7 @@ public class ProjectsController : LocalizedControllerBase
 
         try
         {
-            if (file is null || file.Length == 0 || file.Length > 268_435_456)
+            if (file is null || file.Length == 0 || file.Length > NativeCadMasterArchive.MaximumBytes)
                 return BadRequest(ApiResponse<NativeCadMasterArchiveResult>.ErrorResult(Text(ApiTexts.NativeCadFileRequired)));
             NativeCadMasterArchive.ValidateFileName(cadEngine, file.FileName);
             var groupCode = await _context.Groups

@@ -175,10 +175,10 @@ public sealed class RegistrationSettingsController(RegistrationSettingsStore sto
         var value = store.Value;
         // The flag only records that some connection string is stored, not that a password is in
         // it. Both secrets are blanked before the settings are returned.
-        var passwordConfigured = !string.IsNullOrEmpty(value.ConnectionString);
+        var connectionConfigured = !string.IsNullOrEmpty(value.ConnectionString);
         value.ConnectionString = "";
         value.SmtpPassword = "";
-        return Ok(new { settings = value, connectionConfigured = passwordConfigured });
+        return Ok(new { settings = value, connectionConfigured });
     }
     private async Task<string?> Validate(CustomerRegistrationOptions value, CancellationToken ct)
     {

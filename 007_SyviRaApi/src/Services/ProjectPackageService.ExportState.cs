@@ -4,7 +4,7 @@ using SyviRa.Core.Entities;
 
 namespace SyviRa.Api.Services;
 
-// The helpers ExportAsync (ProjectPackageService.2.cs) calls on its state: which captured models and
+// The helpers ExportAsync (ProjectPackageService.Export.cs) calls on its state: which captured models and
 // drawings go into the package, and how files, models and their dependencies are packed.
 public sealed partial class ProjectPackageService
 {

@@ -13,7 +13,7 @@ using SyviRa.Infrastructure.Data;
 
 namespace SyviRa.Api.Services;
 
-public sealed partial class ProjectPackageService(WorkspaceContext ww, IWorkspaceStorage storage)
+public sealed partial class ProjectPackageService(WorkspaceContext db, IWorkspaceStorage storage)
 {
 	private static readonly JsonSerializerOptions Json = new(JsonSerializerDefaults.Web) { DefaultIgnoreCondition = JsonIgnoreCondition.WhenWritingNull, ReferenceHandler = ReferenceHandler.IgnoreCycles };
 	/// <summary>
@@ -25,7 +25,7 @@ public sealed partial class ProjectPackageService(WorkspaceContext ww, IWorkspac
 	{
 		// The destination group is checked before the archive is read, so an unknown workspace
 		// fails without any extraction work.
-		if (!await ww.Groups.AnyAsync(g => g.Id == groupId, ct)) throw new InvalidDataException(ApiTexts.DestinationWorkspaceNotFound.Original());
+		if (!await db.Groups.AnyAsync(g => g.Id == groupId, ct)) throw new InvalidDataException(ApiTexts.DestinationWorkspaceNotFound.Original());
 		using var zip = new ZipArchive(input, ZipArchiveMode.Read, true);
 		var entries = new Dictionary<string, ZipArchiveEntry>(StringComparer.OrdinalIgnoreCase);
 		var total = 0L;
@@ -94,14 +94,14 @@ public sealed partial class ProjectPackageService(WorkspaceContext ww, IWorkspac
 		ValidatePath(project.Code);
 		if (string.IsNullOrWhiteSpace(project.Name) || project.Name.Length > 200) throw new InvalidDataException(ApiTexts.PackageInvalidProjectName.Original());
 		// Project codes must be unique. The code also names the bundle folder and the bundle URL.
-		if (await ww.Projects.AnyAsync(p => p.Code == project.Code, ct)) throw new InvalidDataException(ApiTexts.PackageProjectExists.Original(project.Code));
+		if (await db.Projects.AnyAsync(p => p.Code == project.Code, ct)) throw new InvalidDataException(ApiTexts.PackageProjectExists.Original(project.Code));
 		var id = Guid.NewGuid();
 		// ResetProject must run before the paths below are built, because the documents and icon
 		// roots use the new id.
 		var iconUrl = project.IconUrl;
 		ResetProject(project, id, userId, groupId);
 		project.IconUrl = iconUrl;
-		var workspace = await ww.Groups.Where(g => g.Id == groupId).Select(g => g.Code).SingleAsync(ct);
+		var workspace = await db.Groups.Where(g => g.Id == groupId).Select(g => g.Code).SingleAsync(ct);
 		ValidatePath(workspace);
 		if (workspace.Contains('/')) throw new InvalidDataException(ApiTexts.PackageInvalidWorkspaceFolder.Original());
 		if (package.FolderName is not null) { ValidatePath(package.FolderName); if (package.FolderName.Contains('/')) throw new InvalidDataException(ApiTexts.PackageInvalidProjectFolder.Original()); }
@@ -193,7 +193,7 @@ public sealed partial class ProjectPackageService(WorkspaceContext ww, IWorkspac
 			template.Id = Remap(template.Id); template.CreatedBy = userId;
 			// On a name clash the name is cut to 130 characters and a suffix is added, e.g. "Quote
 			// [ABC-1a2b3c4d]", using the project code and the first 8 hex digits of the new id.
-			if (await ww.DocumentTemplates.AnyAsync(t => t.Name == template.Name, ct)) template.Name = template.Name[..Math.Min(template.Name.Length, 130)] + $" [{project.Code}-{template.Id.ToString("N")[..8]}]";
+			if (await db.DocumentTemplates.AnyAsync(t => t.Name == template.Name, ct)) template.Name = template.Name[..Math.Min(template.Name.Length, 130)] + $" [{project.Code}-{template.Id.ToString("N")[..8]}]";
 			// [10..] removes "documents/" (10 characters).
 			if (template.DocxFilePath != null) { if (!template.DocxFilePath.StartsWith("documents/")) throw new InvalidDataException(ApiTexts.PackageInvalidTemplatePath.Original()); template.DocxFilePath = RemapPackagePath("documents", template.DocxFilePath[10..]); }
 		}
@@ -208,7 +208,7 @@ public sealed partial class ProjectPackageService(WorkspaceContext ww, IWorkspac
 			var oldId = table.Id;
 			// A table with the same name in the group is reused only when its data is identical.
 			// Otherwise the import stops.
-			var existing = await ww.LookupTables.AsNoTracking().SingleOrDefaultAsync(t => t.GroupId == groupId && t.Name == table.Name, ct);
+			var existing = await db.LookupTables.AsNoTracking().SingleOrDefaultAsync(t => t.GroupId == groupId && t.Name == table.Name, ct);
 			if (existing != null && existing.DataJson != table.DataJson) throw new InvalidDataException(ApiTexts.PackageTableConflict.Original(table.Name));
 			if (existing == null)
 			{
@@ -248,7 +248,7 @@ public sealed partial class ProjectPackageService(WorkspaceContext ww, IWorkspac
 		var createdDirectories = new List<string>();
 		// Files are written inside the transaction's try block, so any database or I/O failure
 		// removes the roots created here.
-		await using var transaction = await ww.Database.BeginTransactionAsync(ct);
+		await using var transaction = await db.Database.BeginTransactionAsync(ct);
 		try
 		{
 			foreach (var (prefix, root) in roots)
@@ -276,25 +276,25 @@ public sealed partial class ProjectPackageService(WorkspaceContext ww, IWorkspac
 				foreach (var (model, paths) in package.Dependencies)
 					await File.WriteAllTextAsync(RemapPackagePath("models", model) + ".syvira-dependencies.json", JsonSerializer.Serialize(paths.Select(p => RemapPackagePath("models", p))), ct);
 			}
-			ww.Projects.Add(project);
-			ww.Variables.AddRange(package.Variables);
-			ww.CapturedModels.AddRange(package.Models);
-			ww.CapturedDimensions.AddRange(package.Dimensions);
-			ww.CapturedFeatures.AddRange(package.Features);
-			ww.CapturedCustomProperties.AddRange(package.Properties);
-			ww.CapturedDrawings.AddRange(package.Drawings);
-			ww.CapturedFileFormats.AddRange(package.Formats);
-			ww.DimensionRules.AddRange(package.Rules);
-			ww.CapturedReplacementModels.AddRange(package.Replacements);
-			ww.LookupTables.AddRange(newTables);
-			ww.DocumentTemplates.AddRange(package.Templates);
-			ww.ProjectDocumentTemplates.AddRange(package.Templates.Select(t => new ProjectDocumentTemplate { DocumentTemplateId = t.Id, ProjectId = id }));
-			ww.GroupProjectAccesses.Add(new GroupProjectAccess { GroupId = groupId, ProjectId = id });
-			await ww.SaveChangesAsync(ct);
+			db.Projects.Add(project);
+			db.Variables.AddRange(package.Variables);
+			db.CapturedModels.AddRange(package.Models);
+			db.CapturedDimensions.AddRange(package.Dimensions);
+			db.CapturedFeatures.AddRange(package.Features);
+			db.CapturedCustomProperties.AddRange(package.Properties);
+			db.CapturedDrawings.AddRange(package.Drawings);
+			db.CapturedFileFormats.AddRange(package.Formats);
+			db.DimensionRules.AddRange(package.Rules);
+			db.CapturedReplacementModels.AddRange(package.Replacements);
+			db.LookupTables.AddRange(newTables);
+			db.DocumentTemplates.AddRange(package.Templates);
+			db.ProjectDocumentTemplates.AddRange(package.Templates.Select(t => new ProjectDocumentTemplate { DocumentTemplateId = t.Id, ProjectId = id }));
+			db.GroupProjectAccesses.Add(new GroupProjectAccess { GroupId = groupId, ProjectId = id });
+			await db.SaveChangesAsync(ct);
 			// Assignments are added after the first save, because new tables only get their
 			// generated ids at that point.
-			ww.ProjectTableAccesses.AddRange(package.TableAssignments.Select(a => a with { ProjectId = id, GroupId = groupId, LookupTableId = tableMap[a.LookupTableId].Id }));
-			await ww.SaveChangesAsync(ct);
+			db.ProjectTableAccesses.AddRange(package.TableAssignments.Select(a => a with { ProjectId = id, GroupId = groupId, LookupTableId = tableMap[a.LookupTableId].Id }));
+			await db.SaveChangesAsync(ct);
 			await transaction.CommitAsync(ct);
 			return project;
 		}

@@ -52,7 +52,7 @@ public sealed partial class ProjectPackageService
     }
 #if PACKAGE_EXPORT_FROM_PROJECT_FILES
     // Out of the build: this ExportAsync walks members Core lacks (Project.Files, Models, FilenameRule,
-    // TableAccessEntries, DeletedAt ...); the built ExportAsync is the one in ProjectPackageService.2.cs.
+    // TableAccessEntries, DeletedAt ...); the built ExportAsync is the one in ProjectPackageService.Export.cs.
     public async Task ExportAsync(Guid id, Stream output, CancellationToken ct)
     {
         if(preparation is not null && !await preparation.TryPrepareAsync(id,ct)) throw new KeyNotFoundException(ApiTexts.ProjectNotFoundForExport.Original(id));
@@ -81,7 +81,7 @@ public sealed partial class ProjectPackageService
         var relocatedSources=new Dictionary<string,string>(StringComparer.OrdinalIgnoreCase);
         var visitedModels=new HashSet<string>(StringComparer.OrdinalIgnoreCase);
         void AddRoot(string root,string prefix,string? skipChild=null)
-        { if(!Directory.Exists(root)) throw new InvalidDataException(ApiTexts.PackageMissingDirectory.Original(root)); var q=new Stack<string>([root]); while(q.TryPop(out var dir)) { if((File.GetAttributes(dir)&FileAttributes.ReparsePoint)!=0) throw new InvalidDataException(ApiTexts.PackageLinkedDirectories.Original(dir)); foreach(var f in Directory.EnumerateFiles(dir)) if(!Path.GetFileName(f).StartsWith(".syvira-",StringComparison.OrdinalIgnoreCase) && !f.EndsWith(".syvira-dependencies.json",StringComparison.OrdinalIgnoreCase)) AddFile(f,prefix+"/"+Path.GetRelativePath(root,f).Replace('\\','/')); foreach(var d in Directory.EnumerateDirectories(dir)) if(dir!=root || skipChild==null || !Path.GetFileName(d).Equals(skipChild,StringComparison.OrdinalIgnoreCase)) q.Push(d); } }
+        { if(!Directory.Exists(root)) throw new InvalidDataException(ApiTexts.PackageMissingDirectory.Original(root)); var pending=new Stack<string>([root]); while(pending.TryPop(out var dir)) { if((File.GetAttributes(dir)&FileAttributes.ReparsePoint)!=0) throw new InvalidDataException(ApiTexts.PackageLinkedDirectories.Original(dir)); foreach(var f in Directory.EnumerateFiles(dir)) if(!Path.GetFileName(f).StartsWith(".syvira-",StringComparison.OrdinalIgnoreCase) && !f.EndsWith(".syvira-dependencies.json",StringComparison.OrdinalIgnoreCase)) AddFile(f,prefix+"/"+Path.GetRelativePath(root,f).Replace('\\','/')); foreach(var d in Directory.EnumerateDirectories(dir)) if(dir!=root || skipChild==null || !Path.GetFileName(d).Equals(skipChild,StringComparison.OrdinalIgnoreCase)) pending.Push(d); } }
         var prepared=new Dictionary<string,string[]>(StringComparer.OrdinalIgnoreCase);
         var data=new Package{Project=project,
             Models=project.Models.OrderBy(m=>m.RelativePath).ThenBy(m=>m.DocumentType).ToList(),
