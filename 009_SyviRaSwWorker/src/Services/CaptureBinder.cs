@@ -75,7 +75,7 @@ internal static class CaptureBinder
                 property.PropertyType, formatted));
         }
 
-        var features_ = new List<FeatureState>();
+        var featureStates = new List<FeatureState>();
         var operations = new List<OperationControl>();
 
         foreach (FeatureInfoDto feature in features.Where(
@@ -101,7 +101,7 @@ internal static class CaptureBinder
                 suppressed = feature.DefaultSuppressed;
             }
 
-            features_.Add(new FeatureState(feature.SwName, suppressed.Value));
+            featureStates.Add(new FeatureState(feature.SwName, suppressed.Value));
 
             if (feature.OperationOptions is not null)
             {
@@ -239,7 +239,7 @@ internal static class CaptureBinder
         return new ModelCustomizations
         {
             CustomProperties = custom,
-            Features = features_,
+            Features = featureStates,
             Operations = operations
         };
     }

@@ -111,12 +111,12 @@ internal static partial class DrawingHoleDimensions
 
         if (chain.Tip is { } tip)
         {
-            count += Add(chain.End.Axis, tip.Axis, (chain.End.Offset + tip.Offset) / 2, line);
+            count += Add(chain.End.Entity, tip.Entity, (chain.End.At + tip.At) / 2, line);
         }
 
-        if (chain.Edge is { } side_)
+        if (chain.Edge is { } endSide)
         {
-            count += Add(side_.Axis, null, (side_.Offset + side_.Len) / 2, outer);
+            count += Add(endSide.Entity, null, (endSide.From + endSide.To) / 2, outer);
         }
 
         if (anchorToModel && EdgeAlong(segments, far < 0 ? low : high, coordinate, transverse) is { } outline)

@@ -96,22 +96,22 @@ internal static partial class DrawingHoleDimensions
                 // The vertex taken is the end lying in the chain direction, so reversed segments
                 // are handled the same way.
                 var forward = direction * (segment.End[coordinate] - segment.Start[coordinate]) > 0;
-                var (to, from, vertex) = forward
+                var (near, far, vertex) = forward
                     ? (segment.Start[coordinate], segment.End[coordinate], segment.EndVertex)
                     : (segment.End[coordinate], segment.Start[coordinate], segment.StartVertex);
                 // The side must start where the chain's first outline point lies and must reach
                 // past the last hole.
-                if (Math.Abs(to - start.Value.At) > Tolerance
-                    || direction * (from - lastHole[coordinate]) <= Tolerance)
+                if (Math.Abs(near - start.Value.At) > Tolerance
+                    || direction * (far - lastHole[coordinate]) <= Tolerance)
                 {
                     continue;
                 }
 
                 // The side tuple stores the far end in To. Among qualifying sides, the one whose
                 // far end is nearest is kept.
-                if (side == null || direction * (side.Value.To - from) > Tolerance)
+                if (side == null || direction * (side.Value.To - far) > Tolerance)
                 {
-                    side = (segment.Edge, vertex, to, from);
+                    side = (segment.Edge, vertex, near, far);
                 }
             }
         }
@@ -149,7 +149,7 @@ internal static partial class DrawingHoleDimensions
         bool Beyond(double position, double reference) =>
             direction * (position - reference) > Tolerance;
 
-        (object Vertex, double At)? row = null, side = null;
+        (object Vertex, double At)? farthest = null, side = null;
         foreach (var segment in segments)
         {
             (object Vertex, double[] Point)[] ends =
@@ -165,9 +165,9 @@ internal static partial class DrawingHoleDimensions
                     continue;
                 }
 
-                if (row == null || Beyond(end.Point[coordinate], row.Value.At))
+                if (farthest == null || Beyond(end.Point[coordinate], farthest.Value.At))
                 {
-                    row = (end.Vertex, end.Point[coordinate]);
+                    farthest = (end.Vertex, end.Point[coordinate]);
                 }
             }
 
@@ -192,11 +192,11 @@ internal static partial class DrawingHoleDimensions
 
         // A side wins only when it is exactly as far out as the farthest point; its edge then
         // stands in for the vertex.
-        return row == null
+        return farthest == null
             ? null
-            : side != null && Math.Abs(side.Value.At - row.Value.At) <= Tolerance
+            : side != null && Math.Abs(side.Value.At - farthest.Value.At) <= Tolerance
                 ? (side.Value.Vertex, side.Value.At, true)
-                : (row.Value.Vertex, row.Value.At, false);
+                : (farthest.Value.Vertex, farthest.Value.At, false);
     }
 
     /// <summary>

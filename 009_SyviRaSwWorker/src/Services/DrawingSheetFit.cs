@@ -59,9 +59,9 @@ internal static partial class DrawingSheetFit
             views.Add(view);
         }
 
-        var views2 = FollowSheetScale(views);
+        var scaledViews = FollowSheetScale(views);
         // A sheet with no view that follows the sheet scale is left untouched, with no log entry.
-        if (views2.Count == 0)
+        if (scaledViews.Count == 0)
         {
             return;
         }
@@ -74,18 +74,18 @@ internal static partial class DrawingSheetFit
         // What a fit must keep clear of: the format's lines and annotations, and the views that do
         // not follow the sheet scale.
         var blocked = format
-            .Concat(views.Except(views2).Select(Extent))
+            .Concat(views.Except(scaledViews).Select(Extent))
             .Select(r => r.Inflate(Clearance))
             .ToList();
         var areas = FreeAreas(inside.Inflate(-Clearance), blocked);
-        var layouts = views2.Select(Layout.Of).ToList();
+        var layouts = scaledViews.Select(Layout.Of).ToList();
         // The primary view is the one with the largest outline at the original scale; the other
         // views are arranged relative to it.
         var primary = layouts.MaxBy(l => l.Before.Width * l.Before.Height)!;
         // This is the union of the original extents, annotations included. Free areas are ranked
         // by the distance of their centre from its centre.
         var origin = layouts.Select(l => l.Extent).Aggregate((a, b) => a.Union(b));
-        var names = string.Join(", ", views2.Select(v => v.Name));
+        var names = string.Join(", ", scaledViews.Select(v => v.Name));
 
         // Puts the sheet back at its own scale and the views at their original positions.
         void Revert(string reason)
@@ -163,7 +163,7 @@ internal static partial class DrawingSheetFit
         var group = layouts.Select(l => Extent(l.View)).Aggregate((a, b) => a.Union(b));
 
         // The views are centred as a group in their free area.
-        Move(views2, area.CenterX - group.CenterX, area.CenterY - group.CenterY);
+        Move(scaledViews, area.CenterX - group.CenterX, area.CenterY - group.CenterY);
         drawDoc.EditRebuild3();
 
         var extents = layouts.Select(l => Extent(l.View)).ToList();
@@ -178,7 +178,7 @@ internal static partial class DrawingSheetFit
 
         logger.LogInformation(
             "GenerateDrawing: {Sheet}: scale {Scale} fits {Views} ({Width:0} x {Height:0} mm) centered in {Area}",
-            ((Sheet)sheet).GetName(),
+            sheet.GetName(),
             Ratio(Scales[index].Part, Scales[index].Sheet),
             names,
             group.Width * 1000,

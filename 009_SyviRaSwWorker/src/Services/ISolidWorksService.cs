@@ -33,9 +33,9 @@ public interface ISolidWorksService : IDisposable
         CancellationToken cancellationToken = default);
 
     /// <summary>
-    /// Returns the drawing path and a notes file path; the part and assembly must already exist.
+    /// Returns the drawing path and its PDF's path; the part and assembly must already exist.
     /// </summary>
-    Task<(string DrawingPath, string NotesPath)> GenerateDrawingAsync(
+    Task<(string DrawingPath, string PdfPath)> GenerateDrawingAsync(
         string templatePath,
         string generatedPartPath,
         string generatedAsmPath,

@@ -290,13 +290,12 @@ internal sealed partial class SketchHoleLayout
         Sketch? squares = null;
         if (plan.PBEnabled && cut is not null)
         {
-            var squaresSketchFeature = spec.CutSketch is null
+            squaresFeature = spec.CutSketch is null
                 ? SingleSketch(cut, _ => true, $"{row}: cannot tell the sketch of the cut '{spec.Cut}'; " +
                                                $"name it with HoleRow{spec.Index}.CutSketch.")
                 : part.FeatureByName(spec.CutSketch) as Feature
                   ?? throw new InvalidOperationException($"{row} needs the PB cut sketch '{spec.CutSketch}'.");
-            squaresFeature = squaresSketchFeature;
-            squares = squaresSketchFeature.GetSpecificFeature2() as Sketch;
+            squares = squaresFeature.GetSpecificFeature2() as Sketch;
             if (squares is null || squares.Is3D())
                 throw new InvalidOperationException($"{row}: PB holes require a planar cut sketch.");
             if (!Frame(squares).SameAs(frame))
@@ -310,11 +309,10 @@ internal sealed partial class SketchHoleLayout
                 throw new InvalidOperationException($"{row}: cannot read the hole definition of '{spec.Feature}'.");
             nativeProfile = HoleWizardOperationSet.ReadProfile(definition);
         }
-        var profile = nativeProfile;
         // With a side at or below bore diameter / sqrt 2, the bore would swallow the whole square,
         // leaving no corners to check. Example: side 10 gives a diagonal of 14.14, so the bore
         // must be under 14.14.
-        if (plan.PBEnabled && plan.SquareSide * Math.Sqrt(2) <= profile.BoreDiameter)
+        if (plan.PBEnabled && plan.SquareSide * Math.Sqrt(2) <= nativeProfile.BoreDiameter)
             throw new InvalidOperationException(
                 $"{row}: the PB square diagonal must exceed the bore diameter so its corners remain in the solid.");
 
@@ -339,7 +337,7 @@ internal sealed partial class SketchHoleLayout
 
         // Extent is the half-width a hole takes on the face: the larger of the square side, when
         // PB is on, and the profile's outer diameter, divided by two.
-        var extent = Math.Max(plan.PBEnabled ? plan.SquareSide : 0, profile.OuterDiameter) / 2;
+        var extent = Math.Max(plan.PBEnabled ? plan.SquareSide : 0, nativeProfile.OuterDiameter) / 2;
         return new RowWork(
             spec,
             positionsFeature,
@@ -347,7 +345,7 @@ internal sealed partial class SketchHoleLayout
             squaresFeature,
             squares,
             extent,
-            plan.PBEnabled && plan.SquareSide >= profile.BoreDiameter,
+            plan.PBEnabled && plan.SquareSide >= nativeProfile.BoreDiameter,
             face,
             centers);
     }
@@ -611,7 +609,7 @@ internal sealed partial class SketchHoleLayout
                 throw new InvalidOperationException(
                     $"The solid does not contain exactly the requested hole axes of row {extra.Spec.Index}.");
         if (!_plan.PBEnabled) return;
-        var faces = new List<double[]>();
+        var vertices = new List<double[]>();
         // Every vertex of every solid body is gathered into the hole sketch's frame, so the square
         // corners can be compared in X, Y and Z.
         foreach (Body2 body in ((object[])part.GetBodies2((int)swBodyType_e.swSolidBody, false) ?? []))
@@ -619,9 +617,9 @@ internal sealed partial class SketchHoleLayout
                 foreach (Edge edge in ((object[])face.GetEdges() ?? []))
                 {
                     if (edge.GetStartVertex() is Vertex s)
-                        faces.Add(ToSketch((double[])s.GetPoint()));
+                        vertices.Add(ToSketch((double[])s.GetPoint()));
                     if (edge.GetEndVertex() is Vertex e)
-                        faces.Add(ToSketch((double[])e.GetPoint()));
+                        vertices.Add(ToSketch((double[])e.GetPoint()));
                 }
 
         // First-face squares lie at the exit plane, opposite-face squares at
@@ -639,11 +637,11 @@ internal sealed partial class SketchHoleLayout
                 // A corner must match in X and Y within Tolerance. Its Z must equal the face's
                 // exit plane, or, for a center holed from both faces, lie anywhere between the two
                 // planes.
-                bool HasFace(double[] p) => Near(p[0], center.X + dx) && Near(p[1], center.Y + dy)
+                bool IsCorner(double[] p) => Near(p[0], center.X + dx) && Near(p[1], center.Y + dy)
                     && (both
                         ? p[2] > low - Tolerance && p[2] < high + Tolerance
                         : Near(p[2], exit));
-                if (!faces.Any(HasFace))
+                if (!vertices.Any(IsCorner))
                     throw new InvalidOperationException("A physical PB square is missing or is not centered on its hole.");
             }
     }

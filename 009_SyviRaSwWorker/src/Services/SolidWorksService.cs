@@ -147,7 +147,7 @@ public sealed class SolidWorksService : ISolidWorksService
             return outputPath;
         }, cancellationToken);
 
-    public Task<(string DrawingPath, string NotesPath)> GenerateDrawingAsync(
+    public Task<(string DrawingPath, string PdfPath)> GenerateDrawingAsync(
         string templatePath,
         string generatedPartPath,
         string generatedAsmPath,

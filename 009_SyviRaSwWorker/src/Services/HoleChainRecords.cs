@@ -15,8 +15,8 @@ namespace SyviRa.SwWorker.Services;
 internal sealed record ViewSegment(object Edge, object StartVertex, double[] Start, object EndVertex, double[] End, bool IsLine);
 
 /// <summary>
-/// Only End is required; Start, Edge and Tip may be null, and Edge alone also carries a length.
+/// Only End is required; Start, Edge and Tip may be null, and Edge alone carries both its ends.
 /// </summary>
-internal sealed record HoleChain((object Axis, double Offset)? Start, (object Axis, double Offset) End,
-                                 (object Axis, double Offset, double Len)? Edge,
-                                 (object Axis, double Offset)? Tip);
+internal sealed record HoleChain((object Entity, double At)? Start, (object Entity, double At) End,
+                                 (object Entity, double From, double To)? Edge,
+                                 (object Entity, double At)? Tip);
