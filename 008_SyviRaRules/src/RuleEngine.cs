@@ -163,12 +163,12 @@ public class RuleEngine : IRuleEngine
 
         // Every previous value with no rule is treated as an input, plus the changed names, so
         // those nodes get no outgoing edges.
-        var affectedRules = previousResults.Results.Keys
+        var inputNames = previousResults.Results.Keys
             .Where(k => !rules.ContainsKey(k))
             .ToHashSet();
-        affectedRules.UnionWith(changedInputs.Keys);
+        inputNames.UnionWith(changedInputs.Keys);
 
-        var graph = BuildDependencyGraph(rules, affectedRules);
+        var graph = BuildDependencyGraph(rules, inputNames);
 
         var affectedVariables = new HashSet<string>();
         foreach (var changedInput in changedInputs.Keys)

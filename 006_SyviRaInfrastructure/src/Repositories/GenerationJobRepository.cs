@@ -365,11 +365,11 @@ public sealed class GenerationJobRepository : GenericRepository<GenerationJob>, 
         var total = await _dbSet.CountAsync(cancellationToken);
 
         return (
-            pending: byStatus.FirstOrDefault(x => x.Status == JobStatus.Pending)?.Count ?? 0,
-            running: byStatus.FirstOrDefault(x => x.Status == JobStatus.Running)?.Count ?? 0,
-            succeeded: byStatus.FirstOrDefault(x => x.Status == JobStatus.Completed)?.Count ?? 0,
-            failed: byStatus.FirstOrDefault(x => x.Status == JobStatus.Failed)?.Count ?? 0,
-            total: total
+            Pending: byStatus.FirstOrDefault(x => x.Status == JobStatus.Pending)?.Count ?? 0,
+            Running: byStatus.FirstOrDefault(x => x.Status == JobStatus.Running)?.Count ?? 0,
+            Completed: byStatus.FirstOrDefault(x => x.Status == JobStatus.Completed)?.Count ?? 0,
+            Failed: byStatus.FirstOrDefault(x => x.Status == JobStatus.Failed)?.Count ?? 0,
+            Total: total
         );
     }
 

@@ -7,7 +7,7 @@ using Microsoft.EntityFrameworkCore;
 namespace SyviRa.Infrastructure.Seeders;
 
 /// <summary>
-/// Fase G6: Garantiza que exista el grupo predeterminado "Default" y que cualquier
+/// Garantiza que exista el grupo predeterminado "Default" y que cualquier
 /// proyecto creado antes de la introducción de grupos quede asociado a él.
 /// Es idempotente: si ya existe, sólo migra los huérfanos pendientes.
 /// </summary>
