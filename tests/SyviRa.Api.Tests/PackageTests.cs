@@ -97,6 +97,43 @@ public class PackageTests(ApiFactory api) : IClassFixture<ApiFactory>
     }
 
     [Fact]
+    public async Task A_package_whose_files_unpack_past_the_size_limit_is_refused_before_any_is_unpacked()
+    {
+        var client = await api.LoginAsync();
+        var groupId = await api.WithDbAsync(db => db.Groups.Where(g => g.Code == "default").Select(g => g.Id).SingleAsync());
+        var projectId = await CapturedProjectAsync(api, client, groupId, "PKGBIG");
+        using var exported = new ZipArchive(await (await client.GetAsync($"/api/projects/{projectId}/package")).Content.ReadAsStreamAsync());
+
+        // The exported package plus one model file of 1 GiB and a byte of zeros, a few MB compressed.
+        var package = new MemoryStream();
+        using (var archive = new ZipArchive(package, ZipArchiveMode.Create, true))
+        {
+            foreach (var entry in exported.Entries)
+            {
+                await using var target = archive.CreateEntry(entry.FullName).Open();
+                await using var source = entry.Open();
+                await source.CopyToAsync(target);
+            }
+            await using var large = archive.CreateEntry("models/Parts/large.bin", CompressionLevel.Fastest).Open();
+            var zeros = new byte[1 << 20];
+            for (var i = 0; i < 1024; i++) await large.WriteAsync(zeros);
+            await large.WriteAsync(zeros.AsMemory(0, 1));
+        }
+
+        using var form = new MultipartFormDataContent
+        {
+            { new ByteArrayContent(package.ToArray()), "file", "project.msproject.zip" },
+            { new StringContent(groupId.ToString()), "groupId" },
+            { new StringContent("PKGBIG-COPY"), "code" }
+        };
+        var response = await client.PostAsync("/api/projects/import-package", form);
+
+        Assert.Equal(HttpStatusCode.BadRequest, response.StatusCode);
+        Assert.False(await api.WithDbAsync(db => db.Projects.AnyAsync(p => p.Code == "PKGBIG-COPY")));
+        Assert.Empty(Directory.EnumerateFiles(api.StoragePath, "large.bin", SearchOption.AllDirectories));
+    }
+
+    [Fact]
     public async Task A_workspace_package_holds_its_tables_and_each_project_package()
     {
         var client = await api.LoginAsync();

@@ -184,6 +184,8 @@ public sealed partial class ProjectPackageService
         // differing only in case throw here.
         var archiveEntries=archive.Entries.Where(e=>!string.IsNullOrEmpty(e.Name)).ToDictionary(e=>e.FullName,e=>e,StringComparer.OrdinalIgnoreCase);
         foreach(var pair in archiveEntries) if(pair.Key.Length>4096 || pair.Key.Where(c=>char.IsControl(c)).Any()) throw new InvalidDataException(ApiTexts.PackageUnsafePath.Original());
+        // The entries' unpacked sizes count against the same limit as the upload, however small they compress.
+        if(archiveEntries.Values.Sum(e=>e.Length)>MaxBytes) throw new InvalidDataException(ApiTexts.PackageTooLarge.Original(MaxBytes/1048576));
         var manifestEntry=archiveEntries.GetValueOrDefault("project.json")??throw new InvalidDataException(ApiTexts.PackageManifestMissing.Original());
         // Caps the manifest at 128 MiB before parsing so a huge manifest fails without being read.
         if(manifestEntry.Length<0 || manifestEntry.Length>128L*1048576) throw new InvalidDataException(ApiTexts.PackageManifestMissing.Original(128));
