@@ -1,4 +1,6 @@
+using System.Data.Common;
 using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Diagnostics;
 using SyviRa.Core.Entities;
 using SyviRa.Core.Enums;
 using SyviRa.Infrastructure.Repositories;
@@ -51,6 +53,44 @@ public class GenerationJobRepositoryTests : IClassFixture<PostgresDatabase>
         Assert.Equal(ModelInstanceStatus.Completed, instance.Status);
         Assert.Equal("[\"a.sldprt\"]", instance.GeneratedFilesJson);
         Assert.False(await jobs.HeartbeatAsync(job.Id, "worker-1", executionId));
+    }
+
+    /// <summary>Runs another worker's start once, right after this context has read the job as pending.</summary>
+    sealed class OtherWorkerAfterRead(Func<Task> otherWorker) : DbCommandInterceptor
+    {
+        Func<Task>? pending = otherWorker;
+
+        public override async ValueTask<DbDataReader> ReaderExecutedAsync(DbCommand command, CommandExecutedEventData eventData, DbDataReader result, CancellationToken cancellationToken = default)
+        {
+            var run = pending;
+            pending = null;
+            if (run is not null) await run();
+            return result;
+        }
+    }
+
+    [Fact]
+    public async Task Two_workers_that_both_read_a_pending_job_start_it_once()
+    {
+        await using var context = db.NewContext();
+        var project = new Project { Id = Guid.NewGuid(), Code = "R" + Guid.NewGuid().ToString("N")[..8], Name = "Race" };
+        var instance = new ModelInstance { Id = Guid.NewGuid(), ProjectId = project.Id, Code = project.Code + "-0001" };
+        context.AddRange(project, instance);
+        await context.SaveChangesAsync();
+        var job = new GenerationJob { Id = Guid.NewGuid(), ModelInstanceId = instance.Id, ProjectCode = project.Code };
+        Assert.True(await new GenerationJobRepository(context).TryEnqueueAsync(job, ModelInstanceStatus.Draft));
+
+        GenerationJob? second = null;
+        await using var firstContext = db.NewContext(new OtherWorkerAfterRead(async () =>
+        {
+            await using var secondContext = db.NewContext();
+            second = await new GenerationJobRepository(secondContext).TryStartAsync(job.Id, "worker-2", Guid.NewGuid());
+        }));
+        var first = await new GenerationJobRepository(firstContext).TryStartAsync(job.Id, "worker-1", Guid.NewGuid());
+
+        Assert.Equal("worker-2", second!.WorkerId);
+        Assert.Null(first);
+        Assert.Equal("worker-2", (await context.GenerationJobs.AsNoTracking().SingleAsync(j => j.Id == job.Id)).WorkerId);
     }
 
     [Fact]

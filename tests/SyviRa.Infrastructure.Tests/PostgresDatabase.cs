@@ -1,4 +1,5 @@
 using Microsoft.EntityFrameworkCore;
+using Microsoft.EntityFrameworkCore.Diagnostics;
 using Npgsql;
 using SyviRa.Infrastructure.Data;
 
@@ -30,9 +31,10 @@ public sealed class PostgresDatabase : IDisposable
         }
     }
 
-    public AppDbContext NewContext() => new(new DbContextOptionsBuilder<AppDbContext>()
+    public AppDbContext NewContext(params IInterceptor[] interceptors) => new(new DbContextOptionsBuilder<AppDbContext>()
         .UseNpgsql(new NpgsqlConnectionStringBuilder(Server) { Database = name }.ConnectionString,
             o => o.MigrationsAssembly("SyviRa.Migrations.PostgreSql"))
+        .AddInterceptors(interceptors)
         .Options);
 
     public void Dispose()

@@ -122,13 +122,20 @@ public sealed class GenerationJobRepository : GenericRepository<GenerationJob>, 
             }
 
             // Atualiza apenas as colunas de transição
-            await _dbSet
+            var rowsAffected = await _dbSet
                 .Where(j => j.Id == id && j.Status == JobStatus.Pending)
                 .ExecuteUpdateAsync(j => j.SetProperty(x => x.Status, JobStatus.Running)
                     .SetProperty(x => x.StartedAt, job.StartedAt)
                     .SetProperty(x => x.LockedAt, now)
                     .SetProperty(x => x.WorkerId, workerId)
                     .SetProperty(x => x.ExecutionId, executionId));
+
+            // Zero rows means another worker took the job between the read above and this update.
+            if (rowsAffected == 0)
+            {
+                await transaction.RollbackAsync();
+                return null;
+            }
 
             // Atualiza ModelInstance para Generating
             await _context.ModelInstances
