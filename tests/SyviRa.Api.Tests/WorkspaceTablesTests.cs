@@ -81,6 +81,13 @@ public class WorkspaceTablesTests(ApiFactory api) : IClassFixture<ApiFactory>
         Assert.Equal("UGPRJ", project.GetProperty("projectCode").GetString());
         Assert.Equal("ws-usergroups workspace", project.GetProperty("groupName").GetString());
 
+        // The member's project list pages only the group's projects: a newer one elsewhere takes no place.
+        await NewProjectAsync(admin, await NewWorkspaceAsync(admin, "ws-elsewhere"), "ELSEPRJ");
+        var customer = await api.LoginAsync("customer@syvira.test", "User-Pass-1!");
+        var page = await (await customer.GetAsync("/api/projects?pageSize=1")).DataAsync();
+        Assert.Equal("UGPRJ", Assert.Single(page.GetProperty("items").EnumerateArray()).GetProperty("code").GetString());
+        Assert.Equal(1, page.GetProperty("totalCount").GetInt32());
+
         // A group created without an allowlist may open every portal page.
         var group = await (await admin.GetAsync($"/api/usergroups/{groupId}")).DataAsync();
         Assert.Equal(1, group.GetProperty("memberCount").GetInt32());

@@ -63,6 +63,7 @@ public interface IProjectRepository : IRepository<Project>
     /// <param name="status">Optional status filter.</param>
     /// <param name="searchTerm">Optional search term for name or code.</param>
     /// <param name="groupId">Optional user group ID filter.</param>
+    /// <param name="projectIds">Optional projects the list is limited to, applied before paging.</param>
     /// <param name="cancellationToken">Cancellation token.</param>
     /// <returns>Tuple containing the projects and total count.</returns>
     Task<(List<Project> Items, int TotalCount)> GetPagedAsync(
@@ -71,6 +72,7 @@ public interface IProjectRepository : IRepository<Project>
         ProjectStatus? status = null,
         string? searchTerm = null,
         Guid? groupId = null,
+        IReadOnlyCollection<Guid>? projectIds = null,
         CancellationToken cancellationToken = default);
 
     /// <summary>

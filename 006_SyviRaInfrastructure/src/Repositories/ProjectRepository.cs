@@ -73,6 +73,7 @@ public class ProjectRepository : GenericRepository<Project>, IProjectRepository
         ProjectStatus? status = null,
         string? searchTerm = null,
         Guid? groupId = null,
+        IReadOnlyCollection<Guid>? projectIds = null,
         CancellationToken cancellationToken = default)
     {
         var query = _dbSet.AsQueryable();
@@ -88,6 +89,9 @@ public class ProjectRepository : GenericRepository<Project>, IProjectRepository
 
         if (groupId.HasValue)
             query = query.Where(p => p.GroupId == groupId.Value);
+
+        if (projectIds != null)
+            query = query.Where(p => projectIds.Contains(p.Id));
 
         var totalCount = await query.CountAsync(cancellationToken);
 

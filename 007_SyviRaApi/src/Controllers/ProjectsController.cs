@@ -74,19 +74,13 @@ public class ProjectsController : LocalizedControllerBase
     {
         try
         {
-            var (projects, totalCount) = await _projectRepository.GetPagedAsync(
-                pageNumber, pageSize, status, search, groupId);
-
-            // Filter by user group access unless the user is Admin
-            IEnumerable<Project> filtered;
-            if (User.IsInRole("Admin"))
-            {
-                filtered = projects;
-            }
-            else
+            // Filter by user group access unless the user is Admin; the repository applies it
+            // before paging, so the page and the total count hold only the allowed projects.
+            List<Guid>? allowedProjectIds = null;
+            if (!User.IsInRole("Admin"))
             {
                 var userId = User.FindFirstValue("http://schemas.xmlsoap.org/ws/2005/05/identity/claims/nameidentifier");
-                var allowedProjectIds = await _context.UserGroupMembers
+                allowedProjectIds = await _context.UserGroupMembers
                     .Where(m => m.UserId == userId)
                     .Join(_context.UserGroupProjectAccesses,
                         m => m.UserGroupId,
@@ -94,11 +88,12 @@ public class ProjectsController : LocalizedControllerBase
                         (m, a) => a.ProjectId)
                     .Distinct()
                     .ToListAsync();
-                filtered = projects.Where(p => allowedProjectIds.Contains(p.Id));
-                totalCount = filtered.Count();
             }
 
-            var projectDtos = filtered.Select(p => new ProjectListItemDto
+            var (projects, totalCount) = await _projectRepository.GetPagedAsync(
+                pageNumber, pageSize, status, search, groupId, allowedProjectIds);
+
+            var projectDtos = projects.Select(p => new ProjectListItemDto
             {
                 Id = p.Id,
                 Code = p.Code,
