@@ -15,7 +15,11 @@ public class DocxDocumentServiceTests
         {
             template.AddMainDocumentPart().Document = new Document(new Body(
                 new Paragraph(new Run(new Text("Model {ModelInstance.Code} for {{Project.Name}}"))),
-                new Paragraph(new Run(new Text("Width {Input.Width} mm, weight {{Computed.Weight}} kg")))));
+                new Paragraph(new Run(new Text("Width {Input.Width} mm, weight {{Computed.Weight}} kg"))),
+                // As a word processor leaves them after an edit: each placeholder split over runs.
+                new Paragraph(new Run(new Text("Plate {ModelInstance.") { Space = DocumentFormat.OpenXml.SpaceProcessingModeValues.Preserve }),
+                    new Run(new RunProperties(new Bold()), new Text("Name}")), new Run(new Text(" of {{Project.")),
+                    new Run(new Text("Code}")), new Run(new Text("}")))));
         }
 
         try
@@ -33,7 +37,7 @@ public class DocxDocumentServiceTests
             Assert.True(result.Success, result.ErrorMessage);
             using var output = WordprocessingDocument.Open(new MemoryStream(result.Content!), false);
             var lines = output.MainDocumentPart!.Document!.Body!.Elements<Paragraph>().Select(p => p.InnerText).ToList();
-            Assert.Equal(["Model M-7 for Plates", "Width 80 mm, weight 3.5 kg"], lines);
+            Assert.Equal(["Model M-7 for Plates", "Width 80 mm, weight 3.5 kg", "Plate Plate 7 of P1"], lines);
         }
         finally
         {

@@ -118,6 +118,22 @@ public class DocxDocumentService : IDocxDocumentService
 
     private void ReplaceTokensInElement(OpenXmlElement element, Dictionary<string, string> tokens)
     {
+        // A placeholder the word processor split over several runs is joined into the run where it
+        // starts: while a text has more '{' than '}', the next texts of its paragraph move into it.
+        foreach (var paragraph in element.Descendants<Paragraph>())
+        {
+            var texts = paragraph.Descendants<DocumentFormat.OpenXml.Wordprocessing.Text>().ToList();
+            var paragraphText = string.Concat(texts.Select(t => t.Text));
+            if (!tokens.Keys.Any(key => paragraphText.Contains($"{{{key}}}"))) continue;
+            for (var i = 0; i < texts.Count; i++)
+                for (var j = i + 1; j < texts.Count && texts[i].Text.Count(c => c == '{') > texts[i].Text.Count(c => c == '}'); j++)
+                {
+                    texts[i].Text += texts[j].Text;
+                    texts[i].Space = SpaceProcessingModeValues.Preserve;
+                    texts[j].Text = "";
+                }
+        }
+
         // Find all text elements and replace tokens
         foreach (var textElement in element.Descendants<DocumentFormat.OpenXml.Wordprocessing.Text>())
         {
