@@ -136,7 +136,9 @@ public sealed partial class ProjectPackageService
         string PackagePath(string p)=>Reference(p)[7..];
         // Stored paths are rewritten to package paths on the tracked entities themselves, so this
         // service's DbContext should not be saved after an export.
-        foreach(var m in data.Models.Where(m=>m.RelativePath!=null)) m.RelativePath=PackagePath(m!.RelativePath!);
+        // A missing non-master output got here only because the check above tolerates it, so it keeps
+        // its stored path and is not packed.
+        foreach(var m in data.Models.Where(m=>m.RelativePath!=null && (m.IsMaster || File.Exists(Absolute(m.RelativePath))))) m.RelativePath=PackagePath(m!.RelativePath!);
         foreach(var d in data.Drawings) d.RelativePath=PackagePath(d.RelativePath);
         foreach(var f in data.Formats.Where(f=>f.ReferencedPath!=null)) f.ReferencedPath=PackagePath(f.ReferencedPath!);
         foreach(var r in data.Replacements) r.PathsJson=JsonSerializer.Serialize((JsonSerializer.Deserialize<string[]>(r.PathsJson)??[]).Select(PackagePath).ToArray());
