@@ -37,7 +37,10 @@ public class PackageTests(ApiFactory api) : IClassFixture<ApiFactory>
         return projectId;
     }
 
-    internal static async Task<JsonElement> ImportAsync(HttpClient client, byte[] package, Guid groupId, string code = "")
+    internal static async Task<JsonElement> ImportAsync(HttpClient client, byte[] package, Guid groupId, string code = "") =>
+        await (await PostPackageAsync(client, package, groupId, code)).DataAsync();
+
+    private static async Task<HttpResponseMessage> PostPackageAsync(HttpClient client, byte[] package, Guid groupId, string code)
     {
         // The Admin sends an empty code: the package's own code is kept.
         using var form = new MultipartFormDataContent
@@ -46,7 +49,7 @@ public class PackageTests(ApiFactory api) : IClassFixture<ApiFactory>
             { new StringContent(groupId.ToString()), "groupId" },
             { new StringContent(code), "code" }
         };
-        return await (await client.PostAsync("/api/projects/import-package", form)).DataAsync();
+        return await client.PostAsync("/api/projects/import-package", form);
     }
 
     private static async Task AssertImportedAsync(HttpClient client, Guid projectId, string code)
@@ -120,13 +123,7 @@ public class PackageTests(ApiFactory api) : IClassFixture<ApiFactory>
             await large.WriteAsync(zeros.AsMemory(0, 1));
         }
 
-        using var form = new MultipartFormDataContent
-        {
-            { new ByteArrayContent(package.ToArray()), "file", "project.msproject.zip" },
-            { new StringContent(groupId.ToString()), "groupId" },
-            { new StringContent("PKGBIG-COPY"), "code" }
-        };
-        var response = await client.PostAsync("/api/projects/import-package", form);
+        var response = await PostPackageAsync(client, package.ToArray(), groupId, "PKGBIG-COPY");
 
         Assert.Equal(HttpStatusCode.BadRequest, response.StatusCode);
         Assert.False(await api.WithDbAsync(db => db.Projects.AnyAsync(p => p.Code == "PKGBIG-COPY")));
